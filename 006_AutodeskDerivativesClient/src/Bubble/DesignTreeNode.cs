@@ -1,0 +1,3 @@
+namespace Autodesk.Derivatives.Client.Bubble
+{
+}

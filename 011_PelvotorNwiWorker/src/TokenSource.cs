@@ -1,0 +1,25 @@
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Pelvotor.Nwi.Worker
+{
+    /// <summary>
+    /// Message handler that stamps the current Token as a Bearer Authorization header on every
+    /// outgoing request.
+    /// </summary>
+    public class TokenSource : DelegatingHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            // Token is read per request, so setting it changes later requests without rebuilding
+            // the client.
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Token);
+
+            return base.SendAsync(request, cancellationToken);
+        }
+
+        public string Token { get; set; }
+    }
+}
