@@ -1,4 +1,3 @@
-using System = global::System;
 namespace Autodesk.Nucleus.Scopes.Client.V3
 {
     /// <summary>

@@ -43,7 +43,7 @@ namespace Pelvotor.Nwi.Common
 
         public static string GetApigeeHost(Host ssoHost)
         {
-            return Host.Staging == ssoHost ? APIGEE_HOST_STAGING : APIGEE_HOST_PRODUCTION;
+            return Environment.GetEnvironmentVariable("NWI_API_HOST") ?? (Host.Staging == ssoHost ? APIGEE_HOST_STAGING : APIGEE_HOST_PRODUCTION);
         }
 
         /// <summary>
