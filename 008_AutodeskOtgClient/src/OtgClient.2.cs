@@ -2,7 +2,7 @@
  * Declares the client contract for fetching conversion results: manifests, model streams, geometry
  * and material assets, property data, OTG and LMV ID mappings, and viewable info. Most data
  * methods take an OtgManifest, or an OtgPaths plus an OtgView, so a caller first gets the manifest
- * with GetManifest and then passes either the manifest or its PathInfo and one of its Views. Every
+ * with GetManifest and then passes either the manifest or its Paths and one of its Views. Every
  * member returns a Task or an IAsyncEnumerable and accepts a CancellationToken, and most also take
  * an optional ACM session string for request headers. IOtgPropertyLookup then resolves the
  * attribute and value entries that belong to one object ID.

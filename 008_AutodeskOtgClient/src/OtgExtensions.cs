@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.Json;
 using Autodesk.Otg.Client.Entities.Manifest;
 
@@ -55,9 +56,9 @@ namespace Autodesk.Otg.Client
             if (rootElement.TryGetProperty(StartedAtKey, out var startedAt))
             {
                 // Expects text like "Sat Jan 28 10:00:00 UTC 2023" and throws FormatException
-                // otherwise. There is no offset specifier, so the local offset is assumed and the
-                // current culture is used.
-                otgManifest.StartedAt = DateTimeOffset.ParseExact(startedAt.GetString(), "ddd MMM dd HH:mm:ss UTC yyyy", null);
+                // otherwise. There is no offset specifier, so the local offset is assumed; the
+                // English names are read with the invariant culture.
+                otgManifest.StartedAt = DateTimeOffset.ParseExact(startedAt.GetString(), "ddd MMM dd HH:mm:ss UTC yyyy", CultureInfo.InvariantCulture);
             }
             otgManifest.InputFileType = inputFileType;
             return otgManifest;

@@ -8,15 +8,8 @@ namespace Autodesk.Otg.Client.Entities.Manifest
     /// <summary>
     /// Class corresponding to an OTG Manifest File
     /// </summary>
-    public sealed class OtgManifest
+    public sealed partial class OtgManifest
     {
-        /// <summary>
-        /// The overall conversion status
-        /// </summary>
-        [JsonPropertyName("status")]
-        [JsonConverter(typeof(OtgConversionStatusConverter))]
-        public OtgConversionStatus Status { get; set; }
-
         /// <summary>
         /// A message that may indicates errors on failed conversion
         /// </summary>
@@ -52,18 +45,6 @@ namespace Autodesk.Otg.Client.Entities.Manifest
         /// </summary>
         [JsonPropertyName("status_update_processing_step")]
         public string StatusUpdateProcessingStep { get; set; }
-
-        /// <summary>
-        /// Array of derivative files
-        /// </summary>
-        [JsonPropertyName("views")]
-        public List<OtgView> Views { get; set; }
-
-        /// <summary>
-        /// The input file extension. i.e. "RVT", or "DWG"
-        /// </summary>
-        [JsonPropertyName("otg_input_file_type")]
-        public string InputFileType { get; set; }
 
         /// <summary>
         /// The end time of the translation.

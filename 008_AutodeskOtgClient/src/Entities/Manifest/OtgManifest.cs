@@ -10,7 +10,7 @@ namespace Autodesk.Otg.Client.Entities.Manifest
   /// <summary>
   /// Conversion status and output locations for one translation.
   /// </summary>
-  public sealed class OtgManifest
+  public sealed partial class OtgManifest
   {
     [JsonPropertyName ("version")]
     public int Version

@@ -1,5 +1,5 @@
 /*
- * Holds the path roots and sharding count read from a manifest's path_info object;
+ * Holds the path roots and sharding count read from a manifest's paths object;
  * System.Text.Json maps each snake_case JSON key onto the matching property.
  */
 using System.Text.Json.Serialization;

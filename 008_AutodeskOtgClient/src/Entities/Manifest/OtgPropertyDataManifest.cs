@@ -1,5 +1,5 @@
 /*
- * Describes one entry of a manifest's asset_data array, with its version and shared relative
+ * Describes a manifest's pdb_manifest object, with its version and shared relative
  * paths, its assets and publisher details, all bound from snake_case JSON keys by
  * System.Text.Json.
  */

@@ -1,8 +1,7 @@
 /*
- * Holds an inflated model made of its version, its fragments and the shared geometry, material and
- * bounding-box arrays. The top-level properties have private setters, so only code inside OtgModel
- * can replace them. The constructor sets only Version, so SharedAssets and Fragments stay null
- * until the class assigns them.
+ * Adds to OtgModel (read from the model JSON) the inflated stream parts: its fragments and the
+ * shared geometry and bounding-box arrays. These properties have private setters, so only code
+ * inside OtgModel can replace them, and the JSON reader leaves them null.
  */
 using System;
 using System.Reflection;
@@ -15,14 +14,9 @@ namespace Autodesk.Otg.Client.Entities.Model
     /// <summary>
     /// A class containing an inflated OTG stream file.
     /// </summary>
-    public sealed class OtgModel
+    public sealed partial class OtgModel
     {
         #region Fields
-
-        /// <summary>
-        /// Version of the OTG stream.
-        /// </summary>
-        public Version Version { get; private set; }
 
         /// <summary>
         /// Shared assets for all fragments.
@@ -35,27 +29,12 @@ namespace Autodesk.Otg.Client.Entities.Model
         public OtgFragment[] Fragments { get; private set; }
 
         #endregion
-
-        #region Constructors
-
-        /// <summary>
-        /// An empty constructor.
-        /// </summary>
-        public OtgModel()
-        {
-            // Version comes from the entry assembly, which is the running application and not this
-            // library. GetEntryAssembly returns null when no managed entry point exists, and the
-            // null-conditional then leaves Version null.
-            Version = Assembly.GetEntryAssembly()?.GetName().Version;
-        }
-
-        #endregion
     }
 
     /// <summary>
     /// A class that contain shared assets for all fragments.
     /// </summary>
-    public sealed class OtgModelSharedAssets
+    public sealed partial class OtgModelSharedAssets
     {
         #region Properties
 
@@ -63,11 +42,6 @@ namespace Autodesk.Otg.Client.Entities.Model
         /// An array of IOtgGeometry objects.
         /// </summary>
         public IOtgGeometry[] Geometries { get; set; }
-
-        /// <summary>
-        /// An array of OtgMaterialManifest objects.
-        /// </summary>
-        public OtgMaterialManifest[] Materials { get; set; }
 
         /// <summary>
         /// An array of OtgBoundingBox objects.

@@ -7,7 +7,7 @@ namespace Autodesk.Otg.Client.Entities.Model
   /// <summary>
   /// Top-level model metadata read from the model JSON; several keys contain spaces.
   /// </summary>
-  public class OtgModel
+  public partial class OtgModel
   {
     /// <summary>
     /// Name of the model derivative (file name).
@@ -96,7 +96,7 @@ namespace Autodesk.Otg.Client.Entities.Model
     [JsonPropertyName ("fragmentTransformsOffset")]
     public Vector<double> FragmentTransformsOffset
     {
-      // Uses the Vector type from the extensions namespace, not System.Numerics.Vector.
+      // System.Numerics.Vector, built by the extensions' VectorFactory.
       get; set;
     }
 

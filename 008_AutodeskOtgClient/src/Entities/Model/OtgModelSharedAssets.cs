@@ -6,7 +6,7 @@ namespace Autodesk.Otg.Client.Entities.Model
   /// <summary>
   /// Asset paths stored outside the manifest directory, under sharded subfolders.
   /// </summary>
-  public class OtgModelSharedAssets
+  public partial class OtgModelSharedAssets
   {
     /// <summary>
     /// Paths to PDB assets.

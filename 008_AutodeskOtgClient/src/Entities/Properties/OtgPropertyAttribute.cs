@@ -9,7 +9,7 @@ namespace Autodesk.Otg.Client.Entities.Properties
   /// form.
   /// </summary>
   [DebuggerDisplay ("Name = {Name}, Category = {Category}")]
-  public sealed class OtgPropertyAttribute
+  public sealed partial class OtgPropertyAttribute
   {
     /// <summary>
     /// Keys are matched case-sensitively against Category, including the double underscores.

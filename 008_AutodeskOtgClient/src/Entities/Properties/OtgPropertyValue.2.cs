@@ -1,6 +1,6 @@
 /*
  * Holds one property value in exactly one of four typed slots (string, double, bool or int),
- * chosen by the internal constructor that built it; the other three stay null. Because
+ * chosen by the internal constructor that built it, and in Value; the other three stay null. Because
  * construction is internal, instances only come from inside the library, such as from
  * OtgPropertiesValuesConverter, which the JsonConverter attribute binds to this type. No getter
  * converts between slots, so a value built from the text "12" has a null Integer and a null
@@ -16,7 +16,7 @@ namespace Autodesk.Otg.Client.Entities.Properties
     /// Class to hold an OtgProperty's value 
     /// </summary>
     [JsonConverter(typeof(OtgPropertiesValuesConverter))]
-    public sealed class OtgPropertyValue
+    public sealed partial class OtgPropertyValue
     {
         #region Constructor
 
@@ -31,6 +31,7 @@ namespace Autodesk.Otg.Client.Entities.Properties
             // OtgPropertiesValuesConverter also sends JSON numbers here as raw text, so 3.50 is
             // kept as "3.50".
             String = str;
+            Value = str;
         }
         /// <summary>
         /// Constructor for double OTG properties
@@ -41,6 +42,7 @@ namespace Autodesk.Otg.Client.Entities.Properties
             // Only Double is set; String stays null, so callers must check the slot that matches
             // how the value was built.
             Double = dble;
+            Value = dble;
         }
         /// <summary>
         /// Constructor for boolean OTG properties
@@ -49,6 +51,7 @@ namespace Autodesk.Otg.Client.Entities.Properties
         internal OtgPropertyValue(bool boolean)
         {
             Boolean = boolean;
+            Value = boolean;
         }
         /// <summary>
         /// Constructor for int OTG properties
@@ -57,6 +60,7 @@ namespace Autodesk.Otg.Client.Entities.Properties
         internal OtgPropertyValue(int integer)
         {
             Integer = integer;
+            Value = integer;
         }
         #endregion
 

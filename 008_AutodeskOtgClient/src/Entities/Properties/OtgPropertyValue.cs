@@ -5,7 +5,7 @@ namespace Autodesk.Otg.Client.Entities.Properties
   /// <summary>
   /// Wraps a raw property value and reads it leniently as string, integer, bool or double.
   /// </summary>
-  public sealed class OtgPropertyValue
+  public sealed partial class OtgPropertyValue
   {
     public OtgPropertyValue (
       IConvertible     value)

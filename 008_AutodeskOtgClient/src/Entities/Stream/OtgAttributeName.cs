@@ -33,6 +33,11 @@ namespace Autodesk.Otg.Client.Entities.Stream
 		/// <summary>
 		/// Indicates a color attribute.
 		/// </summary>
-		Color = 0x05
+		Color = 0x05,
+
+		/// <summary>
+		/// Indicates an attribute slot that carries no data.
+		/// </summary>
+		Unused = 0xFF
 	}
 }

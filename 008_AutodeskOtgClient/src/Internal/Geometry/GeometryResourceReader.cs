@@ -18,7 +18,7 @@ namespace Autodesk.Otg.Client.Internal.Geometry
         private readonly IDictionary<OtgGeometryType, Func<IGeometryBufferReader>> _geometryBufferReaderFactories =
             new Dictionary<OtgGeometryType, Func<IGeometryBufferReader>>
             {
-                { OtgGeometryType.Triangle, () => new TriangleGeometryBufferReader() }
+                { OtgGeometryType.Triangles, () => new TriangleGeometryBufferReader() }
             };
 
         private static readonly Lazy<GeometryResourceReader> RESOURCE_READER =
@@ -88,9 +88,12 @@ namespace Autodesk.Otg.Client.Internal.Geometry
                     throw new InvalidOperationException($"Invalid OTG attribute buffer index {attribute.BufferIndex}, geometry has {header.NumBuffers} buffers");
                 }
 
-                if (attribute.Name == OtgAttributeName.Unused
+                // Unused slots are skipped; index buffers are never interleaved (stride 0), other
+                // attributes must start inside their stride.
+                if (attribute.Name != OtgAttributeName.Unused
+                    && (attribute.Name == OtgAttributeName.Index
                     || attribute.Name == OtgAttributeName.IndexEdges
-                    || attribute.ItemOffsetMarshaled < attribute.ItemStrideMarshaled)
+                    || attribute.ItemOffsetMarshaled < attribute.ItemStrideMarshaled))
                 {
                     if (!result.TryGetValue(attribute.BufferIndex, out var attributes))
                     {

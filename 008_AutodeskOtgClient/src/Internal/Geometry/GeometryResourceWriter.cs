@@ -18,7 +18,7 @@ namespace Autodesk.Otg.Client.Internal.Geometry
         private readonly IDictionary<OtgGeometryType, Func<IGeometryBufferWriter>> _geometryBufferWriterFactories =
             new Dictionary<OtgGeometryType, Func<IGeometryBufferWriter>>
             {
-                { OtgGeometryType.Triangle, () => new TriangleGeometryBufferWriter() }
+                { OtgGeometryType.Triangles, () => new TriangleGeometryBufferWriter() }
             };
 
         private static readonly Lazy<GeometryResourceWriter> RESOURCE_WRITER =

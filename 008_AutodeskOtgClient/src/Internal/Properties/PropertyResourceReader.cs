@@ -19,7 +19,7 @@ namespace Autodesk.Otg.Client.Internal.Properties
         /// <summary>
         /// Lazily yields one id per 4 bytes; nothing is read until enumeration starts.
         /// </summary>
-        public static IEnumerable<uint> GetRawOtgIds(BinaryReader binaryReader)
+        public static IEnumerable<uint> GetRawOtgIds(this BinaryReader binaryReader)
         {
             while (true)
             {
@@ -100,7 +100,7 @@ namespace Autodesk.Otg.Client.Internal.Properties
         /// The whole value buffer is copied into memory first, so the lookup can index into it at
         /// random by the given offsets.
         /// </summary>
-        public static async Task<IOtgPropertyLookup> GetObjectPropertiesLookup(Stream attributeValueBuffer, IReadOnlyList<int> attributeValueOffsets, CancellationToken token)
+        public static async Task<IOtgPropertyLookup> GetObjectPropertiesLookup(this Stream attributeValueBuffer, IReadOnlyList<int> attributeValueOffsets, CancellationToken token)
         {
             byte[] buffer;
             using (MemoryStream ms = new MemoryStream())
@@ -119,7 +119,7 @@ namespace Autodesk.Otg.Client.Internal.Properties
         /// value of 1 to 3 bytes is dropped, and an empty stream gives an empty list. Disposing the
         /// reader also closes the stream.
         /// </summary>
-        public static IReadOnlyList<int> GetPropertyAttributeValueOffsets(Stream stream)
+        public static IReadOnlyList<int> GetPropertyAttributeValueOffsets(this Stream stream)
         {
             using var br = new BinaryReader(stream);
             var indexes = new List<int>();
