@@ -93,7 +93,7 @@ namespace Pelvotor.Nwi.Plugins
             // Models are always resolved against the latest model set version, not the version the
             // view was saved with.
             var modelSetVersionResponse = ModelSetService.GetLatestModelSetVersion(projectId, modelSetId);
-            if (modelSetVersionResponse.Status != ResponseStatus.Ok)
+            if (modelSetVersionResponse.Status != ResponseStatus.Success)
             {
                 // The message is chosen by how many models were requested: one gives the
                 // single-model text, anything else the plural text.
@@ -122,7 +122,7 @@ namespace Pelvotor.Nwi.Plugins
                 }.ToAccUrl();
                 // Transform, up direction and units are each optional. A null result keeps the
                 // model's default rather than applying an empty value.
-                var transform = LinearUtils.ArrayToTransform3D(modelVersion.Transform);
+                var transform = LinearUtils.ArrayToTransform3D(modelVersion.Transform, 1.0);
                 var model = new LcAccModel(url);
                 if (transform != null)
                 {
@@ -192,7 +192,7 @@ namespace Pelvotor.Nwi.Plugins
                     $"GetLatestAggregateVersion failed for projectId {url.ProjectId}, folderUrn {url.FolderUrn} and aggregateId {url.AggregateId}: {ex}");
                 return new ApiResponse<AggregateInfo>(ex);
             }
-            if (aggregateResponse.Status == ResponseStatus.Ok)
+            if (aggregateResponse.Status == ResponseStatus.Success)
             {
                 CloudNwfVersion cloudNwfVersion = null;
 
@@ -203,12 +203,12 @@ namespace Pelvotor.Nwi.Plugins
                     var nwfResponse = AggregateService.GetLatestPrivateNwfVersion(url.ProjectId, url.FolderUrn, url.AggregateId);
                     switch (nwfResponse.Status)
                     {
-                        case ResponseStatus.Ok:
+                        case ResponseStatus.Success:
                             cloudNwfVersion = nwfResponse.Data;
                             break;
-                        // NotFound means the aggregate has no private NWF yet. That is not an
+                        // DoesNotExist means the aggregate has no private NWF yet. That is not an
                         // error; the view loads from models only.
-                        case ResponseStatus.NotFound:
+                        case ResponseStatus.DoesNotExist:
                             cloudNwfVersion = null;
                             break;
                         default:
@@ -245,7 +245,7 @@ namespace Pelvotor.Nwi.Plugins
             if (AggregateUrl.TryParse(url, out var parsedUrl))
             {
                 var tempFileResult = AggregateService.DownloadPrivateNwf(downloadUrl);
-                if (tempFileResult.Status == ResponseStatus.Ok)
+                if (tempFileResult.Status == ResponseStatus.Success)
                 {
                     temporaryNwfFile = tempFileResult.Data;
                     return LcAccInterfaceOpenResult.kOk;
@@ -309,7 +309,7 @@ namespace Pelvotor.Nwi.Plugins
                     requestedVersion = doc.AggregateVersion;
                 }
                 var queryResult = QueryAggregate(parsedUrl, requestedVersion, doc);
-                if (queryResult.Status == ResponseStatus.Ok)
+                if (queryResult.Status == ResponseStatus.Success)
                 {
                     if (queryResult.Data.NwfVersion != null)
                     {
@@ -338,14 +338,14 @@ namespace Pelvotor.Nwi.Plugins
 
                     return LcAccInterfaceOpenResult.kOk;
                 }
-                else if (queryResult.Status == ResponseStatus.NotFound)
+                else if (queryResult.Status == ResponseStatus.DoesNotExist)
                 {
                     return LcAccInterfaceOpenResult.kDocumentDeleted;
                 }
             }
 
-            // Reached both for an unparsable URL and for any query status other than Ok or
-            // NotFound.
+            // Reached both for an unparsable URL and for any query status other than Success or
+            // DoesNotExist.
             MessageBox.Show(BrowserApplication.Instance.StringProvider.GetString("ReadLatestAggregateError"), Application.Version.RuntimeProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
             return LcAccInterfaceOpenResult.kFailed;
         }
@@ -462,7 +462,7 @@ namespace Pelvotor.Nwi.Plugins
             if (parsedUrl.AggregateId == Guid.Empty)
             {
                 var aggregateResponse = AggregateService.CreateAggregate(parsedUrl.ProjectId, parsedUrl.FolderUrn, currentModelSet.ModelSetId, doc.Name, doc.Description, doc.IsPrivate);
-                if (aggregateResponse.Status != ResponseStatus.Ok || aggregateResponse.Data == Guid.Empty)
+                if (aggregateResponse.Status != ResponseStatus.Success || aggregateResponse.Data == Guid.Empty)
                 {
                     Utils.AssertAndLog($"Failed to save view. Could not create new aggregate.\n{aggregateResponse.Exception?.Message}");
                     return LcAccInterfaceSaveResult.kFailed;
@@ -482,7 +482,7 @@ namespace Pelvotor.Nwi.Plugins
             {
                 var aggregateVersion = MakeAggregateVersionInfo(currentModelSet.ModelSetId, parsedUrl, doc);
                 var aggregateVersionResponse = AggregateService.CreateAggregateVersion(parsedUrl.ProjectId, parsedUrl.FolderUrn, parsedUrl.AggregateId, aggregateVersion);
-                if (aggregateVersionResponse.Status != ResponseStatus.Ok || !aggregateVersionResponse.Data)
+                if (aggregateVersionResponse.Status != ResponseStatus.Success || !aggregateVersionResponse.Data)
                 {
                     Utils.AssertAndLog($"Failed to save view. Could not create aggregate version.\n{aggregateVersionResponse.Exception?.Message}");
                     return LcAccInterfaceSaveResult.kFailed;
@@ -499,11 +499,11 @@ namespace Pelvotor.Nwi.Plugins
                 // The upload is numbered one past the document's current NWF version. The document
                 // records that number only after the upload succeeds.
                 var privateNwfResponse = AggregateService.UploadPrivateNwf(parsedUrl.ProjectId, parsedUrl.FolderUrn, parsedUrl.AggregateId, temporaryNwfFile, doc.NwfVersion + 1, fileFormatVersion);
-                if (privateNwfResponse.Status != ResponseStatus.Ok || !privateNwfResponse.Data)
+                if (privateNwfResponse.Status != ResponseStatus.Success || !privateNwfResponse.Data)
                 {
                     // A Forbidden upload is reported as read-only, while any other failure is a
                     // general failure.
-                    if (privateNwfResponse.Status == ResponseStatus.Forbidden)
+                    if (privateNwfResponse.Status == ResponseStatus.NoPermission)
                     {
                         Utils.AssertAndLog($"Failed to save view. Did not have permission to upload private NWF.\n{privateNwfResponse.Exception?.Message}");
                         return LcAccInterfaceSaveResult.kReadOnly;
@@ -570,7 +570,7 @@ namespace Pelvotor.Nwi.Plugins
                 {
                     return LcAccInterfaceSaveAsDialogResult.kSaveLocally;
                 }
-                else if (saveResult == SaveViewResult.Ok)
+                else if (saveResult == SaveViewResult.OK)
                 {
                     // The new view goes in the model set's root folder with an empty aggregate id,
                     // so SaveAggregateToCloud creates it. For example, the title "Level 2" gives
@@ -608,7 +608,7 @@ namespace Pelvotor.Nwi.Plugins
             if (ModelUrl.TryFromUrl(url, out var modelUrl))
             {
                 var modelSetVersionResponse = ModelSetService.GetLatestModelSetVersion(modelUrl.Project, modelUrl.ModelSet);
-                if (modelSetVersionResponse.Status != ResponseStatus.Ok)
+                if (modelSetVersionResponse.Status != ResponseStatus.Success)
                 {
                     physicalUrl = string.Empty;
                     return LcAccInterfaceOpenResult.kFailed;
@@ -625,7 +625,7 @@ namespace Pelvotor.Nwi.Plugins
                 var region = AdminService.GetRegion(modelUrl.Account);
                 var derivSvcConfig = AdminService.GetDerivativeServiceConfig(region, modelVersion.BubbleUrn);
                 var bubbleResponse = ForgeService.GetBubble(modelVersion.BubbleUrn, region, derivSvcConfig, modelUrl.Account, modelUrl.Project);
-                if (bubbleResponse.Status != ResponseStatus.Ok)
+                if (bubbleResponse.Status != ResponseStatus.Success)
                 {
                     physicalUrl = string.Empty;
                     return LcAccInterfaceOpenResult.kFailed;
@@ -658,7 +658,7 @@ namespace Pelvotor.Nwi.Plugins
             if (ModelUrl.TryFromUrl(url, out var modelUrl))
             {
                 var modelSetVersionResponse = ModelSetService.GetLatestModelSetVersion(modelUrl.Project, modelUrl.ModelSet);
-                if (modelSetVersionResponse.Status != ResponseStatus.Ok)
+                if (modelSetVersionResponse.Status != ResponseStatus.Success)
                 {
                     return false;
                 }
@@ -745,7 +745,7 @@ namespace Pelvotor.Nwi.Plugins
 
                 var modelSetVersionResponse =
                     ModelSetService.GetLatestModelSetVersion(modelUrl.Project, modelUrl.ModelSet);
-                if (modelSetVersionResponse.Status != ResponseStatus.Ok)
+                if (modelSetVersionResponse.Status != ResponseStatus.Success)
                 {
                     return;
                 }
@@ -761,7 +761,7 @@ namespace Pelvotor.Nwi.Plugins
                 var derivSvcConfig = AdminService.GetDerivativeServiceConfig(region, modelVersion.BubbleUrn);
                 var bubbleResponse = ForgeService.GetBubble(
                     modelVersion.BubbleUrn, region, derivSvcConfig, modelUrl.Account, modelUrl.Project);
-                if (bubbleResponse.Status != ResponseStatus.Ok)
+                if (bubbleResponse.Status != ResponseStatus.Success)
                 {
                     return;
                 }

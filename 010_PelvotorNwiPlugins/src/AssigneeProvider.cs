@@ -5,7 +5,6 @@
  * that is not cached. Changing the project disposes the cache. The response classes describe a
  * paged member list and convert each member into the host's assignee form.
  */
-using Autodesk.Extensions.Framework.Components;
 using Autodesk.Pelvotor.Gui.Interface;
 using System;
 using System.Collections.Generic;

@@ -24,6 +24,7 @@ using Autodesk.Pelvotor.Api;
 using Autodesk.Pelvotor.Api.Clash;
 using Autodesk.Pelvotor.Api.Interop;
 using Autodesk.Pelvotor.Api.Plugins;
+using Model = Autodesk.Pelvotor.Api.Model;
 using Newtonsoft.Json.Linq;
 using Pelvotor.Nwi.Common;
 

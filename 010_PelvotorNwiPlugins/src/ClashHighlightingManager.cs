@@ -17,6 +17,9 @@ using Autodesk.Pelvotor.Api.DocumentParts;
 using Autodesk.Pelvotor.Api.Interop;
 using Autodesk.BIM360.DesktopIssues.DTO;
 using Pelvotor.Nwi.Common;
+using ClashDocument = Pelvotor.Nwi.Common.ClashDocument;
+using ClashInstance = Pelvotor.Nwi.Common.ClashInstance;
+using Model = Autodesk.Pelvotor.Api.Model;
 
 namespace Pelvotor.Nwi.Plugins
 {
@@ -126,7 +129,7 @@ namespace Pelvotor.Nwi.Plugins
                     // specifiedIssueIds tells the service whether the ID list holds issue IDs or
                     // clash group IDs.
                     var assignedClashGroupDetails = await ClashService.GetAssignedClashGroupDetailsAsync(TokenSource.GetToken(), host, projectId, clashTestId,
-                        specifiedIssueIds: haveIssueIds, clashGroupOrIssueIds: haveIssueIds ? issueIds : assignedClashGroupIds).ConfigureAwait(false);
+                        issues: haveIssueIds, ids: haveIssueIds ? issueIds : assignedClashGroupIds).ConfigureAwait(false);
 
                     foreach (var clashGroup in assignedClashGroupDetails)
                     {

@@ -85,7 +85,9 @@ namespace Pelvotor.Nwi.Plugins
         Success,
         Cancelled,
         NoCameraSingle,
-        NoCameraPlural
+        NoCameraPlural,
+        UnsupportedViewpoint,
+        UnsupportedGrouping
     }
 
     public enum SaveViewResult

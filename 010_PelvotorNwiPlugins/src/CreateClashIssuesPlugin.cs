@@ -124,6 +124,11 @@ namespace Pelvotor.Nwi.Plugins
                     message = GetString("CreateIssuesUnsupportedModel");
                     icon = MessageBoxIcon.Error;
                     break;
+                case CreateIssuesResult.UnsupportedViewpoint:
+                case CreateIssuesResult.UnsupportedGrouping:
+                    message = GetString("CreateIssues" + result);
+                    icon = MessageBoxIcon.Error;
+                    break;
                 case CreateIssuesResult.Failed:
                     message = GetString("CreateIssuesFailed");
                     icon = MessageBoxIcon.Error;

@@ -1,7 +1,6 @@
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
 using Autodesk.DesktopConnector.API;
-using Autodesk.DesktopConnector.API.Requests;
 using Pelvotor.Nwi.Common;
 
 namespace Pelvotor.Nwi.Plugins

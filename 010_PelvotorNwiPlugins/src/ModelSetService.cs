@@ -200,7 +200,7 @@ namespace Pelvotor.Nwi.Plugins
 
         private static bool IsSuccessful(ModelVersionStatus? status)
         {
-            return status.HasValue && status.Value == ModelVersionStatus.Success;
+            return status.HasValue && status.Value == ModelVersionStatus.Successful;
         }
 
         private static List<ModelVersionData> GetLatestProcessedVersions(Guid projectId, List<string> lineageUrns)

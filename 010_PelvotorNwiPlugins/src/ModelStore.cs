@@ -109,7 +109,7 @@ namespace Pelvotor.Nwi.Plugins
                     // A non-OK response ends the whole refresh: later models are skipped and the
                     // removal pass below does not run, so stale records stay until the next
                     // successful refresh.
-                    if (createModelRecordResponse.Status != ResponseStatus.OK)
+                    if (createModelRecordResponse.Status != ResponseStatus.Success)
                     {
                         return;
                     }
@@ -230,7 +230,7 @@ namespace Pelvotor.Nwi.Plugins
             // Single allows one model, so two models give an error.
             if (isSingleTypeLoaded || (areBothTypesLoaded && _options.PreferredModelSource == ModelPreference.DesktopConnector))
             {
-                if (_options.DCViewIssueMode == IssueMode.None && numDCModels > 0 || _options.DCViewIssueMode == IssueMode.Single && numDCModels > 1)
+                if (_options.DCViewIssueMode == IssueMode.Disabled && numDCModels > 0 || _options.DCViewIssueMode == IssueMode.Single && numDCModels > 1)
                 {
                     return CreateModelError(ModelError.UnsupportedModelType);
                 }
@@ -238,7 +238,7 @@ namespace Pelvotor.Nwi.Plugins
 
             if (isSingleTypeLoaded || (areBothTypesLoaded && _options.PreferredModelSource == ModelPreference.ModelCoordination))
             {
-                if (_options.MCViewIssueMode == IssueMode.None && numMCModels > 0 || _options.MCViewIssueMode == IssueMode.Single && numMCModels > 1)
+                if (_options.MCViewIssueMode == IssueMode.Disabled && numMCModels > 0 || _options.MCViewIssueMode == IssueMode.Single && numMCModels > 1)
                 {
                     return CreateModelError(ModelError.MultipleModels);
                 }
@@ -307,12 +307,12 @@ namespace Pelvotor.Nwi.Plugins
             var numDCModels = appropriateRecords.Count(record => record.ModelSource == ModelSource.DesktopConnector);
             var numMCModels = appropriateRecords.Count(record => record.ModelSource == ModelSource.ModelCoordination);
 
-            if (_options.DCCreateIssueMode == IssueMode.None && numDCModels > 0 || _options.DCCreateIssueMode == IssueMode.Single && numDCModels > 1)
+            if (_options.DCCreateIssueMode == IssueMode.Disabled && numDCModels > 0 || _options.DCCreateIssueMode == IssueMode.Single && numDCModels > 1)
             {
                 return "DISABLED";
             }
 
-            if (_options.MCCreateIssueMode == IssueMode.None && numMCModels > 0 || _options.MCCreateIssueMode == IssueMode.Single && numMCModels > 1)
+            if (_options.MCCreateIssueMode == IssueMode.Disabled && numMCModels > 0 || _options.MCCreateIssueMode == IssueMode.Single && numMCModels > 1)
             {
                 return "DISABLED";
             }

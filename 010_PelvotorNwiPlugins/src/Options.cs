@@ -297,11 +297,11 @@ namespace Pelvotor.Nwi.Plugins
         }
 
         /// <summary>
-        /// Maps the server type to a flag that is true only for SERVER_PRODUCTION.
+        /// Maps the server type to a flag that is true only for Production.
         /// </summary>
         public HostConfig GetHost(ServerType ssoServer)
         {
-            return GetHost(ssoServer == ServerType.SERVER_PRODUCTION);
+            return GetHost(ssoServer == ServerType.Production);
         }
 
         /// <summary>

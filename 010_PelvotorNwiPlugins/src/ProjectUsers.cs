@@ -75,7 +75,7 @@ namespace Pelvotor.Nwi.Plugins
         {
             // The host comes from GetApigeeHost applied to the common services host, and ProjectId
             // is placed in the path as given.
-            return AppendQueryString(new Uri($"{Utils.GetApigeeHost(Pelvotor.Nwi.Common.TokenSource.GetCommonServicesHost())}/construction/admin/v1/projects/{ProjectId}/users"), offset, pageSize, query);
+            return AppendQueryString(new Uri($"{Common.Utils.GetApigeeHost(TokenSource.GetCommonServicesHost())}/construction/admin/v1/projects/{ProjectId}/users"), offset, pageSize, query);
         }
 
         /// <summary>

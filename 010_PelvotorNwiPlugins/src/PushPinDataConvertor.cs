@@ -8,6 +8,7 @@ namespace Pelvotor.Nwi.Plugins
     using Autodesk.Pelvotor.Api;
     using Autodesk.Pelvotor.Api.DocumentParts;
     using Autodesk.Pelvotor.Api.Interop;
+    using Model = Autodesk.Pelvotor.Api.Model;
     using Newtonsoft.Json;
 
     internal static class PushPinDataConvertor

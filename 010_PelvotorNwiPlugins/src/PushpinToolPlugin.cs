@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Autodesk.BIM360.DesktopIssues.DTO;
 using Autodesk.Pelvotor.Api;
 using Autodesk.Pelvotor.Api.Plugins;
+using Model = Autodesk.Pelvotor.Api.Model;
 
 namespace Pelvotor.Nwi.Plugins
 {
@@ -77,7 +78,7 @@ namespace Pelvotor.Nwi.Plugins
                 if (pickItemResult != null)
                 {
                     _state = State.Picked;
-                    PushpinRenderPlugin.Instance.SetTemporaryPushPinsLocation(new() { pickItemResult.Point });
+                    PushpinRenderPlugin.Instance.SetTemporaryPushPinsLocation(new[] { pickItemResult.Point });
                     PushPinData data = PushPinDataConvertor.CapturePushPinData(view.CreateViewpointCopy(), pickItemResult.Point, pickItemResult.ModelItem, model);
                     // _tcs is cleared straight after SetResult so a later Cancel cannot try to
                     // cancel a task that has already completed.

@@ -72,7 +72,7 @@ namespace Pelvotor.Nwi.Plugins
 			}
 
 			var response = await GetAccount(accountId).ConfigureAwait(false);
-			if (response.Status != ResponseStatus.OK)
+			if (response.Status != ResponseStatus.Success)
 			{
 				Utils.AssertAndLog($"Failed to get account {accountId}:\n{response.Exception.Message}");
 				return FALLBACK_REGION;
@@ -112,7 +112,7 @@ namespace Pelvotor.Nwi.Plugins
 			}
 
 			var response = await GetDerivativeServiceEndpoints(urn).ConfigureAwait(false);
-			if (response.Status != ResponseStatus.OK)
+			if (response.Status != ResponseStatus.Success)
 			{
 				Utils.AssertAndLog($"Failed to get derivative service endpoints for urn {urn}:\n{response.Exception.Message}");
 				return GetFallbackDerivativeServiceConfig(region);
@@ -169,7 +169,7 @@ namespace Pelvotor.Nwi.Plugins
 			}
 
 			var response = await GetProject(accountId, projectId).ConfigureAwait(false);
-			if (response.Status != ResponseStatus.OK)
+			if (response.Status != ResponseStatus.Success)
 			{
 				Utils.AssertAndLog($"Failed to get project {projectId}:\n{response.Exception.Message}");
 				return null;
@@ -249,7 +249,7 @@ namespace Pelvotor.Nwi.Plugins
 				case "EMEA":
 					return new DerivativeServiceConfig
 					{
-						CdnHost = host == Host.US_STG
+						CdnHost = host == Host.Staging
 							? "https://cdn-stg.derivative.autodesk.com"
 							: "https://cdn.derivative.autodesk.com",
 						CdnDerivativesPath = "/derivativeservice/v2/regions/eu/derivatives/:derivativeurn",
@@ -265,7 +265,7 @@ namespace Pelvotor.Nwi.Plugins
 				case "AUS":
 					return new DerivativeServiceConfig
 					{
-						CdnHost = host == Host.US_STG
+						CdnHost = host == Host.Staging
 							? "https://cdn-stg.derivative.aus.autodesk.com"
 							: "https://cdn.derivative.aus.autodesk.com",
 						CdnDerivativesPath = "/derivativeservice/v2/derivatives/:derivativeurn",
@@ -280,7 +280,7 @@ namespace Pelvotor.Nwi.Plugins
 				default:
 					return new DerivativeServiceConfig
 					{
-						CdnHost = host == Host.US_STG
+						CdnHost = host == Host.Staging
 							? "https://cdn-stg.derivative.autodesk.com"
 							: "https://cdn.derivative.autodesk.com",
 						CdnDerivativesPath = "/derivativeservice/v2/derivatives/:derivativeurn",

@@ -1,9 +1,7 @@
-using Autodesk.Extensions.Pelvotor.API.Plugins;
 using Autodesk.Pelvotor.Api;
 using Autodesk.Pelvotor.Api.Plugins;
 using Autodesk.Pelvotor.Api.Interop;
 using Autodesk.Pelvotor.Api.DocumentParts;
-using Autodesk.Pelvotor.Api.Interop.ComApi;
 using Pelvotor.Nwi.Common;
 using Newtonsoft.Json.Linq;
 using System;
@@ -191,7 +189,7 @@ namespace Pelvotor.Nwi.Plugins {
           _acmScopes).ConfigureAwait(false);
         }).Result;
 
-        if (getBubbleResponse.Status != ResponseStatus.SUCCESS) {
+        if (getBubbleResponse.Status != ResponseStatus.Success) {
           BrowserApplication.Instance.Application.LogLine($"GetFileInfo returning false. GetFileInfo>>GetBubbleAsync failed. uri = {uri}, exception = {getBubbleResponse.Exception}");
           return false;
         }
@@ -206,7 +204,7 @@ namespace Pelvotor.Nwi.Plugins {
           BrowserApplication.Instance.Application.LogLine($"GetFileInfo returning false. Viewable is null. uri = {uri}");
           return false;
         }
-        String svfUrn = Utils.MakeDerivativeServiceUrl(config, viewable.ResourceUrn);
+        String svfUrn = Utils.MakeDerivativeServiceUrl(config, viewable.ResourceUrn, null);
 
         ulong fileSize;
         if (!TryGetFileSize(new System.Uri(svfUrn), out fileSize)) {

@@ -26,12 +26,12 @@ namespace Pelvotor.Nwi.Plugins
         public static Host GetCommonServicesHost()
         {
             if (Autodesk.Pelvotor.Api.Application.Gui == null ||
-                ServerType.Web != Autodesk.Pelvotor.Api.Application.Gui.ServerType)
+                ServerType.Production != Autodesk.Pelvotor.Api.Application.Gui.ServerType)
             {
-                return Host.Unknown;
+                return Host.Staging;
             }
 
-            return Host.Pelvotor;
+            return Host.Production;
         }
 
         private string GetTokenImpl(bool forceRefresh = false)
