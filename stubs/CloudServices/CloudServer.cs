@@ -86,7 +86,7 @@ namespace CloudServices
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            var server = new CloudServer(port, dataDir ?? Path.Combine(Path.GetDirectoryName(typeof(CloudServer).Assembly.Location), "data"));
+            var server = new CloudServer(port, dataDir ?? Path.Combine(Path.GetDirectoryName(new Uri(typeof(CloudServer).Assembly.CodeBase).LocalPath), "data"));
             server.Start();
             return server;
         }

@@ -116,6 +116,19 @@ namespace Autodesk.Derivatives.Client.Logging
         }
 
         /// <summary>
+        /// As above, for the calls of <see cref="DerivativesClient"/>, which pass no location: the
+        /// location names the request's <paramref name="logId"/>.
+        /// </summary>
+        public static ISelectMethod
+        BuildRequest(
+            this IExtendableFluentRestClient client,
+            ILogger logger,
+            LogId logId,
+            string logMessageTemplate,
+            params object[] logArgs) =>
+            client.BuildRequest(new CallerLocation(logId.ToString(), nameof(DerivativesClient)), logger, logId, logMessageTemplate, logArgs);
+
+        /// <summary>
         /// Parses input options for region header and returns the request builder with a header for the given region in addition
         /// to all previously set headers.
         /// </summary>
