@@ -71,7 +71,8 @@ internal class AggregateClient : Client<IAggregateClientV1>
 
     /// <summary>
     /// Checks the aggregate's model set before fetching the version, so a deleted aggregate, or one
-    /// without a model set, reports NotFound without requesting the version.
+    /// without a model set, reports DoesNotExist without requesting the version; so does an unknown
+    /// aggregate (404).
     /// </summary>
     internal async Task<ApiResponse<AggregateVersion>> GetAggregateVersionImpl(string token, Host ssoHost, Guid projectId, string folderUrn, Guid aggregateId, int version)
     {
@@ -83,7 +84,7 @@ internal class AggregateClient : Client<IAggregateClientV1>
             var modelSetId = await GetAggregateModelSetId(projectId, folderUrn, aggregateId);
             if (modelSetId == Guid.Empty)
             {
-                return new ApiResponse<AggregateVersion>(ResponseStatus.NotFound);
+                return new ApiResponse<AggregateVersion>(ResponseStatus.DoesNotExist);
             }
             var abgg = await _client.GetAggregateVersionAsync(projectId, folderUrn, aggregateId, version);
 
@@ -95,6 +96,10 @@ internal class AggregateClient : Client<IAggregateClientV1>
                                  ModelIds = GetAggregateModelIds(abgg)
                              };
            return new ApiResponse<AggregateVersion>(aggVer);
+        }
+        catch (AggregateClientV1Exception e) when (e.StatusCode == 404)
+        {
+            return new ApiResponse<AggregateVersion>(ResponseStatus.DoesNotExist);
         }
         catch (Exception ex)
         {
@@ -114,7 +119,7 @@ internal class AggregateClient : Client<IAggregateClientV1>
             var modelSetId = await GetAggregateModelSetId(projectId, folderUrn, aggregateId);
             if (modelSetId == Guid.Empty)
             {
-                return new ApiResponse<AggregateVersion>(ResponseStatus.NotFound);
+                return new ApiResponse<AggregateVersion>(ResponseStatus.DoesNotExist);
             }
             var abgg = await _client.GetLatestAggregateVersionAsync(projectId, folderUrn, aggregateId);
             
@@ -126,6 +131,10 @@ internal class AggregateClient : Client<IAggregateClientV1>
                                  ModelIds = GetAggregateModelIds(abgg)
                              };
            return new ApiResponse<AggregateVersion>(aggVer);
+        }
+        catch (AggregateClientV1Exception e) when (e.StatusCode == 404)
+        {
+            return new ApiResponse<AggregateVersion>(ResponseStatus.DoesNotExist);
         }
         catch (Exception ex)
         {

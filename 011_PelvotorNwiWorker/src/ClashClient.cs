@@ -30,7 +30,7 @@ internal class ClashClient : Client<IClashClientV3>
         {
             SetToken(token, host);
             var continuationToken = null as string;
-            var response = await _client.GetModelSetClashTestsAsync(containerId, modelSetId, ClashTestStatus.Completed,
+            var response = await _client.GetModelSetClashTestsAsync(containerId, modelSetId, ClashTestStatus.Success,
                                                                     null, continuationToken).ConfigureAwait(false);
             return response
                 .Tests

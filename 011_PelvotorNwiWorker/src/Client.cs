@@ -1,16 +1,19 @@
+using System.Runtime.CompilerServices;
 using Pelvotor.Nwi.Common;
 
 namespace Pelvotor.Nwi.Worker;
 
 /// <summary>
-/// Base for service clients holding one typed client per sign-in host and a token handler shared
-/// across rebuilds.
+/// Base for service clients holding one typed client per sign-in host and a token shared by the
+/// token handlers of every rebuilt pipeline.
 /// </summary>
 public abstract class Client<T>
 {
     protected T _client;
     protected Host _ssoHost;
-    protected TokenSource _token = new();
+    // A handler can sit in only one pipeline, so each read gives a fresh handler over the one token.
+    protected TokenSource _token => new(_tokenValue);
+    private readonly StrongBox<string> _tokenValue = new();
     private readonly object _lock = new();
 
     protected abstract void BuildClient(Host ssoHost);
@@ -27,8 +30,8 @@ public abstract class Client<T>
                 _ssoHost = ssoHost;
             }
         }
-        // The handler instance is reused by rebuilt clients, so updating it applies to the current
-        // client without another rebuild.
+        // Every handler reads the shared token, so updating it applies to the current client
+        // without another rebuild.
         _token.Token = token;
     }
 }

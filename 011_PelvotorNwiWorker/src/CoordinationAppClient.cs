@@ -175,22 +175,18 @@ namespace Pelvotor.Nwi.Worker
             if (unit != null)
                 switch (unit)
                 {
-                    case Autodesk.Nucleus.CoordinationApp.Client.V1.DistanceUnit.NANOMETER:
-                        return Pelvotor.Nwi.Common.DistanceUnit.NANOMETER;
-                    case Autodesk.Nucleus.CoordinationApp.Client.V1.DistanceUnit.MICROMETER:
-                        return Pelvotor.Nwi.Common.DistanceUnit.MICROMETER;
                     case Autodesk.Nucleus.CoordinationApp.Client.V1.DistanceUnit.MILLIMETER:
-                        return Pelvotor.Nwi.Common.DistanceUnit.MILLIMETER;
+                        return Pelvotor.Nwi.Common.DistanceUnit.Millimeters;
                     case Autodesk.Nucleus.CoordinationApp.Client.V1.DistanceUnit.CENTIMETER:
-                        return Pelvotor.Nwi.Common.DistanceUnit.CENTIMETER;
+                        return Pelvotor.Nwi.Common.DistanceUnit.Centimeters;
                     case Autodesk.Nucleus.CoordinationApp.Client.V1.DistanceUnit.METER:
-                        return Pelvotor.Nwi.Common.DistanceUnit.METER;
+                        return Pelvotor.Nwi.Common.DistanceUnit.Meters;
                     case Autodesk.Nucleus.CoordinationApp.Client.V1.DistanceUnit.KILOMETER:
-                        return Pelvotor.Nwi.Common.DistanceUnit.KILOMETER;
+                        return Pelvotor.Nwi.Common.DistanceUnit.Kilometers;
                     case Autodesk.Nucleus.CoordinationApp.Client.V1.DistanceUnit.FOOT:
-                        return Pelvotor.Nwi.Common.DistanceUnit.FOOT;
+                        return Pelvotor.Nwi.Common.DistanceUnit.Feet;
                     case Autodesk.Nucleus.CoordinationApp.Client.V1.DistanceUnit.INCH:
-                        return Pelvotor.Nwi.Common.DistanceUnit.INCH;
+                        return Pelvotor.Nwi.Common.DistanceUnit.Inches;
                 }
             return null;
         }
@@ -203,11 +199,11 @@ namespace Pelvotor.Nwi.Worker
             switch (status)
             {
                 case TipFileStatus.PROCESSING:
-                    return ModelVersionStatus.PROCESSING;
+                    return ModelVersionStatus.Processing;
                 case TipFileStatus.DONE:
-                    return ModelVersionStatus.DONE;
+                    return ModelVersionStatus.Successful;
                 case TipFileStatus.FAILED:
-                    return ModelVersionStatus.FAILED;
+                    return ModelVersionStatus.Failed;
             }
             return null;
         }
@@ -277,17 +273,17 @@ namespace Pelvotor.Nwi.Worker
             switch (status)
             {
                 // Both unauthenticated and unauthorized responses are reported to callers as
-                // FORBIDDEN.
+                // NoPermission.
                 case 401:
                 case 403:
-                    return ResponseStatus.FORBIDDEN;
+                    return ResponseStatus.NoPermission;
                 case 404:
-                    return ResponseStatus.NOT_FOUND;
+                    return ResponseStatus.DoesNotExist;
                 case 409:
-                    return ResponseStatus.CONFLICT;
+                    return ResponseStatus.Conflict;
                 default:
-                    // Any other status code, including 5xx, becomes a generic ERROR.
-                    return ResponseStatus.ERROR;
+                    // Any other status code, including 5xx, becomes a generic Failed.
+                    return ResponseStatus.Failed;
             }
         }
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Autodesk.Derivatives.Client;
 using Autodesk.Derivatives.Client.Bubble;
 using Autodesk.Derivatives.Client.Entities;
+using Autodesk.Extensions.Http.ForgeRetry;
 using Autodesk.Http;
 using Autodesk.Http.DevPortal;
 using Autodesk.Otg.Client.Entities.Manifest;
@@ -183,7 +184,9 @@ namespace Pelvotor.Nwi.Worker
 
         protected override void BuildClient(Host ssoHost)
         {
+            var apiHost = Environment.GetEnvironmentVariable("NWI_API_HOST");
             var services = new ServiceCollection();
+            services.AddLogging();
             services.AddDerivativesClientThreeLegged();
             services.Configure<DerivativesThreeLeggedOptions>(options =>
             {
@@ -192,8 +195,8 @@ namespace Pelvotor.Nwi.Worker
                     {
                         Host = new UriFragment
                         {
-                            Scheme = Utils.HTTPS_ROOT,
-                            Host = _config.ApigeeHost.Replace(Utils.HTTPS_ROOT, ""),
+                            Scheme = apiHost == null ? Utils.HTTPS_ROOT : new Uri(apiHost).Scheme,
+                            Host = apiHost == null ? _config.ApigeeHost.Replace(Utils.HTTPS_ROOT, "") : new Uri(apiHost).Authority,
                             Path = _config.ApigeeBasePath.TrimStart('/')
                         },
                         DefaultHeaders = _config.ApigeeHeaders,

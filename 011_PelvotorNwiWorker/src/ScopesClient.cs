@@ -31,7 +31,7 @@ namespace Pelvotor.Nwi.Worker
 
                 // Only versions that succeeded, including those with skipped models, count as the
                 // latest.
-                ModelSetVersionStatus[] requestStatuses = new ModelSetVersionStatus[] { ModelSetVersionStatus.Success, ModelSetVersionStatus.HasSkippedModels };
+                ModelSetVersionStatus[] requestStatuses = new ModelSetVersionStatus[] { ModelSetVersionStatus.Successful, ModelSetVersionStatus.Partial };
 
                 ModelSetVersion latestVersion = await _client.GetModelSetVersionLatestAsync(projectId, modelSetId, requestStatuses).ConfigureAwait(false);
 
@@ -64,22 +64,22 @@ namespace Pelvotor.Nwi.Worker
         {
             switch (unit)
             {
-                case ScopesDistanceUnit.Millimeter:
-                    return DistanceUnit.Millimeter;
-                case ScopesDistanceUnit.Centimeter:
-                    return DistanceUnit.Centimeter;
-                case ScopesDistanceUnit.Decimeter:
-                    return DistanceUnit.Decimeter;
-                case ScopesDistanceUnit.Meter:
-                    return DistanceUnit.Meter;
-                case ScopesDistanceUnit.Inch:
-                    return DistanceUnit.Inch;
-                case ScopesDistanceUnit.Foot:
-                    return DistanceUnit.Foot;
-                case ScopesDistanceUnit.Mile:
-                    return DistanceUnit.Mile;
-                case ScopesDistanceUnit.Kilometer:
-                    return DistanceUnit.Kilometer;
+                case ScopesDistanceUnit.Autodesk_unit_unitMillimeters2_0_0:
+                    return DistanceUnit.Millimeters;
+                case ScopesDistanceUnit.Autodesk_unit_unitCentimeters2_0_0:
+                    return DistanceUnit.Centimeters;
+                case ScopesDistanceUnit.Autodesk_unit_unitYards2_0_0:
+                    return DistanceUnit.Yards;
+                case ScopesDistanceUnit.Autodesk_unit_unitMeters2_0_0:
+                    return DistanceUnit.Meters;
+                case ScopesDistanceUnit.Autodesk_unit_unitInches2_0_0:
+                    return DistanceUnit.Inches;
+                case ScopesDistanceUnit.Autodesk_unit_unitFeet2_0_0:
+                    return DistanceUnit.Feet;
+                case ScopesDistanceUnit.Autodesk_unit_unitMiles2_0_0:
+                    return DistanceUnit.Miles;
+                case ScopesDistanceUnit.Autodesk_unit_unitKilometers2_0_0:
+                    return DistanceUnit.Kilometers;
                 default:
                     return null;
             }
@@ -125,9 +125,7 @@ namespace Pelvotor.Nwi.Worker
         {
             switch(status)
             {
-                case ModelSetDocumentStatus.Success:
-                // Unorderable documents are still usable and are kept.
-                case ModelSetDocumentStatus.Unorderable:
+                case ModelSetDocumentStatus.Succeeded:
                     return true;
 
                 case ModelSetDocumentStatus.Skipped:
@@ -184,10 +182,9 @@ namespace Pelvotor.Nwi.Worker
             try
             {
                 SetToken(token, ssoHost);
-                // The latest version summary is not needed here, since only folders and flags are
-                // read.
-                var includeLatestVersionSummary = false;
-                ModelSet res = await _client.GetModelSetAsync(projectId, modelSetId, includeLatestVersionSummary);
+                // Folders are read below, so the model set is asked for with its included folders.
+                var showIncludedFolders = true;
+                ModelSet res = await _client.GetModelSetAsync(projectId, modelSetId, showIncludedFolders);
 
                 var foldersData = res.Folders.Select(f => new ModelSetFolderData() { FolderUrn = f.FolderUrn }).ToList();
                 return new ModelSetData()

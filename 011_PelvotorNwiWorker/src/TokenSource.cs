@@ -1,5 +1,6 @@
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -11,6 +12,10 @@ namespace Pelvotor.Nwi.Worker
     /// </summary>
     public class TokenSource : DelegatingHandler
     {
+        private readonly StrongBox<string> _token;
+
+        public TokenSource(StrongBox<string> token) { _token = token; }
+
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             // Token is read per request, so setting it changes later requests without rebuilding
@@ -20,6 +25,6 @@ namespace Pelvotor.Nwi.Worker
             return base.SendAsync(request, cancellationToken);
         }
 
-        public string Token { get; set; }
+        public string Token { get => _token.Value; set => _token.Value = value; }
     }
 }

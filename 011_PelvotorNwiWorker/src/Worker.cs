@@ -274,20 +274,22 @@ namespace Pelvotor.Nwi.Worker
         /// Maps a region to its CDN base URL. A non-Prod host adds "-stg". US and EMEA share one
         /// host and differ by path, while APAC has its own host. Any other region is lowercased
         /// into the host name, for example "XY" on Prod gives cdn.derivative.xy.autodesk.com.
+        /// NWI_API_HOST, when set, replaces the CDN host (scheme included); the region path stays.
         /// </summary>
         private string GetSvf2HttpEndpoint(Host host, string region)
         {
+            string apiHost = Environment.GetEnvironmentVariable("NWI_API_HOST");
             switch (region)
             {
                 case "US":
-                    return $@"https://cdn{(host == Host.Prod ? "" : "-stg")}.derivative.autodesk.com/regions/us/";
+                    return $@"{apiHost ?? $"https://cdn{(host == Host.Production ? "" : "-stg")}.derivative.autodesk.com"}/regions/us/";
                 case "EMEA":
-                    return $@"https://cdn{(host == Host.Prod ? "" : "-stg")}.derivative.autodesk.com/regions/eu/";
+                    return $@"{apiHost ?? $"https://cdn{(host == Host.Production ? "" : "-stg")}.derivative.autodesk.com"}/regions/eu/";
                 case "APAC":
-                    return $@"https://cdn-apac{(host == Host.Prod ? "" : "-stg")}.derivative.autodesk.com/";
+                    return $@"{apiHost ?? $"https://cdn-apac{(host == Host.Production ? "" : "-stg")}.derivative.autodesk.com"}/";
                 default:
-                    // A null region throws here because ToLower is called on it.
-                    return $@"https://cdn{(host == Host.Prod ? "" : "-stg")}.derivative.{region.ToLower()}.autodesk.com/";
+                    // A null region throws here because ToLower is called on it (unless NWI_API_HOST is set).
+                    return $@"{apiHost ?? $"https://cdn{(host == Host.Production ? "" : "-stg")}.derivative.{region.ToLower()}.autodesk.com"}/";
             }
         }
 

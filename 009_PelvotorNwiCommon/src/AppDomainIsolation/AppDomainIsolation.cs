@@ -62,16 +62,42 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
             _cancelledHandler = cancelledHandler;
         }
 
-        public Task<T> Task => _tcs.Task;
+        /// <summary>
+        /// Reading the task tells the marshaler that the caller holds it, so it may be released.
+        /// </summary>
+        public Task<T> Task
+        {
+            get
+            {
+                if (Interlocked.Exchange(ref _taken, 1) == 0)
+                {
+                    Release();
+                }
+                return _tcs.Task;
+            }
+        }
+
+        // Disconnected once the result is in and the caller has taken the task, whichever comes
+        // last: a fast worker could otherwise disconnect it before the caller had received it.
+        private int _pending = 2;
+        private int _taken;
+
+        private void Release()
+        {
+            if (Interlocked.Decrement(ref _pending) == 0)
+            {
+                System.Runtime.Remoting.RemotingServices.Disconnect(this);
+            }
+        }
 
         /// <summary>
-        /// Disconnect comes first so the remote object is released even if the task was already
+        /// Release comes first so the remote object is released even if the task was already
         /// completed and SetResult throws.
         /// </summary>
         public void SetResult(T result)
         {
             // Let the lease expire so that the GC can reap the remote instance.
-            System.Runtime.Remoting.RemotingServices.Disconnect(this);
+            Release();
 
             _tcs.SetResult(result);
         }
@@ -79,7 +105,7 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
         public void SetException(Exception[] exception)
         {
             // Let the lease expire so that the GC can reap the remote instance.
-            System.Runtime.Remoting.RemotingServices.Disconnect(this);
+            Release();
 
             _tcs.SetException(exception);
         }
@@ -87,7 +113,7 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
         public void SetCanceled()
         {
             // Let the lease expire so that the GC can reap the remote instance.
-            System.Runtime.Remoting.RemotingServices.Disconnect(this);
+            Release();
 
             _tcs.SetCanceled();
         }
