@@ -91,7 +91,7 @@ namespace ClashGrouping
         this._selection = value;
         PropertyChangedEventHandler propertyChanged1 = this.PropertyChanged;
         if (propertyChanged1 != null)
-          propertyChanged1((object) this, new PropertyChangedEventArgs("WhichSelection"));
+          propertyChanged1((object) this, new PropertyChangedEventArgs("Selection"));
         PropertyChangedEventHandler propertyChanged2 = this.PropertyChanged;
         if (propertyChanged2 != null)
           propertyChanged2((object) this, new PropertyChangedEventArgs("IsValid"));

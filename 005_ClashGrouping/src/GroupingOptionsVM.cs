@@ -304,7 +304,7 @@ namespace ClashGrouping
       foreach (ClashTestHolder clashTestHolder in this._tests.Where<ClashTestHolder>((Func<ClashTestHolder, bool>) (t => t.Selected)).ToList<ClashTestHolder>())
       {
         // Each selected test groups its own results; a null result adds nothing for that test.
-        IEnumerable<IGrouping<string, ClashResult>> source = clashTestHolder.BuildGroups(true, (List<string>) null);
+        IEnumerable<IGrouping<string, ClashResult>> source = clashTestHolder.BuildGroups(true, (Progress) null);
         if (source != null)
         {
           this._previewGroupCount += source.Count<IGrouping<string, ClashResult>>();

@@ -9,8 +9,7 @@ using System.Reflection;
 namespace Pelvotor.Nwi.Plugins
 {
     /// <summary>
-    /// The command ids here must match the ribbon layout XAML. ID_NWI_RIBBON_BUTTON_CLASH_GROUP is
-    /// handled in both methods but has no Command attribute.
+    /// The command ids here must match the ribbon layout XAML.
     /// </summary>
     [Plugin("Nwi.BrowserCommandHandlerPlugin", "JALRANIX")]
     [Strings("Nwi.BrowserCommandHandlerPlugin.name")]
@@ -21,6 +20,7 @@ namespace Pelvotor.Nwi.Plugins
     [Command("ID_NWI_RIBBON_BUTTON_PICKER_OPEN", LoadForCanExecute = true)]
     [Command("ID_NWI_RIBBON_BUTTON_PICKER_APPEND", LoadForCanExecute = true)]
     [Command("ID_NWI_RIBBON_BUTTON_ABOUT", LoadForCanExecute = true)]
+    [Command("ID_NWI_RIBBON_BUTTON_CLASH_GROUP", LoadForCanExecute = true)]
     public class BrowserCommandHandlerPlugin : CommandHandlerPlugin
     {
         public static bool OpeningFromPicker = false;

@@ -30,7 +30,7 @@ namespace Pelvotor.Nwi.Plugins
     /// <summary>
     /// The default pane size is 400 by 600, and the pane can be resized down to 100 by 100.
     /// </summary>
-    [Plugin("Nwi.BrowserDockPanePlugin","ADSK")]
+    [Plugin("Nwi.BrowserDockPanePlugin","JALRANIX")]
     [DockPanePlugin(400, 600, AutoScroll = true, FixedSize = false, MinimumHeight = 100, MinimumWidth = 100)]
     [Strings("Nwi.BrowserDockPanePlugin.name")]
     public class BrowserDockPanePlugin : DockPanePlugin

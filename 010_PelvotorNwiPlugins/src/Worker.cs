@@ -20,12 +20,15 @@ namespace Pelvotor.Nwi.Plugins
         }
 
         /// <summary>
-        /// Initialise must be called first; before that _instance is null and this getter throws.
+        /// Starts the worker on first use, so every path reaching Instance has it.
         /// </summary>
         public static IWorker Instance
         {
-            get =>
-                _instance._proxy;
+            get
+            {
+                Initialise();
+                return _instance._proxy;
+            }
         }
 
         #region Private

@@ -30,7 +30,7 @@ namespace Autodesk.Pelvotor.Api
         public string Message { get; }
     }
 
-    public class Progress
+    public partial class Progress
     {
         public bool IsCanceled { get; set; }
     }
@@ -41,7 +41,7 @@ namespace Autodesk.Pelvotor.Api
 
         public static event EventHandler Idle;
         public static event EventHandler MainDocumentChanging;
-        public static event EventHandler MainDocumentChanged;
+        public static event EventHandler<EventArgs> MainDocumentChanged;
         public static event EventHandler GuiCreated;
         public static event EventHandler GuiDestroying;
         public static event EventHandler<FileInteractiveResolvingEventArgs> FileInteractiveResolving;
@@ -268,5 +268,18 @@ namespace Autodesk.Pelvotor.Api.ApplicationParts
             if (record == null || !record.IsEnabled) return -1;
             return record.LoadPlugin() is AddInPlugin addIn ? addIn.Execute(parameters) : -1;
         }
+
+        /// <summary>The enabled command handler plug-in whose [Command] attribute names the command; null when none.</summary>
+        public PluginRecord FindCommandHandler(string commandId) =>
+            _records.FirstOrDefault(r => r.IsEnabled && typeof(CommandHandlerPlugin).IsAssignableFrom(r.PluginType)
+                && r.PluginType.GetCustomAttributes<CommandAttribute>().Any(c => c.Id == commandId));
+
+        /// <summary>Runs a ribbon command as the ribbon does: loads its handler and calls ExecuteCommand; -1 when no handler declares it.</summary>
+        public int ExecuteCommand(string commandId, params string[] parameters) =>
+            FindCommandHandler(commandId)?.LoadPlugin() is CommandHandlerPlugin handler ? handler.ExecuteCommand(commandId, parameters) : -1;
+
+        /// <summary>Asks the command's handler for its state (loading it); null when no handler declares it.</summary>
+        public CommandState CanExecuteCommand(string commandId) =>
+            (FindCommandHandler(commandId)?.LoadPlugin() as CommandHandlerPlugin)?.CanExecuteCommand(commandId);
     }
 }

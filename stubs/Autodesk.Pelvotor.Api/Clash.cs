@@ -9,7 +9,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Autodesk.Pelvotor.Api
 {
-    public abstract class SavedItem
+    public abstract partial class SavedItem
     {
         public Guid Guid { get; set; } = Guid.NewGuid();
         public string DisplayName { get; set; }
@@ -17,9 +17,9 @@ namespace Autodesk.Pelvotor.Api
         public override string ToString() => DisplayName;
     }
 
-    public class GroupItem : SavedItem
+    public partial class GroupItem : SavedItem
     {
-        public List<SavedItem> Children { get; } = new List<SavedItem>();
+        public SavedItemCollection Children { get; } = new SavedItemCollection();
 
         public void Add(SavedItem item)
         {
@@ -74,7 +74,7 @@ namespace Autodesk.Pelvotor.Api.Clash
     {
     }
 
-    public class ClashResult : SavedItem, IClashResult
+    public partial class ClashResult : SavedItem, IClashResult
     {
         public ClashResultStatus Status { get; set; }
         public Point3D Center { get; set; }
@@ -85,7 +85,7 @@ namespace Autodesk.Pelvotor.Api.Clash
         internal ClashResult Snapshot() => (ClashResult)MemberwiseClone();
     }
 
-    public class ClashResultGroup : GroupItem, IClashResult
+    public partial class ClashResultGroup : GroupItem, IClashResult
     {
         public ClashResultStatus Status { get; set; }
         public ExternalLink ExternalLink { get; set; }
@@ -108,7 +108,7 @@ namespace Autodesk.Pelvotor.Api.Clash
         public GroupItem TestsRoot { get; } = new GroupItem { DisplayName = "Tests" };
     }
 
-    public class DocumentClashTests
+    public partial class DocumentClashTests
     {
         private readonly Document _document;
 
@@ -210,21 +210,5 @@ namespace Autodesk.Pelvotor.Api.Clash
     public static class DocumentClashExtensions
     {
         public static DocumentClash GetClash(this Document document) => document?.Clash;
-    }
-
-    public static class ClashCurrentIssue
-    {
-        public static ClashTest CurrentTest { get; set; }
-        public static IClashResult CurrentIssue { get; private set; }
-
-        public static void SetCurrentIssue(IClashResult result, bool select)
-        {
-            CurrentIssue = result;
-        }
-
-        public static void ClearCurrentIssue()
-        {
-            CurrentIssue = null;
-        }
     }
 }

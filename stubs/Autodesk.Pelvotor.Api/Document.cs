@@ -14,6 +14,7 @@
 //                     "groups": [ { "name": "...", "guid": "...", "status": "New", "results": [ result ] } ] } ] }
 // result: { "name": "...", "guid": "...", "status": "New", "center": [x,y,z], "item1": "<item key>", "item2": "<item key>" }
 // An item's key defaults to its name; clash results name their items by key.
+// Grids ("grids") are described in Grids.cs, further item fields (class, layer, ...) in Grouping.cs.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -45,7 +46,7 @@ namespace Autodesk.Pelvotor.Api
         public IList<string> FileNames { get; }
     }
 
-    public class Document
+    public partial class Document
     {
         public Document(int viewWidth = 800, int viewHeight = 600)
         {
@@ -164,6 +165,7 @@ namespace Autodesk.Pelvotor.Api
                 foreach (var i in m["items"] ?? new JArray()) model.RootItem.AddChild(ToItem(i));
                 doc.Models.AddDescribed(model);
             }
+            doc.Grids.ReadDescription(d["grids"]);
             if (d["clashTests"] is JArray tests && tests.Count > 0)
             {
                 doc.Clash = DocumentClash.FromDescription(doc, tests);
@@ -208,6 +210,7 @@ namespace Autodesk.Pelvotor.Api
                     foreach (var prop in ((JObject)cat.Value).Properties())
                         item.PropertyCategories.Add(cat.Name, prop.Name, ((JValue)prop.Value).Value);
             }
+            item.ReadDescription(i);
             foreach (var child in i["children"] ?? new JArray()) item.AddChild(ToItem(child));
             return item;
         }
@@ -237,7 +240,7 @@ namespace Autodesk.Pelvotor.Api
         public override string ToString() => FileName;
     }
 
-    public class ModelItem
+    public partial class ModelItem
     {
         private readonly List<ModelItem> _children = new List<ModelItem>();
         private Model _model;
@@ -281,7 +284,7 @@ namespace Autodesk.Pelvotor.Api
         public ModelItemCollection(IEnumerable<ModelItem> items) : base(items) { }
     }
 
-    public class VariantData
+    public partial class VariantData
     {
         public VariantData(object value) { Value = value; }
         public object Value { get; }
@@ -290,13 +293,13 @@ namespace Autodesk.Pelvotor.Api
         public override string ToString() => ToDisplayString();
     }
 
-    public class DataProperty
+    public partial class DataProperty
     {
         public string Name { get; set; }
         public VariantData Value { get; set; }
     }
 
-    public class PropertyCategory
+    public partial class PropertyCategory
     {
         public string Name { get; set; }
         public List<DataProperty> Properties { get; } = new List<DataProperty>();
@@ -340,7 +343,7 @@ namespace Autodesk.Pelvotor.Api.DocumentParts
         public int Count => _models.Count;
         public Model this[int index] => _models[index];
 
-        public event EventHandler CollectionChanged;
+        public event EventHandler<EventArgs> CollectionChanged;
         public event EventHandler<SceneLoadedEventArgs> SceneLoaded;
 
         internal void AddDescribed(Model model) => _models.Add(model);

@@ -1,6 +1,6 @@
 // Stand-in for the WebView2 browser control (Microsoft.Web.WebView2.WinForms/.Core): the browser
 // engine cannot run here. Setting Source or calling Navigate completes initialisation and
-// navigation successfully; host objects added to script are kept; messages posted to the page are
+// navigation successfully (each navigation is printed); host objects added to script are kept; messages posted to the page are
 // printed and kept. The page's side of the bridge: live pages can be looked up (CoreWebView2.Pages)
 // and their host objects' methods called by name with JSON-text arguments, as the page's script would.
 using System;
@@ -99,6 +99,7 @@ namespace Microsoft.Web.WebView2.Core
 
         public void Navigate(string uri)
         {
+            MessageLog.WriteLine("navigate: " + uri);
             Source = uri;
             DocumentHtml = null;
             RaiseNavigationCompleted(true, CoreWebView2WebErrorStatus.Unknown);
@@ -106,6 +107,7 @@ namespace Microsoft.Web.WebView2.Core
 
         public void NavigateToString(string htmlContent)
         {
+            MessageLog.WriteLine("navigate to HTML text (" + htmlContent.Length + " characters)");
             Source = "about:blank";
             DocumentHtml = htmlContent;
             RaiseNavigationCompleted(true, CoreWebView2WebErrorStatus.Unknown);
