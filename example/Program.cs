@@ -14,6 +14,8 @@
 //   navfail <CoreWebView2WebErrorStatus>   fail the latest page's navigation
 //   state | options                   print host state | the option store
 //   idle | wait <ms> | quit           raise Idle | pause the session | end it
+//   ribbon <ID>                       a command's state as the ribbon shows it (without running it)
+//   datafile <User|LocalUser> <path> <text>   write a file under the host's data folder (GetDataSearchDir)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,6 +57,8 @@ namespace Pelvotor.Example
             ["idle"] = a => { Host.RaiseIdle(); return null; },
             ["wait"] = a => { _resumeAt = DateTime.Now.AddMilliseconds(int.Parse(a)); return null; },
             ["quit"] = a => { _next = _lines.Length; System.Windows.Forms.Application.ExitThread(); return null; },
+            ["ribbon"] = a => Host.Plugins.CanExecuteCommand(a)?.ToString(),
+            ["datafile"] = a => { var p = a.Split(new[] { ' ' }, 3); var path = Path.Combine(LcUResource.GetDataSearchDir((LcUResourceSearchDir)Enum.Parse(typeof(LcUResourceSearchDir), "LcUResourceSearchDir" + p[0])), p[1]); Directory.CreateDirectory(Path.GetDirectoryName(path)); File.WriteAllText(path, p[2]); return path; },
         };
 
         [STAThread]
@@ -85,14 +89,20 @@ namespace Pelvotor.Example
             var gui = Host.CreateGui();
             Console.WriteLine("gui created");
 
-            _timer = new Timer { Interval = 20 };
-            _timer.Tick += (s, e) => Step();
-            gui.MainWindow.Shown += (s, e) => _timer.Start();
+            gui.MainWindow.Shown += (s, e) => StartTimer();
             System.Windows.Forms.Application.Run(gui.MainWindow);
             _timer.Stop();
             Host.DestroyGui();
             Console.WriteLine("gui destroyed");
             return 0;
+        }
+
+        /// <summary>Each tick hands over to a fresh timer first: Mono fires no timer again while its Tick runs (a modal dialog).</summary>
+        static void StartTimer()
+        {
+            _timer = new Timer { Interval = 20 };
+            _timer.Tick += (s, e) => { ((Timer)s).Stop(); StartTimer(); Step(); };
+            _timer.Start();
         }
 
         /// <summary>Runs the next session line; a line blocked in a modal dialog lets the following ones run.</summary>
