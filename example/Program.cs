@@ -14,8 +14,23 @@
 //   navfail <CoreWebView2WebErrorStatus>   fail the latest page's navigation
 //   state | options                   print host state | the option store
 //   idle | wait <ms> | quit           raise Idle | pause the session | end it
+//   msgbox [button] | language <tag> | help <pane|highlight|point|command> | readoptions | updatecheck
+//   | appstore <version> | ignorefile [version] | assignees [force|search <text>]   (About.cs)
+//   url <URL> | models                open a model URL in the main document | print its models and grids (FileProtocol.cs)
+//   accopen [nwacc URL] | accsaveas | accsave | accappend   cloud documents through the ACC interface, in a fresh
+//   | accstate | acccloud | accurl <model index>   document for accopen (none: the last saved); aggregate state (Acc.cs)
+//   connector <data.json> | records   point the connector stand-in at a file | print the model store's records (ModelRecords.cs)
+//   click <x> <y> [button] | drag <x1> <y1> <x2> <y2>   mouse in view pixels to the input and tool plug-ins (Pushpins.cs)
+//   overlay [file.png] | camera       render the overlay over the view (summary, PNG) | print the camera
+//   pagelater <method> [json]         call a page method without waiting; its answer prints when it comes
+//   clash <plug-in id> <result>[, <result>...]   run a clash-result action plug-in on named results ("test/result" when names repeat)
+//   status <result> <ClashResultStatus> | results | isolated   change a result's status | print results (status, link), the current one | what is isolated
+//   screenshot [json dataId]          the page's getScreenShot, its data URL in short
 //   ribbon <ID>                       a command's state as the ribbon shows it (without running it)
 //   datafile <User|LocalUser> <path> <text>   write a file under the host's data folder (GetDataSearchDir)
+//   grouppane [file.png] | groupcheck <text> | grouprule <n> <choice>[, <choice>...] | groupclick <button text>
+//                                     the clash grouping pane: its state (main window PNG) | tick a test or option
+//                                     | pick rule n's choices | click "Add rule" or "Group" (Grouping.cs)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,6 +39,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using Autodesk.Pelvotor.Api;
+using Autodesk.Pelvotor.Api.Clash;
 using Autodesk.Pelvotor.Api.Interop;
 using Autodesk.Pelvotor.Api.Plugins;
 using Microsoft.Web.WebView2.Core;
@@ -57,8 +73,41 @@ namespace Pelvotor.Example
             ["idle"] = a => { Host.RaiseIdle(); return null; },
             ["wait"] = a => { _resumeAt = DateTime.Now.AddMilliseconds(int.Parse(a)); return null; },
             ["quit"] = a => { _next = _lines.Length; System.Windows.Forms.Application.ExitThread(); return null; },
+            ["clash"] = a => { var p = a.Split(new[] { ' ' }, 2); ClashResultActions.Run(p[0], p[1].Split(',').Select(n => Host.MainDocument.GetClash().TestsData.FindResult(n.Trim())).ToList()); return null; },
+            ["status"] = a => { var p = a.Split(' '); var r = (IClashResult)Host.MainDocument.GetClash().TestsData.FindResult(p[0]); Host.MainDocument.GetClash().TestsData.TestsEditResultStatus(r, (ClashResultStatus)Enum.Parse(typeof(ClashResultStatus), p[1]), new Assignee()); return r.Status.ToString(); },
+            ["results"] = a => Host.MainDocument.GetClash().TestsData.Print() + "\ncurrent result: " + (ClashCurrentIssue.CurrentIssue?.DisplayName ?? "none"),
+            ["isolated"] = a => ((LcOpKernelEx)Host.MainDocument.State).GetIsolateTool().Print(),
+            ["connector"] = a => ModelRecords.UseConnector(Path.Combine(_sessionDir, a)),
+            ["records"] = a => ModelRecords.Print(),
+            ["click"] = a => Pushpins.Click(a),
+            ["drag"] = a => Pushpins.Drag(a),
+            ["overlay"] = a => Pushpins.Overlay(a == "" ? null : Path.Combine(_sessionDir, a)),
+            ["camera"] = a => Pushpins.Camera(),
+            ["pagelater"] = a => Pushpins.Later(CallPage(a)),
+            ["screenshot"] = a => Pushpins.Screenshot(CallPage("getScreenShot " + (a == "" ? "[null]" : a))),
+            ["msgbox"] = a => About.MessageBox(a),
+            ["language"] = a => Host.Version.RuntimeLanguage = a,
+            ["help"] = a => About.Help(a),
+            ["readoptions"] = a => About.ReadOptions(),
+            ["updatecheck"] = a => About.UpdateCheck(),
+            ["appstore"] = a => About.Publish(a),
+            ["ignorefile"] = a => About.IgnoreFile(a),
+            ["assignees"] = a => About.Assignees(a),
+            ["url"] = a => FileProtocol.Open(a),
+            ["models"] = a => FileProtocol.Models(),
+            ["accopen"] = a => AccSession.Open(a),
+            ["accsaveas"] = a => AccSession.SaveAs(),
+            ["accsave"] = a => AccSession.Save(),
+            ["accappend"] = a => AccSession.Append(),
+            ["accstate"] = a => AccSession.State(),
+            ["acccloud"] = a => AccSession.Cloud(),
+            ["accurl"] = a => AccSession.PhysicalUrl(a),
             ["ribbon"] = a => Host.Plugins.CanExecuteCommand(a)?.ToString(),
             ["datafile"] = a => { var p = a.Split(new[] { ' ' }, 3); var path = Path.Combine(LcUResource.GetDataSearchDir((LcUResourceSearchDir)Enum.Parse(typeof(LcUResourceSearchDir), "LcUResourceSearchDir" + p[0])), p[1]); Directory.CreateDirectory(Path.GetDirectoryName(path)); File.WriteAllText(path, p[2]); return path; },
+            ["grouppane"] = a => Grouping.Show(a == "" ? null : Path.Combine(_sessionDir, a)),
+            ["groupcheck"] = a => Grouping.Check(a),
+            ["grouprule"] = a => Grouping.Rule(a),
+            ["groupclick"] = a => Grouping.Click(a),
         };
 
         [STAThread]
@@ -172,7 +221,7 @@ namespace Pelvotor.Example
             var gui = Host.Gui;
             return string.Join("\n", new[]
             {
-                $"document: {doc?.Models.Count ?? 0} models ({string.Join(", ", doc?.Models.Select(m => m.FileName) ?? new string[0])}), clash tests: {doc?.Clash != null}",
+                $"document: {doc?.Models.Count ?? 0} models ({string.Join(", ", doc?.Models.Select(m => m.FileName) ?? new string[0])}), clash tests: {doc?.Clash?.TestsData.Tests.Count ?? 0}",
                 gui == null ? "gui: none" : $"signed in: {gui.IsSignedIn()}{(gui.IsSignedIn() ? " as " + gui.UserName : "")}; server type: {gui.ServerType}",
                 "panes: " + (gui == null ? "" : string.Join(", ", gui.MainWindow.Panes.Select(p => $"{p.Key.Id} {(p.Value.Visible ? "shown" : "hidden")}"))),
                 "loaded plug-ins: " + string.Join(", ", Host.Plugins.LoadedPlugins.Select(p => p.Id)),

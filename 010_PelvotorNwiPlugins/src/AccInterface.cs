@@ -570,6 +570,10 @@ namespace Pelvotor.Nwi.Plugins
                 {
                     return LcAccInterfaceSaveAsDialogResult.kSaveLocally;
                 }
+                else if (saveResult == SaveViewResult.Cancel)
+                {
+                    return LcAccInterfaceSaveAsDialogResult.kCancelled;
+                }
                 else if (saveResult == SaveViewResult.OK)
                 {
                     // The new view goes in the model set's root folder with an empty aggregate id,

@@ -328,14 +328,14 @@ namespace Pelvotor.Nwi.Plugins
                 // (M2,M3) give M1=0, M2=1 and M3=2, with instances 0→1 and 1→2.
                 var documentIdFromModel = new Dictionary<string, ClashDocument>();
                 var clashInstances = new List<ClashInstance>();
-                // Both lookups for a pair start before either is waited on. Blocking with Result
-                // here relies on GetClashItem's awaits using ConfigureAwait(false), so they do not
-                // need to resume on this thread.
+                // The two lookups of a pair run one after the other, as they fill the same caches,
+                // which have no lock. Blocking with Result here relies on GetClashItem's awaits
+                // using ConfigureAwait(false), so they do not need to resume on this thread.
                 foreach (var clashItemTasks in GetAllClashResults(item).Select(clashResult =>
-                    (GetClashItem(clashResult.CompositeItem1), GetClashItem(clashResult.CompositeItem2))))
+                    (GetClashItem(clashResult.CompositeItem1).Result, GetClashItem(clashResult.CompositeItem2).Result)))
                 {
-                    var clashItem1 = clashItemTasks.Item1.Result;
-                    var clashItem2 = clashItemTasks.Item2.Result;
+                    var clashItem1 = clashItemTasks.Item1;
+                    var clashItem2 = clashItemTasks.Item2;
 
                     // A pair is dropped when either side cannot be mapped, so an issue may carry
                     // fewer instances than results, or none at all.

@@ -81,7 +81,8 @@ namespace Pelvotor.Nwi.Plugins
         /// <summary>
         /// Sends one GET with a bearer token read at request time and the shared cancellation
         /// token. A non-success status yields a fresh AssigneePagedResponse. Malformed JSON or
-        /// cancellation throws to the caller.
+        /// cancellation throws to the caller. No continuation needs the caller's thread, which a
+        /// full Populate blocks.
         /// </summary>
         private async Task<AssigneePagedResponse> GetAssigneesPage(int offset, int? pageSize, string query = "")
         {
@@ -90,11 +91,11 @@ namespace Pelvotor.Nwi.Plugins
                 var request = new HttpRequestMessage(HttpMethod.Get, GetAssigneesUri(offset, pageSize, query));
                 request.Headers.Add("authorization", $"Bearer {TokenSource.GetToken()}");
 
-                using (var response = await client.SendAsync(request, m_token_source.Token))
+                using (var response = await client.SendAsync(request, m_token_source.Token).ConfigureAwait(false))
                 {
                     if (response.IsSuccessStatusCode)
                     {
-                        if (JObject.Parse(await response.Content.ReadAsStringAsync()) is JObject result)
+                        if (JObject.Parse(await response.Content.ReadAsStringAsync().ConfigureAwait(false)) is JObject result)
                         {
                             return result.ToObject<AssigneePagedResponse>();
                         }

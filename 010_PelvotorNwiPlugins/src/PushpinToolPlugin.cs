@@ -93,11 +93,18 @@ namespace Pelvotor.Nwi.Plugins
         public override bool MouseUp(View view, KeyModifiers modifiers, ushort button, int x, int y, double timeOffset)
         {
             // The tool is released on the mouse-up that follows a successful pick, or when a
-            // non-left button is released during picking; a left click on empty space keeps
-            // picking active.
+            // non-left button is released during picking, which cancels the pending pick so the
+            // caller is not left waiting; a left click on empty space keeps picking active.
             if ((_state == State.Picked) || ((State.Picking == _state && (LeftMouseButton != button))))
             {
-                Stop();
+                if (_tcs != null)
+                {
+                    Cancel();
+                }
+                else
+                {
+                    Stop();
+                }
             }
 
             return true; // Event handled

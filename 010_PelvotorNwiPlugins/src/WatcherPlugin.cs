@@ -229,37 +229,47 @@ namespace Pelvotor.Nwi.Plugins
                     // Waits three seconds before showing the dialog.
                     await Task.Delay(3000);
 
-                    // display a message box asking if to launch app Store
-                    var updateDlg = new UpdateDlg();
-                    // Parenting the WPF dialog to the main window keeps it modal and in front of
-                    // the host.
-                    WindowInteropHelper wih = new WindowInteropHelper(updateDlg)
+                    OfferUpdate(filePath, appStoreVersion);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Shows UpdateDlg (WPF): Yes opens the store page, "Don't show again" records the
+        /// version in filePath. Kept out of ShowAppStoreStatus so that its state machine holds no
+        /// WPF type and the check runs up to here on a host without WPF.
+        /// </summary>
+        private void OfferUpdate(string filePath, string appStoreVersion)
+        {
+            // display a message box asking if to launch app Store
+            var updateDlg = new UpdateDlg();
+            // Parenting the WPF dialog to the main window keeps it modal and in front of
+            // the host.
+            WindowInteropHelper wih = new WindowInteropHelper(updateDlg)
+            {
+                Owner = Autodesk.Pelvotor.Api.Application.Gui.MainWindow.Handle
+            };
+            var result = updateDlg.ShowDialog();
+            if (result == true)
+            {
+                BrowserApplication.Instance.LaunchAppStore();
+            }
+            else if (updateDlg.DontShowAgain)
+            {
+                try
+                {
+                    var appDataDirectory = Path.GetDirectoryName(filePath);
+                    if (!Directory.Exists(appDataDirectory))
                     {
-                        Owner = Autodesk.Pelvotor.Api.Application.Gui.MainWindow.Handle
-                    };
-                    var result = updateDlg.ShowDialog();
-                    if (result == true)
-                    {
-                        BrowserApplication.Instance.LaunchAppStore();
+                        Directory.CreateDirectory(appDataDirectory);
                     }
-                    else if (updateDlg.DontShowAgain)
-                    {
-                        try
-                        {
-                            var appDataDirectory = Path.GetDirectoryName(filePath);
-                            if (!Directory.Exists(appDataDirectory))
-                            {
-                                Directory.CreateDirectory(appDataDirectory);
-                            }
-                            // Records the declined version so the next start skips this same
-                            // version.
-                            File.WriteAllText(filePath, appStoreVersion);
-                        }
-                        catch(Exception e)
-                        {
-                            BrowserApplication.Instance.Application.LogLine(string.Format("Failed to write {0}: {1}", filePath, e));
-                        }
-                    }
+                    // Records the declined version so the next start skips this same
+                    // version.
+                    File.WriteAllText(filePath, appStoreVersion);
+                }
+                catch(Exception e)
+                {
+                    BrowserApplication.Instance.Application.LogLine(string.Format("Failed to write {0}: {1}", filePath, e));
                 }
             }
         }

@@ -55,10 +55,11 @@ namespace Autodesk.Pelvotor.Api
         /// <summary>The progress begun by BeginProgress and not yet ended; null otherwise.</summary>
         public static Progress CurrentProgress { get; private set; }
 
-        /// <summary>Makes the given document the main one, raising MainDocumentChanging and MainDocumentChanged.</summary>
+        /// <summary>Makes the given document the main one (keeping the one clash part), raising MainDocumentChanging and MainDocumentChanged.</summary>
         public static void OpenDocument(Document document)
         {
             Raise(MainDocumentChanging, EventArgs.Empty);
+            document.TakeMainClashPart(_mainDocument);
             _mainDocument = document;
             Raise(MainDocumentChanged, EventArgs.Empty);
         }
@@ -213,12 +214,16 @@ namespace Autodesk.Pelvotor.Api.ApplicationParts
     {
         private readonly List<PluginRecord> _records = new List<PluginRecord>();
 
+        /// <summary>The host's own plug-ins are registered from the start (GridImport.cs), its model-data plug-in loaded (Acc.cs).</summary>
+        public ApplicationPlugins() { Register(typeof(GridImportAddIn)); Register(typeof(GridImportModelDataPlugin)).LoadPlugin(); }
+
         public IEnumerable<PluginRecord> Records => _records;
         public IEnumerable<Plugin> LoadedPlugins => _records.Where(r => r.LoadedPlugin != null).Select(r => r.LoadedPlugin).ToList();
 
         /// <summary>
         /// Registers every class of the assembly (public or not) that carries [Plugin], then loads
-        /// the event watchers (as the host does at start); other plug-ins load on demand.
+        /// the event watchers and the file-protocol plug-ins (whose schemes it must know) as the host
+        /// does at start; other plug-ins load on demand.
         /// </summary>
         public IList<PluginRecord> AddAssembly(Assembly assembly)
         {
@@ -238,7 +243,7 @@ namespace Autodesk.Pelvotor.Api.ApplicationParts
                 var record = Register(type);
                 if (record != null) added.Add(record);
             }
-            foreach (var record in added.Where(r => typeof(EventWatcherPlugin).IsAssignableFrom(r.PluginType) && r.IsEnabled))
+            foreach (var record in added.Where(r => (typeof(EventWatcherPlugin).IsAssignableFrom(r.PluginType) || typeof(FileProtocolPlugin).IsAssignableFrom(r.PluginType)) && r.IsEnabled))
             {
                 record.LoadPlugin();
             }

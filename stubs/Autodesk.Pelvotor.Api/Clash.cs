@@ -110,7 +110,7 @@ namespace Autodesk.Pelvotor.Api.Clash
 
     public partial class DocumentClashTests
     {
-        private readonly Document _document;
+        private Document _document;
 
         internal DocumentClashTests(Document document) { _document = document; }
 

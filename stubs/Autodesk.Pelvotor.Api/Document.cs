@@ -66,7 +66,7 @@ namespace Autodesk.Pelvotor.Api
         public Viewpoint HomeView { get; set; }
         public DocumentInfoPart DocumentInfo { get; }
         public bool IsModified { get; set; }
-        /// <summary>The document's clash tests; null when the description holds none.</summary>
+        /// <summary>The document's clash tests; null when the description holds none, until opened as the main document (which keeps the host's one clash part).</summary>
         public DocumentClash Clash { get; set; }
 
         public event EventHandler<FileUpdateEventArgs> FilesUpdating;
@@ -74,18 +74,21 @@ namespace Autodesk.Pelvotor.Api
         public void Clear()
         {
             Models.Clear();
+            Grids.Systems.Clear();
+            Grids.ActiveSystem = null;
             IsModified = false;
         }
 
         public bool TryOpenFile(string fileName)
         {
+            if (IsAccAggregateUrl(fileName)) return OpenAccAggregate(fileName) == LcAccInterfaceOpenResult.kOk;
             Clear();
             return TryAppendFiles(new[] { fileName });
         }
 
         /// <summary>
         /// Adds a model per file; a URL whose scheme a file-protocol plug-in supports is read
-        /// through that plug-in first (file info, open, read all bytes, close).
+        /// through that plug-in first (file info, open, read all bytes, close, then the files it names: FileProtocol.cs).
         /// </summary>
         public bool TryAppendFiles(IEnumerable<string> fileNames)
         {
@@ -117,7 +120,7 @@ namespace Autodesk.Pelvotor.Api
             var bytes = new byte[info.Size];
             var ok = info.Size == 0 || handle.Read(bytes, 0, info.Size);
             handle.Close();
-            return ok;
+            return ok && ReadNamedFiles(plugin, fileName, bytes);
         }
 
         /// <summary>The host's refresh of changed files: raises FilesUpdating for the document's files.</summary>
@@ -147,6 +150,7 @@ namespace Autodesk.Pelvotor.Api
             if (d["upVector"] != null) doc.UpVector = ToVector(d["upVector"]);
             if (d["sheet"] != null) doc.DocumentInfo.Value.CurrentSheet.DisplayName = (string)d["sheet"];
             if (d["camera"] != null) doc.ActiveView.CopyViewpointFrom(ToViewpoint(d["camera"], doc.ActiveView.CreateViewpointCopy()), ViewChange.None);
+            doc.ActiveView.DescribedViewpoint = doc.ActiveView.CreateViewpointCopy();
             if (d["homeView"] != null) doc.HomeView = ToViewpoint(d["homeView"], doc.ActiveView.CreateViewpointCopy());
             foreach (var m in d["models"] ?? new JArray())
             {
@@ -252,7 +256,7 @@ namespace Autodesk.Pelvotor.Api
         public ulong? Id { get; set; }
         /// <summary>Where a pick on the item lands, in world space.</summary>
         public Point3D Point { get; set; }
-        /// <summary>Where the item shows in the view, in view pixels.</summary>
+        /// <summary>Where the item shows in the view, in view pixels, seen from the described camera.</summary>
         public RectangleF? PickRectangle { get; set; }
         public bool IsHidden { get; set; }
         public ModelItem Parent { get; private set; }

@@ -149,7 +149,7 @@ namespace Autodesk.Pelvotor.Api
     }
 
     /// <summary>The document's view: a camera over the document description, with pixel size Width x Height.</summary>
-    public class View
+    public partial class View
     {
         private Viewpoint _viewpoint = new Viewpoint();
         private readonly Document _document;
@@ -200,15 +200,15 @@ namespace Autodesk.Pelvotor.Api
             return new ProjectionResult { X = width / 2.0 + f * c.X / -c.Z, Y = height / 2.0 - f * c.Y / -c.Z, Depth = -c.Z };
         }
 
-        /// <summary>The item whose pick rectangle (view pixels) holds the point: the smallest such visible item.</summary>
+        /// <summary>The item whose pick rectangle (view pixels, moved with the camera) holds the point: the smallest such visible item; the point under the pixel at the item's depth.</summary>
         public PickItemResult PickItemFromPoint(int x, int y)
         {
             var item = _document.Models.SelectMany(m => m.RootItem.DescendantsAndSelf)
-                .Where(i => i.PickRectangle.HasValue && i.PickRectangle.Value.Contains(x, y) && !i.IsHiddenInTree)
+                .Where(i => PickRectangleOf(i)?.Contains(x, y) == true && !i.IsHiddenInTree)
                 .OrderBy(i => i.PickRectangle.Value.Width * i.PickRectangle.Value.Height)
                 .FirstOrDefault();
             if (item == null) return null;
-            return new PickItemResult { ModelItem = item, Point = item.Point ?? Unproject(x, y, _viewpoint.FocalDistance) };
+            return new PickItemResult { ModelItem = item, Point = Unproject(x, y, (item.Point != null ? Project(_viewpoint, item.Point, Width, Height)?.Depth : null) ?? _viewpoint.FocalDistance) };
         }
 
         /// <summary>The world point at the given distance along the ray through a view pixel.</summary>
@@ -243,9 +243,9 @@ namespace Autodesk.Pelvotor.Api
                 foreach (var item in _document.Models.SelectMany(m => m.RootItem.DescendantsAndSelf).Where(i => !i.IsHiddenInTree))
                 {
                     RectangleF? rect = null;
-                    if (viewpoint == _viewpoint && item.PickRectangle.HasValue)
+                    if (viewpoint == _viewpoint && PickRectangleOf(item).HasValue)
                     {
-                        var r = item.PickRectangle.Value;
+                        var r = PickRectangleOf(item).Value;
                         rect = new RectangleF((float)(r.X * sx), (float)(r.Y * sy), (float)(r.Width * sx), (float)(r.Height * sy));
                     }
                     else if (item.Point != null && Project(viewpoint, item.Point, width, height) is ProjectionResult p)
@@ -300,7 +300,7 @@ namespace Autodesk.Pelvotor.Api
     }
 
     /// <summary>Overlay drawing into a bitmap; each call is also kept as a line in Operations.</summary>
-    public class Graphics
+    public partial class Graphics
     {
         private System.Drawing.Color _color = System.Drawing.Color.White;
         private float _lineWidth = 1;

@@ -27,7 +27,8 @@ namespace CloudServices
             Map("POST", container + "/tests/(?<test>[^/]+)/assignedclashgroups/batch", r =>
             {
                 var ids = (r.Json ?? new JArray()).Select(id => (string)id).ToList();
-                return FindClashTest(r) ?? Json(new JArray(_assignedClashGroups[r["test"]].Where(g => ids.Any(id => Same(g["id"], id)))));
+                // With issues=true the ids are issue ids, else clash group ids.
+                return FindClashTest(r) ?? Json(new JArray(_assignedClashGroups[r["test"]].Where(g => ids.Any(id => Same(g[r.Query["issues"] == "true" ? "issueId" : "id"], id)))));
             });
         }
 

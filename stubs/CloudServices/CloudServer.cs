@@ -91,6 +91,28 @@ namespace CloudServices
             return server;
         }
 
+        /// <summary>
+        /// One server for a whole test process, with NWI_API_HOST pointing at it: the plug-ins and
+        /// the worker keep the first service address they are given.
+        /// </summary>
+        public static CloudServer Shared
+        {
+            get
+            {
+                lock (typeof(CloudServer))
+                {
+                    if (_shared == null)
+                    {
+                        _shared = StartOnFreePort();
+                        Environment.SetEnvironmentVariable("NWI_API_HOST", _shared.BaseUrl);
+                    }
+                    return _shared;
+                }
+            }
+        }
+
+        static CloudServer _shared;
+
         public void Start()
         {
             _listener.Start();

@@ -34,7 +34,7 @@ namespace CloudServices
             const string design = "(?<design>[^/]+)";
             Map("POST", ds + "/registration", RegisterDesign);
             Map("DELETE", ds + "/registration/" + design, r => FindManifest(r, out var key, out _) ?? UnregisterDesign(key));
-            Map("GET", ds + "/manifest/" + design + "/all", r => FindManifest(r, out _, out var m) ?? ManifestNode(m, r.Query["guid"], false));
+            Map("GET", ds + "/manifest/" + design + "/all", r => FindManifest(r, out _, out var m) ?? ManifestNode(Augmented(r, m), r.Query["guid"], false));
             Map("GET", ds + "/manifest/" + design + "/status", r => FindManifest(r, out var key, out var m)
                 ?? (r.Query["scope"] != null ? ScopeStatus(key, r.Query["scope"]) : ManifestNode(m, r.Query["guid"], true)));
             Map("POST", ds + "/manifest/" + design + "/shallowcopy", r => FindManifest(r, out _, out var m) ?? ShallowCopy(r, m));

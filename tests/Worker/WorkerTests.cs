@@ -17,6 +17,7 @@ namespace Nwi.Tests.Worker
     /// </summary>
     public sealed class WorkerFixture : IDisposable
     {
+        readonly string _apiHost = Environment.GetEnvironmentVariable("NWI_API_HOST");
         public CloudServer Server { get; } = CloudServer.StartOnFreePort();
         public IWorker Worker { get; }
 
@@ -32,7 +33,7 @@ namespace Nwi.Tests.Worker
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("NWI_API_HOST", null);
+            Environment.SetEnvironmentVariable("NWI_API_HOST", _apiHost);
             Server.Dispose();
         }
     }
@@ -184,7 +185,8 @@ namespace Nwi.Tests.Worker
         [Fact]
         public async Task GetAssignedClashGroupDetailsAsync_GivesIssuesDocumentsAndInstances()
         {
-            var ids = _w["clashGroups"].Select(g => (Guid)g["id"]).ToList();
+            // With issues set, the ids are the groups' issue ids.
+            var ids = _w["clashGroups"].Select(g => (Guid)g["issueId"]).ToList();
 
             var details = await _worker.GetAssignedClashGroupDetailsAsync(Token, Prod, _project, (Guid)_w["clashTestId"], true, ids);
 
