@@ -171,7 +171,7 @@ namespace Pelvotor.Nwi.Plugins.Tests
                 var none = await provider.SearchAssignees("zz");
                 Assert.Equal((0, 0), (none.Assignees.Count, none.TotalResults));
             }
-            finally { Application.OpenDocument(new Document()); }
+            finally { Application.MainDocument.Clear(); Application.OpenDocument(new Document()); }
         }
     }
 }

@@ -207,6 +207,7 @@ namespace Pelvotor.Nwi.Plugins.Tests
         [Fact]
         public async Task HostChangesALinkedResultsStatus_SendsUpdateClashIssuesOnIdle()
         {
+            Application.RaiseIdle(); // idle work earlier tests left (a page refresh after their model changes) is done first
             await Call("addClashIssues", ClashIssues((_issueIds[1], 2, "draft")), StatusMap);
             var before = _page.PostedMessages.Count;
 
