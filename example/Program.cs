@@ -31,6 +31,7 @@
 //   grouppane [file.png] | groupcheck <text> | grouprule <n> <choice>[, <choice>...] | groupclick <button text>
 //                                     the clash grouping pane: its state (main window PNG) | tick a test or option
 //                                     | pick rule n's choices | click "Add rule" or "Group" (Grouping.cs)
+//   homescreen | modified             show the host's home screen (its extension's page) | mark the main document modified
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -108,6 +109,8 @@ namespace Pelvotor.Example
             ["groupcheck"] = a => Grouping.Check(a),
             ["grouprule"] = a => Grouping.Rule(a),
             ["groupclick"] = a => Grouping.Click(a),
+            ["homescreen"] = a => { HomeScreen.Show(); return PageState(); },
+            ["modified"] = a => Host.MainDocument.IsModified = true,
         };
 
         [STAThread]

@@ -8,7 +8,7 @@ dotnet build stubs/CloudServices/CloudServices.csproj -v q -nologo
 dotnet build example/Pelvotor.Example.csproj -v q -nologo
 mono stubs/CloudServices/bin/Debug/net48/CloudServices.exe 5080 &
 cloud=$!
-trap 'kill $cloud' EXIT
+trap 'kill $cloud 2>/dev/null || true' EXIT
 sleep 1
 NWI_API_HOST=http://127.0.0.1:5080 BROWSER=echo MONO_IOMAP=all \
   xvfb-run -a mono example/bin/Debug/net48/Pelvotor.Example.exe "$session"

@@ -271,7 +271,10 @@ namespace Pelvotor.Nwi.Plugins
                     LineageUrn = model.LineageUrn,
                     ViewableName = model.ViewableName
                 }).ToList();
+                // The file protocol then opens only the models picked, queuing no opening of the rest of the set.
+                BrowserCommandHandlerPlugin.OpeningFromPicker = true;
                 WatcherPlugin.Instance.AccInterface.AppendModels(accountId, projectId, modelSetId, modelIdentifiers);
+                BrowserCommandHandlerPlugin.OpeningFromPicker = false;
                 var isCancelled = progress.IsCanceled;
                 Autodesk.Pelvotor.Api.Application.EndProgress();
 
