@@ -19,7 +19,7 @@ using Timer = System.Windows.Forms.Timer;
 namespace Pelvotor.Nwi.Plugins.Tests
 {
     [Collection("host")]
-    public sealed class AboutTests : IDisposable
+    public sealed class AboutTests
     {
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
         const string ArchitectureUrl = "nwbim360://developer.api.autodesk.com/coord/v1/region/US/account/8a1e2f30-1111-4c5d-9e00-00000000a001/project/5b2c3d40-2222-4e6f-8a00-00000000b002/container/5b2c3d40-2222-4e6f-8a00-00000000b002/modelset/7c3d4e50-3333-4a7b-9c00-00000000c003/model/dXJuOmFkc2sud2lwcHJvZDpkbS5saW5lYWdlOmFyY2hBMDAx/name/ezNEfQ.svf?type=.svf";
@@ -30,10 +30,6 @@ namespace Pelvotor.Nwi.Plugins.Tests
         public AboutTests()
         {
             Application.Gui.SignIn("tester");
-        }
-
-        public void Dispose()
-        {
         }
 
         /// <summary>Runs the action while a timer reads the message box it opens and clicks OK; the box's text.</summary>

@@ -19,28 +19,16 @@ using Application = Autodesk.Pelvotor.Api.Application;
 
 namespace Pelvotor.Nwi.Plugins.Tests
 {
-    public sealed class AccFixture : IDisposable
-    {
-
-        public CloudServer Cloud { get; } = CloudServer.Shared;
-
-        public AccFixture() {}
-
-        public void Dispose()
-        {
-        }
-    }
-
     [Collection("host")]
-    public class AccTests : IClassFixture<AccFixture>
+    public class AccTests
     {
         readonly CloudServer _cloud;
         readonly JObject _w;
 
-        public AccTests(HostFixture host, AccFixture acc)
+        public AccTests(HostFixture host)
         {
-            _cloud = acc.Cloud;
-            _w = acc.Cloud.World;
+            _cloud = CloudServer.Shared;
+            _w = CloudServer.Shared.World;
             Application.Gui.SignIn("tester");
         }
 

@@ -21,20 +21,8 @@ using Application = Autodesk.Pelvotor.Api.Application;
 
 namespace Pelvotor.Nwi.Plugins.Tests
 {
-    public sealed class ClashIssuesFixture : IDisposable
-    {
-
-        public CloudServer Cloud { get; } = CloudServer.Shared;
-
-        public ClashIssuesFixture() {}
-
-        public void Dispose()
-        {
-        }
-    }
-
     [Collection("host")]
-    public class ClashIssuesTests : IClassFixture<ClashIssuesFixture>
+    public class ClashIssuesTests
     {
         const string Create = "Nwi.CreateClashIssuesPlugin.ADSK";
         const string Select = "Nwi.SelectClashIssuePlugin.ADSK";
@@ -48,9 +36,9 @@ namespace Pelvotor.Nwi.Plugins.Tests
         readonly DocumentClashTests _clash;
 
         /// <summary>Signs in, opens the document, shows the pane, the page says Ready and fills the model store.</summary>
-        public ClashIssuesTests(ClashIssuesFixture fixture)
+        public ClashIssuesTests()
         {
-            _world = fixture.Cloud.World;
+            _world = CloudServer.Shared.World;
             _issueIds = _world["clashGroups"].Select(g => (string)g["issueId"]).ToArray();
             Application.Gui.SignIn("tester");
             Application.OpenDocument(Document.FromJson(Description()));

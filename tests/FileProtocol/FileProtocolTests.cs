@@ -10,30 +10,16 @@ using Xunit;
 
 namespace Pelvotor.Nwi.Plugins.Tests
 {
-    public sealed class FileProtocolFixture : IDisposable
-    {
-
-        public CloudServer Cloud { get; } = CloudServer.Shared;
-
-        public FileProtocolFixture()
-        {
-        }
-
-        public void Dispose()
-        {
-        }
-    }
-
     [Collection("host")]
-    public class FileProtocolTests : IClassFixture<FileProtocolFixture>
+    public class FileProtocolTests
     {
         readonly HostFixture _host;
         readonly CloudServer _cloud;
 
-        public FileProtocolTests(HostFixture host, FileProtocolFixture fixture)
+        public FileProtocolTests(HostFixture host)
         {
             _host = host;
-            _cloud = fixture.Cloud;
+            _cloud = CloudServer.Shared;
             Application.Gui.SignIn("tester");
             Application.OpenDocument(new Document());
             SvfFileProtocolPlugin.Instance.ClearUrlDataCache();

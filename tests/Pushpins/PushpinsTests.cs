@@ -15,30 +15,16 @@ using Xunit;
 
 namespace Pelvotor.Nwi.Plugins.Tests
 {
-    public sealed class PushpinsFixture : IDisposable
-    {
-
-        public CloudServer Cloud { get; } = CloudServer.Shared;
-
-        public PushpinsFixture()
-        {
-        }
-
-        public void Dispose()
-        {
-        }
-    }
-
     [Collection("host")]
-    public class PushpinsTests : IClassFixture<PushpinsFixture>
+    public class PushpinsTests
     {
         const string Pin1 = "5a5a0000-0000-4000-8000-000000000001";
         const string Pin2 = "5a5a0000-0000-4000-8000-000000000002";
         readonly string _nwd;
 
-        public PushpinsTests(HostFixture host, PushpinsFixture fixture)
+        public PushpinsTests(HostFixture host)
         {
-            var w = fixture.Cloud.World;
+            var w = CloudServer.Shared.World;
             // The world's Structure model, an NWD of the model set, by its ACC URL.
             _nwd = new ModelUrl
             {
