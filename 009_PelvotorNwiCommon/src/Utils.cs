@@ -43,8 +43,14 @@ namespace Pelvotor.Nwi.Common
 
         public static string GetApigeeHost(Host ssoHost)
         {
-            return Environment.GetEnvironmentVariable("NWI_API_HOST") ?? (Host.Staging == ssoHost ? APIGEE_HOST_STAGING : APIGEE_HOST_PRODUCTION);
+            return ApiHostSetting ?? (Host.Staging == ssoHost ? APIGEE_HOST_STAGING : APIGEE_HOST_PRODUCTION);
         }
+
+        /// <summary>
+        /// The setting NWI_API_HOST (e.g. http://127.0.0.1:5080): when set, every service address
+        /// built goes to it, scheme included; null when unset.
+        /// </summary>
+        public static string ApiHostSetting => Environment.GetEnvironmentVariable("NWI_API_HOST");
 
         /// <summary>
         /// Static thread-safe HttpClient for use across the Pelvotor.Nwi.Common library.

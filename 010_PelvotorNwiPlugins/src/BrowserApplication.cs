@@ -491,7 +491,7 @@ namespace Pelvotor.Nwi.Plugins
         {
             try
             {
-                string reqUri = (Environment.GetEnvironmentVariable("NWI_API_HOST") ?? "https://apps.autodesk.com") + "/api/v1/apps?isDetail=true&store=NAVIS";
+                string reqUri = (Common.Utils.ApiHostSetting ?? "https://apps.autodesk.com") + "/api/v1/apps?isDetail=true&store=NAVIS";
                 HttpResponseMessage response = await Nwi.Common.Utils.HttpClient.GetAsync(new Uri(reqUri)).ConfigureAwait(false);
                 // A non-success status throws here, and the catch below turns it into a logged
                 // null.

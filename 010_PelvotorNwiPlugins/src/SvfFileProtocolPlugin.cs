@@ -236,7 +236,7 @@ namespace Pelvotor.Nwi.Plugins {
       } else {
         // This is the nwbim360 url path. We need a url for the api to get the file size
         // so we simply replace the nwbim360 scheme with https.
-        Uri uriPath = Environment.GetEnvironmentVariable("NWI_API_HOST") != null ? new Uri(ToHttps(uri.ToString())) : new System.UriBuilder(uri) { Scheme = HTTPS_TAG }.Uri;
+        Uri uriPath = Common.Utils.ApiHostSetting != null ? new Uri(ToHttps(uri.ToString())) : new System.UriBuilder(uri) { Scheme = HTTPS_TAG }.Uri;
         ulong fileSize;
         if (!TryGetFileSize(uriPath, out fileSize)) {
           BrowserApplication.Instance.Application.LogLine($"GetFileInfo returning false. GetFileInfo>>TryGetFileSize failed. uri = {uri}");
@@ -426,13 +426,13 @@ namespace Pelvotor.Nwi.Plugins {
 
     // NWI_API_HOST (e.g. http://127.0.0.1:5080), when set, replaces the https address (scheme and host) a model url is rewritten to.
     private static string ToHttps(string url) {
-      string apiHost = Environment.GetEnvironmentVariable("NWI_API_HOST");
+      string apiHost = Common.Utils.ApiHostSetting;
       return apiHost == null ? url.Replace(SCHEME_TAG, HTTPS_TAG) : apiHost + new Uri(url).PathAndQuery;
     }
 
     // ...and an address on NWI_API_HOST becomes a model url again.
     private static string FromHttps(string url) {
-      string apiHost = Environment.GetEnvironmentVariable("NWI_API_HOST");
+      string apiHost = Common.Utils.ApiHostSetting;
       return apiHost != null && url.StartsWith(apiHost) ? SCHEME_TAG + new Uri(apiHost).Authority + url.Substring(apiHost.Length) : url.Replace(HTTPS_TAG, SCHEME_TAG);
     }
 

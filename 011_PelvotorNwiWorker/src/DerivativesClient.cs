@@ -184,7 +184,7 @@ namespace Pelvotor.Nwi.Worker
 
         protected override void BuildClient(Host ssoHost)
         {
-            var apiHost = Environment.GetEnvironmentVariable("NWI_API_HOST");
+            var apiHost = Utils.ApiHostSetting;
             var services = new ServiceCollection();
             services.AddLogging();
             services.AddDerivativesClientThreeLegged();

@@ -278,7 +278,7 @@ namespace Pelvotor.Nwi.Worker
         /// </summary>
         private string GetSvf2HttpEndpoint(Host host, string region)
         {
-            string apiHost = Environment.GetEnvironmentVariable("NWI_API_HOST");
+            string apiHost = Utils.ApiHostSetting;
             switch (region)
             {
                 case "US":
