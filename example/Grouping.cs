@@ -51,7 +51,7 @@ namespace Pelvotor.Example
             return State() + "\nsaved " + path;
         }
 
-        /// <summary>Paints the control and its visible children as WinForms would on screen (Xvfb's screen is smaller than the window; Mono's DrawToBitmap leaves out children).</summary>
+        /// <summary>Paints the control and its visible children as WinForms would on screen, lists' and drop-downs' items too (Mono draws those in OnPaintInternal; Xvfb's screen is smaller than the window; Mono's DrawToBitmap leaves out children).</summary>
         static void Paint(Control control, Bitmap image, Point at)
         {
             using (var g = Graphics.FromImage(image))
@@ -59,8 +59,8 @@ namespace Pelvotor.Example
                 g.SetClip(new Rectangle(at, control.Size));
                 g.TranslateTransform(at.X, at.Y);
                 var args = new PaintEventArgs(g, control.ClientRectangle);
-                foreach (var method in new[] { "OnPaintBackground", "OnPaint" })
-                    typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { args });
+                foreach (var method in new[] { "OnPaintBackground", "OnPaintInternal", "OnPaint" })
+                    typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance)?.Invoke(control, new object[] { args });
             }
             foreach (Control child in control.Controls.Cast<Control>().Where(c => c.Visible).Reverse())
                 Paint(child, image, new Point(at.X + child.Left, at.Y + child.Top));

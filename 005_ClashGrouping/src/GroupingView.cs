@@ -118,7 +118,7 @@ namespace ClashGrouping
             foreach (var opt in _vm.OptionsList)
             {
                 var row = new FlowLayoutPanel { AutoSize = true, MaximumSize = new Size(390, 0) };
-                var remove = new Button { Text = "Remove", AutoSize = true };
+                var remove = new Button { Text = "Remove", AutoSize = true, Enabled = _vm.OptionsList.Count > 1 };
                 remove.Click += (s, e) => Set(() => _vm.RemoveOption(opt));
                 row.Controls.AddRange(new Control[]
                 {

@@ -60,6 +60,7 @@ namespace Autodesk.Pelvotor.Api
         {
             Raise(MainDocumentChanging, EventArgs.Empty);
             document.TakeMainClashPart(_mainDocument);
+            document.TakeMainGridsPart(_mainDocument);
             _mainDocument = document;
             Raise(MainDocumentChanged, EventArgs.Empty);
         }

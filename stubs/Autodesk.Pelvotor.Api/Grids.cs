@@ -85,7 +85,21 @@ namespace Autodesk.Pelvotor.Api
 
     public partial class Document
     {
-        public Autodesk.Pelvotor.Api.DocumentParts.DocumentGrids Grids { get; } = new Autodesk.Pelvotor.Api.DocumentParts.DocumentGrids();
+        public Autodesk.Pelvotor.Api.DocumentParts.DocumentGrids Grids { get; private set; } = new Autodesk.Pelvotor.Api.DocumentParts.DocumentGrids();
+
+        /// <summary>
+        /// The host has one grids part for its main document, as it has one clash part: a document opened as
+        /// the main one takes the previous main document's part, holding this document's own grid systems.
+        /// </summary>
+        internal void TakeMainGridsPart(Document previous)
+        {
+            if (previous == null || previous == this) return;
+            var part = previous.Grids;
+            part.Systems.Clear();
+            part.Systems.AddRange(Grids.Systems);
+            part.ActiveSystem = Grids.ActiveSystem;
+            Grids = part;
+        }
     }
 }
 

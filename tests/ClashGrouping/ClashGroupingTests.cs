@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
-using CheckedListBox = System.Windows.Forms.CheckedListBox;
+using System.Windows.Forms;
+using Application = Autodesk.Pelvotor.Api.Application;
 using Autodesk.Pelvotor.Api;
 using Autodesk.Pelvotor.Api.Clash;
 using Autodesk.Pelvotor.Api.Plugins;
@@ -41,6 +43,15 @@ namespace Nwi.Tests.ClashGrouping
     { name: 'r4', status: 'Active', center: [10.2, -0.3, 1], item1: 'beam1', item2: 'pipe1' },
     { name: 'r5', status: 'Resolved', center: [10, 10, 1], item1: 'column1', item2: 'pipe1' },
     { name: 'r6', status: 'New', center: [9.9, 0.4, 1.5], item1: 'beam2', item2: 'duct3' } ] } ]
+}";
+
+        /// <summary>The next document: one clash test on grid lines X (x = 0) and Y (y = 0) and level Roof (6).</summary>
+        private const string NextDocumentJson = @"{
+  models: [ { fileName: '/models/arch.nwc', items: [ { name: 'wall1' }, { name: 'roof1' } ] } ],
+  grids: { systems: [ { name: 'Annex',
+    lines: [ { name: 'X', start: [0, -20], end: [0, 20] }, { name: 'Y', start: [-20, 0], end: [20, 0] } ],
+    levels: [ { name: 'Roof', elevation: 6 } ] } ] },
+  clashTests: [ { name: 'Walls vs Roof', results: [ { name: 'w1', status: 'New', center: [0.2, 0.1, 6], item1: 'wall1', item2: 'roof1' } ] } ]
 }";
 
         private readonly ClashTest _test;
@@ -133,6 +144,62 @@ namespace Nwi.Tests.ClashGrouping
 
             _vm.ApplyGrouping();
             Assert.Equal(expected, Describe());
+        }
+
+        /// <summary>Shows the pane by its ribbon command in the shown main window, as the host's user has it, and runs the step on its view.</summary>
+        private static void OnPane(Action<GroupingView> step)
+        {
+            if (Application.Plugins.FindPlugin("NWI.Clash.Grouping.JALRANIX") == null)
+            {
+                Application.Plugins.AddAssembly(typeof(ClashGroupingPlugin).Assembly);
+            }
+            try
+            {
+                Application.Plugins.ExecuteCommand("ID_NWI_RIBBON_BUTTON_CLASH_GROUP");
+                Application.Gui.MainWindow.Show();
+                step(Application.Gui.MainWindow.Panes.Single(p => p.Key.Id == "NWI.Clash.Grouping.JALRANIX").Value.Controls.OfType<GroupingView>().Single());
+            }
+            finally
+            {
+                Application.Plugins.FindPlugin("NWI.Clash.Grouping.JALRANIX").UnloadPlugin();
+            }
+        }
+
+        private static List<Button> Buttons(Control control, string text) => control.Controls.Cast<Control>()
+            .SelectMany(c => (c as Button)?.Text == text ? new List<Button> { (Button)c } : Buttons(c, text)).ToList();
+
+        [Fact]
+        public void PaneRemove_KeepsTheLoneRuleSoGroupStillApplies()
+        {
+            OnPane(view =>
+            {
+                view.Options.Tests.Single().Selected = true;
+                var rule = view.Options.OptionsList.Single();
+                rule.GroupMode = GroupByMode.TreeMode;
+                rule.Selection = WhichSelection.SelectionA;
+                rule.TreeSelection = TreeSelectionMode.File;
+                Buttons(view, "Add rule").Single().PerformClick();
+                Buttons(view, "Remove")[1].PerformClick();
+
+                Buttons(view, "Remove").Single().PerformClick();
+                Assert.Same(rule, view.Options.OptionsList.Single());
+                Buttons(view, "Group").Single().PerformClick();
+            });
+            Assert.Equal("r5 | mech.nwc[r1,r2,r3] | struct.nwc[r4,r6]", Describe());
+        }
+
+        [Fact]
+        public void NextDocument_PaneNamesItsGridIntersections()
+        {
+            Assert.True(_vm.HasGrids);
+            Application.OpenDocument(Document.FromJson(NextDocumentJson));
+            OnPane(view =>
+            {
+                view.Options.Tests.Single().Selected = true;
+                view.Options.OptionsList.Single().GroupMode = GroupByMode.LevelGridMode;
+                view.Options.OptionsList.Single().GroupLevelGridMode = LevelGridMode.LevelGrid;
+                Assert.Equal("Roof : X-Y", view.Options.PreviewText);
+            });
         }
 
         [Fact]
