@@ -1,6 +1,9 @@
 // Stand-in for the SVF2 (OTG) derivative CDN of a region ("<cdn>/regions/us/", "<cdn>/regions/eu/"
-// or the host root): the OTG manifest of the world's models and their LMV->OTG id mapping file,
-// little-endian 32-bit OTG ids indexed by LMV id (data/svf2/idmaps.json).
+// or the host root): the OTG manifest of the world's models (its property assets and views from
+// data/svf2/manifests.json, its start from the design's manifest), their LMV->OTG id mapping file,
+// little-endian 32-bit OTG ids indexed by LMV id (data/svf2/idmaps.json), the other OTG files and
+// the shared geometry and materials (cdn/<first 4 of hash>/...) from data/svf2/ by path below the
+// root's first segment (the CDN's), viewable info and the project delete.
 using System;
 using System.IO;
 using System.Linq;
@@ -12,13 +15,20 @@ namespace CloudServices
     public partial class CloudServer
     {
         JObject _svf2IdMaps;
+        JObject _svf2Manifests;
 
         void MapSvf2()
         {
             _svf2IdMaps = (JObject)ReadData("svf2/idmaps.json");
+            _svf2Manifests = (JObject)ReadData("svf2/manifests.json");
             const string region = "(?:/regions/[a-z]+)?";
             Map("GET", region + "/modeldata/manifest/(?<urn>[^/]+)", Svf2Manifest);
             Map("GET", region + "/modeldata/file/(?<path>.+)", Svf2File);
+            Map("GET", region + "/cdn/(?<shard>[^/]{4})/(?<dir>.+/)(?<rest>[^/]+)", r => Svf2DataFile(r["dir"] + r["shard"] + r["rest"]));
+            Map("GET", region + "/derivativeservice/v2/derivatives/(?<urn>[^/]+)", r => FindSvf2Model(r["urn"]) is JToken model
+                ? Json(new JObject { ["guid"] = model["viewableGuid"], ["transform"] = model["transform"] }) : Error(404, "No viewable for that urn"));
+            Map("DELETE", region + "/hubs/b\\.(?<hub>[^/]+)/projects/b\\.(?<project>[^/]+)", r => r["hub"] == (string)World["accountId"] && r["project"] == (string)World["projectId"]
+                ? new Response { Status = 204 } : Error(404, "No such project"));
         }
 
         static string Base64UrlEncode(string text)
@@ -61,6 +71,7 @@ namespace CloudServices
                 return Error(404, "No SVF2 derivative for that urn");
             }
             string urn = Base64UrlEncode((string)model["versionUrn"]);
+            var data = _svf2Manifests[(string)model["lineageUrn"]];
             var otg = new JObject
             {
                 ["version"] = 1,
@@ -78,18 +89,16 @@ namespace CloudServices
                 {
                     ["pdb_version_rel_path"] = "pdb/",
                     ["pdb_shared_rel_path"] = "pdb/",
-                    ["assets"] = new JArray(new JObject { ["uri"] = "dbid.idx", ["tag"] = "dbid", ["type"] = "DbIdMapping", ["isShared"] = false }),
+                    ["assets"] = data["assets"],
                 },
-                ["views"] = new JObject
-                {
-                    [(string)model["viewableGuid"]] = new JObject { ["role"] = "graphics", ["mime"] = "application/autodesk-otg", ["urn"] = $"{model["viewableGuid"]}/otg_model.json" },
-                },
+                ["views"] = data["views"],
             };
             return Json(new JObject
             {
                 ["urn"] = urn,
                 ["status"] = "success",
                 ["progress"] = "complete",
+                ["startedAt"] = _manifests[Base64UrlEncode((string)model["bubbleUrn"])]["startedAt"],
                 ["children"] = new JArray(new JObject
                 {
                     ["type"] = "resource",
@@ -99,7 +108,7 @@ namespace CloudServices
             });
         }
 
-        /// <summary>The id mapping file "&lt;version root&gt;pdb/dbid.idx" (the path arrives URL-encoded as one segment).</summary>
+        /// <summary>The id mapping file "&lt;version root&gt;pdb/dbid.idx", else a data file (the path arrives URL-encoded as one segment).</summary>
         Response Svf2File(Request r)
         {
             string path = r["path"];
@@ -110,7 +119,7 @@ namespace CloudServices
             var model = World["models"].FirstOrDefault(m => path == Svf2VersionRoot(m) + "pdb/dbid.idx");
             if (model == null || !(_svf2IdMaps[(string)model["lineageUrn"]] is JArray ids))
             {
-                return Error(404, "No such OTG file");
+                return Svf2DataFile(path.Substring(path.IndexOf('/') + 1));
             }
             var bytes = new MemoryStream();
             using (var writer = new BinaryWriter(bytes))
@@ -121,6 +130,13 @@ namespace CloudServices
                 }
             }
             return Bytes(bytes.ToArray());
+        }
+
+        /// <summary>The file of data/svf2/ at the path.</summary>
+        Response Svf2DataFile(string path)
+        {
+            string file = Path.Combine(DataDir, "svf2", path);
+            return File.Exists(file) ? Bytes(File.ReadAllBytes(file)) : Error(404, "No such OTG file");
         }
     }
 }
