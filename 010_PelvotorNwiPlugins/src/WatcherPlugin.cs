@@ -57,8 +57,6 @@ namespace Pelvotor.Nwi.Plugins
             // Hands the interface to the host; OnUnloading sets it back to null before
             // unsubscribing.
             Autodesk.Pelvotor.Api.Interop.LcAccInterface.Set(AccInterface);
-            // PushpinRenderPlugin.Instance is read unchecked by the pane and input plug-ins.
-            Autodesk.Pelvotor.Api.Application.Plugins.FindPlugin("Nwi.PushpinRenderPlugin.JALRANIX").LoadPlugin();
 
             // Logging the version is best effort; any failure here must not stop the plugin
             // loading.

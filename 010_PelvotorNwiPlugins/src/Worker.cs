@@ -20,15 +20,12 @@ namespace Pelvotor.Nwi.Plugins
         }
 
         /// <summary>
-        /// Starts the worker on first use, so every path reaching Instance has it.
+        /// Initialise must be called first; before that _instance is null and this getter throws.
         /// </summary>
         public static IWorker Instance
         {
-            get
-            {
-                Initialise();
-                return _instance._proxy;
-            }
+            get =>
+                _instance._proxy;
         }
 
         #region Private

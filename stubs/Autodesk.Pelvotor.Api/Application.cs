@@ -222,8 +222,8 @@ namespace Autodesk.Pelvotor.Api.ApplicationParts
 
         /// <summary>
         /// Registers every class of the assembly (public or not) that carries [Plugin], then loads
-        /// the event watchers and the file-protocol plug-ins (whose schemes it must know) as the host
-        /// does at start; other plug-ins load on demand.
+        /// the event watchers, the render plug-ins and the file-protocol plug-ins (whose schemes it must
+        /// know) as the host does at start; other plug-ins load on demand.
         /// </summary>
         public IList<PluginRecord> AddAssembly(Assembly assembly)
         {
@@ -243,7 +243,7 @@ namespace Autodesk.Pelvotor.Api.ApplicationParts
                 var record = Register(type);
                 if (record != null) added.Add(record);
             }
-            foreach (var record in added.Where(r => (typeof(EventWatcherPlugin).IsAssignableFrom(r.PluginType) || typeof(FileProtocolPlugin).IsAssignableFrom(r.PluginType)) && r.IsEnabled))
+            foreach (var record in added.Where(r => (typeof(EventWatcherPlugin).IsAssignableFrom(r.PluginType) || typeof(RenderPlugin).IsAssignableFrom(r.PluginType) || typeof(FileProtocolPlugin).IsAssignableFrom(r.PluginType)) && r.IsEnabled))
             {
                 record.LoadPlugin();
             }
