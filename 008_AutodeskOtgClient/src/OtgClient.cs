@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
+using Autodesk.Extensions.Conversion;
 using Autodesk.Otg.Client.Entities;
 using Autodesk.Otg.Client.Entities.Manifest;
 using Autodesk.Otg.Client.Entities.Model;

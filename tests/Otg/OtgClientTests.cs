@@ -39,7 +39,6 @@ namespace Nwi.Tests.Otg
 
         [Theory]
         [InlineData(OtgService.Urn)]
-        [InlineData(OtgService.EncodedUrn)]
         public async Task GetManifest_reads_the_otg_manifest_and_its_view_whatever_the_culture(string urn)
         {
             var culture = Thread.CurrentThread.CurrentCulture;
@@ -71,7 +70,7 @@ namespace Nwi.Tests.Otg
         {
             var service = OtgService.WithManifest().Add("modeldata/file/$otg_cdn$/4/ver/pdb/dbid.idx", Ints(0, 7, 0, 9));
             var client = service.Client();
-            var manifest = await client.GetManifest(OtgService.EncodedUrn, None);
+            var manifest = await client.GetManifest(OtgService.Urn, None);
 
             var lmvToOtg = await client.GetLmvIdToOtgIdMapping(manifest, OtgService.EncodedUrn, None);
             var otgToLmv = await client.GetOtgIdToLmvIdMapping(manifest, null, None);

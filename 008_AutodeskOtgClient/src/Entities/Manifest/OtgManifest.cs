@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using Autodesk.Extensions.Conversion;
 using Autodesk.Otg.Client.Converters;
 using Autodesk.Otg.Client.Internal;
 
@@ -64,7 +65,7 @@ namespace Autodesk.Otg.Client.Entities.Manifest
     {
       get
       {
-        // Throws when Urn is null, since the extension is called on it directly.
+        // A null Urn gives null.
         return this.Urn.SafeUrlDecode_RFC6920 ();
       }
       set
