@@ -16,11 +16,14 @@ namespace Pelvotor.Example
         /// <summary>The URL of the aggregate saved last in this session.</summary>
         static string _saved;
 
-        /// <summary>Opens the URL (none: the aggregate saved last) in a fresh main document.</summary>
-        public static object Open(string url)
+        /// <summary>Opens the URL (none: the aggregate saved last) at the version given last (none: the latest) in a fresh main document.</summary>
+        public static object Open(string argument)
         {
+            var words = argument.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            var version = 0;
+            var numbered = words.Length > 0 && int.TryParse(words.Last(), out version);
             Document.NewFile();
-            var result = Host.MainDocument.OpenAccAggregate(url == "" ? _saved : url);
+            var result = Host.MainDocument.OpenAccAggregate(words.Length > (numbered ? 1 : 0) ? words[0] : _saved, version);
             return $"open: {result}\n{State()}";
         }
 

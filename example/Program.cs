@@ -17,8 +17,9 @@
 //   msgbox [button] | language <tag> | help <pane|highlight|point|command> | readoptions | updatecheck
 //   | appstore <version> | ignorefile [version] | assignees [force|search <text>]   (About.cs)
 //   url <URL> | models                open a model URL in the main document | print its models and grids (FileProtocol.cs)
-//   accopen [nwacc URL] | accsaveas | accsave | accappend   cloud documents through the ACC interface, in a fresh
-//   | accstate | acccloud | accurl <model index>   document for accopen (none: the last saved); aggregate state (Acc.cs)
+//   accopen [nwacc URL] [version] | accsaveas | accsave | accappend   cloud documents through the ACC interface, in a
+//   | accstate | acccloud | accurl <model index>   fresh document for accopen (none: the last saved; no version: the
+//                                     latest); aggregate state (Acc.cs)
 //   connector <data.json> | records   point the connector stand-in at a file | print the model store's records (ModelRecords.cs)
 //   click <x> <y> [button] | drag <x1> <y1> <x2> <y2>   mouse in view pixels to the input and tool plug-ins (Pushpins.cs)
 //   overlay [file.png] | camera       render the overlay over the view (summary, PNG) | print the camera

@@ -3,7 +3,8 @@
 // handed over, in the order the host does. The document keeps the aggregate it was read from or
 // saved to; its NWF is a small JSON file of the document's models that the host writes on save.
 // The host's grid import model-data plug-in ("bim::GridImportPlugin.Pelvotor") imports a file's
-// grids and levels into a loaded model's document as the grid import add-in does (GridImport.cs).
+// grids and levels into a loaded model's document as the grid import add-in does (GridImport.cs),
+// placed as that model is (its units to the document's, then its transform).
 using System;
 using System.IO;
 using System.Linq;
@@ -36,15 +37,15 @@ namespace Autodesk.Pelvotor.Api
         }
 
         /// <summary>
-        /// Opens an aggregate URL: reads the latest aggregate (a deleted one is reported through
-        /// ShowMessage), downloads its NWF when it has one, then loads its models into this
-        /// document in place of the ones it held.
+        /// Opens an aggregate URL: reads the aggregate at that version (0: the latest; a deleted one
+        /// is reported through ShowMessage), downloads its NWF when it has one, then loads its
+        /// models into this document in place of the ones it held.
         /// </summary>
-        public LcAccInterfaceOpenResult OpenAccAggregate(string url)
+        public LcAccInterfaceOpenResult OpenAccAggregate(string url, int version = 0)
         {
             var acc = LcAccInterface.Current;
             if (acc == null) return LcAccInterfaceOpenResult.kFailed;
-            var aggregate = new LcAccAggregateDocument { Url = url };
+            var aggregate = new LcAccAggregateDocument { Url = url, AggregateVersion = version };
             var result = acc.ReadLatestAggregateFromCloud(aggregate);
             if (result == LcAccInterfaceOpenResult.kDocumentDeleted)
             {
@@ -144,6 +145,11 @@ namespace Autodesk.Pelvotor.Api
     [Plugin("bim::GridImportPlugin", "Pelvotor")]
     internal class GridImportModelDataPlugin : ModelDataPlugin
     {
-        public override bool ImportData(LcOpModel model, string fileName) => new GridImportAddIn().Execute(fileName) == 0;
+        /// <summary>Imports into the model: its units to the document's, then its transform.</summary>
+        public override bool ImportData(LcOpModel model, string fileName)
+        {
+            var scale = LcOaUnit.ScaleFactor(model.Model.Units, Application.MainDocument.Units);
+            return GridImportAddIn.Import(fileName, p => model.Model.Transform.Apply(new Point3D(p.X * scale, p.Y * scale, p.Z * scale))) == 0;
+        }
     }
 }

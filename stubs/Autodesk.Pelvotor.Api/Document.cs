@@ -86,27 +86,33 @@ namespace Autodesk.Pelvotor.Api
             return TryAppendFiles(new[] { fileName });
         }
 
+        public bool TryAppendFiles(IEnumerable<string> fileNames) => TryAppendFiles(fileNames, null);
+
         /// <summary>
         /// Adds a model per file; a URL whose scheme a file-protocol plug-in supports is read
-        /// through that plug-in first (file info, open, read all bytes, close, then the files it names: FileProtocol.cs).
+        /// through that plug-in first (file info, open, read all bytes, close, then the files it names: FileProtocol.cs),
+        /// the model taking the units that the file names. place (when given) places each model before it is added.
         /// </summary>
-        public bool TryAppendFiles(IEnumerable<string> fileNames)
+        internal bool TryAppendFiles(IEnumerable<string> fileNames, Action<Model> place)
         {
             var allOk = true;
             foreach (var fileName in fileNames.ToList())
             {
-                if (!ReadThroughFileProtocol(fileName))
+                if (!ReadThroughFileProtocol(fileName, out var units))
                 {
                     allOk = false;
                     continue;
                 }
-                Models.Add(new Model(fileName));
+                var model = new Model(fileName) { Units = units };
+                place?.Invoke(model);
+                Models.Add(model);
             }
             return allOk;
         }
 
-        private static bool ReadThroughFileProtocol(string fileName)
+        private static bool ReadThroughFileProtocol(string fileName, out Units units)
         {
+            units = Units.Meters;
             if (!Uri.TryCreate(fileName, UriKind.Absolute, out var uri) || uri.IsFile) return true;
             var plugin = Application.Plugins.Records
                 .Where(r => typeof(FileProtocolPlugin).IsAssignableFrom(r.PluginType) && r.IsEnabled)
@@ -120,7 +126,7 @@ namespace Autodesk.Pelvotor.Api
             var bytes = new byte[info.Size];
             var ok = info.Size == 0 || handle.Read(bytes, 0, info.Size);
             handle.Close();
-            return ok && ReadNamedFiles(plugin, fileName, bytes);
+            return ok && ReadNamedFiles(plugin, fileName, bytes, out units);
         }
 
         /// <summary>The host's refresh of changed files: raises FilesUpdating for the document's files.</summary>

@@ -38,22 +38,19 @@ namespace Autodesk.Pelvotor.Api.Interop
         public abstract bool GetModelRevisionId(string url, out string revisionId);
         public abstract LcAccInterfaceAnswer ShowMessage(LcAccInterfaceMessage message_id);
 
-        /// <summary>Appends the aggregate document's models to the kernel's document, with their units, transform and up direction.</summary>
+        /// <summary>Appends the aggregate document's models to the kernel's document, each placed with its units, transform and up direction as it is added.</summary>
         public static bool TryAppendAnonymousAggregate(LcOpKernel kernel, LcAccAggregateDocument doc)
         {
             var document = kernel.Document;
             var ok = true;
             foreach (var accModel in doc.Models)
             {
-                if (!document.TryAppendFiles(new[] { accModel.Url }))
+                ok &= document.TryAppendFiles(new[] { accModel.Url }, model =>
                 {
-                    ok = false;
-                    continue;
-                }
-                var model = document.Models.Last();
-                if (accModel.Units.HasValue) model.Units = accModel.Units.Value;
-                if (accModel.Transform != null) model.Transform = accModel.Transform;
-                if (accModel.UpDirection != null) model.UpVector = new UnitVector3D(accModel.UpDirection);
+                    if (accModel.Units.HasValue) model.Units = accModel.Units.Value;
+                    if (accModel.Transform != null) model.Transform = accModel.Transform;
+                    if (accModel.UpDirection != null) model.UpVector = new UnitVector3D(accModel.UpDirection);
+                });
             }
             return ok;
         }

@@ -108,8 +108,11 @@ namespace Pelvotor.Nwi.Plugins.Tests
             Assert.Equal(10, opened.Models[1].Transform.Translation.X);
             Assert.Equal(Units.Feet, opened.Models[1].Units);
             Assert.Equal(nwf, File.ReadAllText(opened.NwfFile));
-            // Each model's scene load imported its AEC grids through the host's grid model-data plug-in.
+            // Each model's scene load imported its AEC grids through the host's grid model-data plug-in,
+            // into the model: feet to this meters document, then the model's transform.
             Assert.Equal(new[] { "Architecture", "Structure" }, opened.Grids.Systems.Select(g => g.DisplayName));
+            var a = opened.Grids.Systems[1].Lines.Single(l => l.DisplayName == "A");
+            Assert.Equal((10.0, 18.288), (a.Start.X, Math.Round(a.End.Y, 6)));
             Assert.Equal(1, LcAccAggregateDocument.LastLoaded().NwfVersion);
         }
 
@@ -148,6 +151,19 @@ namespace Pelvotor.Nwi.Plugins.Tests
 
             Assert.Equal(LcAccInterfaceOpenResult.kDocumentDeleted, Document.NewFile().OpenAccAggregate(url));
             Assert.Equal("This view has been deleted from the cloud. Keep working on it locally?", message[0]);
+        }
+
+        [Fact]
+        public void Open_AtAVersion_GivesThatVersionsModels_AndNoNwf()
+        {
+            var url = $"nwacc://adsk/v1/region/any/account/{_w["accountId"]}/project/{_w["projectId"]}/folder/{_w["folderUrn"]}/aggregate/a9b8c7d6-8888-4f00-a000-00000000a801/My%20coordination%20view.nwfacc";
+            var doc = Document.NewFile();
+
+            Assert.Equal(LcAccInterfaceOpenResult.kOk, doc.OpenAccAggregate(url, 1));
+
+            Assert.Equal(new[] { ModelUrl(0) }, doc.Models.Select(m => m.FileName));
+            Assert.Equal((1, 0), (doc.Aggregate.AggregateVersion, doc.Aggregate.NwfVersion));
+            Assert.Null(doc.NwfFile);
         }
 
         [Fact]

@@ -63,10 +63,27 @@ namespace Pelvotor.Nwi.Plugins.Tests
             Application.RaiseIdle();
 
             Assert.Equal(new[] { Url(0), Url(1) }, doc.Models.Select(m => m.FileName));
-            Assert.Equal(10, doc.Models[1].Transform.Translation.X);
+            // The set moves the (feet) Structure model 10 along x: 3.048 in this meters document.
+            Assert.Equal(3.048, doc.Models[1].Transform.Translation.X, 6);
             // The scene load's model-data import (AccInterface) may add a model's grids a second time.
             Assert.Equal(new[] { "Architecture", "Structure" }, doc.Grids.Systems.Select(s => s.DisplayName).Distinct());
-            Assert.Equal(10, doc.Grids.Systems[1].Lines.Single(l => l.DisplayName == "A").Start.X);
+            Assert.Equal(3.048, doc.Grids.Systems.First(s => s.DisplayName == "Structure").Lines.Single(l => l.DisplayName == "A").Start.X, 6);
+        }
+
+        [Fact]
+        public void OpenUrl_OfAFeetModelMovedByItsSet_IntoAMillimetersDocument_ImportsBothGridCopiesAtTheModelsPlace()
+        {
+            var doc = Document.NewFile();
+            doc.Units = Units.Millimeters;
+
+            Assert.True(doc.TryOpenFile(Url(1, isExplicit: true)));
+
+            Assert.Equal(Units.Feet, doc.Models[0].Units);
+            Assert.Equal(3048, doc.Models[0].Transform.Translation.X, 6);
+            // The add-in's import and the scene load's model-data import land on the same lines.
+            Assert.Equal(2, doc.Grids.Systems.Count);
+            Assert.All(doc.Grids.Systems.Select(s => s.Lines.Single(l => l.DisplayName == "A")),
+                a => Assert.Equal((3048.0, 0.0, 3048.0, 18288.0), (Math.Round(a.Start.X, 6), a.Start.Y, Math.Round(a.End.X, 6), Math.Round(a.End.Y, 6))));
         }
 
         [Theory]
