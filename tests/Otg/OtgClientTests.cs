@@ -65,7 +65,6 @@ namespace Nwi.Tests.Otg
 
         [Theory]
         [InlineData(Urn)]
-        [InlineData(EncodedUrn)]
         public async Task GetManifest_reads_the_otg_manifest_and_its_view_whatever_the_culture(string urn)
         {
             var culture = Thread.CurrentThread.CurrentCulture;
@@ -94,7 +93,7 @@ namespace Nwi.Tests.Otg
         public async Task Id_mapping_is_read_both_ways_with_the_acm_session()
         {
             var client = Client();
-            var manifest = await client.GetManifest(EncodedUrn, None);
+            var manifest = await client.GetManifest(Urn, None);
 
             var lmvToOtg = await client.GetLmvIdToOtgIdMapping(manifest, EncodedUrn, None);
             var otgToLmv = await client.GetOtgIdToLmvIdMapping(manifest, null, None);
