@@ -1,7 +1,7 @@
 // Stand-in for the cloud admin (hub and project) service (project/v1/hubs/): the world's account, with
 // its region, and its project, with the ACM scopes that grant access to that project's files; and
 // further model sets of the world's project (data/models/modelsets.json), each holding some of the
-// world's models.
+// world's models and models of its own.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -43,7 +43,9 @@ namespace CloudServices
 
         /// <summary>
         /// Runs after MapScopes (methods run in name order): each seeded set copies the world's model
-        /// set and its latest version, keeping the documents of the listed lineages only.
+        /// set and its latest version, keeping the documents of the listed lineages only and adding
+        /// its own documents, with the set's own disabled flag, version status and document statuses
+        /// (the world's where none is given).
         /// </summary>
         void MapSeededModelSets()
         {
@@ -54,12 +56,19 @@ namespace CloudServices
                 var set = (JObject)_modelSets[worldSet].DeepClone();
                 set["modelSetId"] = id;
                 set["name"] = seeded["name"];
+                set["isDisabled"] = seeded["isDisabled"];
                 _modelSets[id] = set;
                 var version = (JObject)_modelSetVersions[worldSet].Last().DeepClone();
                 version["modelSetId"] = id;
                 version["version"] = seeded["version"];
+                version["status"] = seeded["status"];
                 version["documentVersions"] = new JArray(version["documentVersions"]
-                    .Where(d => seeded["lineageUrns"].Any(u => (string)u == (string)d["documentLineage"]["lineageUrn"])));
+                    .Where(d => seeded["lineageUrns"].Any(u => (string)u == (string)d["documentLineage"]["lineageUrn"]))
+                    .Concat(seeded["documentVersions"] ?? new JArray()));
+                foreach (var document in version["documentVersions"])
+                {
+                    document["documentStatus"] = seeded["documentStatus"]?[(string)document["documentLineage"]["lineageUrn"]] ?? document["documentStatus"];
+                }
                 _modelSetVersions[id] = new List<JObject> { version };
                 _modelSetViews[id] = new Dictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
             }

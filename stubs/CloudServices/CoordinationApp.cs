@@ -1,5 +1,6 @@
-// Stand-in for the coordination app service (bim360/coordinationapp/): tip model pages and latest
-// processed versions of the world's model set (data/coordination/tipmodels.json), and the private
+// Stand-in for the coordination app service (bim360/coordinationapp/): tip model pages of the world
+// project's model sets and latest processed versions of the files in the world's folder (its models
+// and the versions of other files in data/coordination/tipmodels.json), and the private
 // NWF of an aggregate: storage to upload to, versions, and download of the stored bytes
 // (seeded from data/coordination/nwf.json).
 using System;
@@ -66,7 +67,7 @@ namespace CloudServices
             Map("GET", "/nwf-storage/(?<object>[^/]+)", DownloadNwf, anonymous: true);
         }
 
-        /// <summary>The world's model as a tip file: DONE, with its one viewable and its alignment.</summary>
+        /// <summary>The world's model as a tip file, with its seeded status, its one viewable and its alignment.</summary>
         JObject TipFile(JToken model)
         {
             string unit = ((string)model["distanceUnit"])?.Split(':').Last().Split('-').First();
@@ -79,7 +80,7 @@ namespace CloudServices
                 ["bubbleUrn"] = model["bubbleUrn"],
                 ["folderUrn"] = World["folderUrn"],
                 ["createdAt"] = _tipModels["createdAt"][(string)model["lineageUrn"]],
-                ["status"] = "DONE",
+                ["status"] = _tipModels["status"][(string)model["lineageUrn"]],
                 ["viewables"] = new JArray(new JObject { ["viewableName"] = model["viewableName"], ["viewableId"] = model["viewableId"], ["viewableGuid"] = model["viewableGuid"] }),
                 ["alignment"] = new JObject
                 {
@@ -92,21 +93,29 @@ namespace CloudServices
 
         bool IsWorldProject(Request r) => string.Equals(r["project"], (string)World["projectId"], StringComparison.OrdinalIgnoreCase);
 
-        /// <summary>
-        /// Tip files of the model set's folder, "limit" (else the seeded page size) a page from the
-        /// "continuationToken" offset; fileTypeSet=DEFAULT keeps the default file types, none lists all.
-        /// </summary>
-        Response TipModels(Request r)
+        /// <summary>The newest of each lineage's versions among the files of the world's folder that pass the filter, in folder order.</summary>
+        List<JObject> NewestFolderFiles(Func<JObject, bool> filter)
         {
-            if (!IsWorldProject(r) || !string.Equals(r["modelSet"], (string)World["modelSetId"], StringComparison.OrdinalIgnoreCase))
-            {
-                return Error(404, "No such model set");
-            }
-            var files = World["models"].Select(TipFile).Concat(_tipModels["otherFiles"].Select(f => (JObject)f.DeepClone())).ToList();
+            var files = World["models"].Select(TipFile).Concat(_tipModels["otherFiles"].Select(f => (JObject)f.DeepClone())).Where(filter).ToList();
             foreach (var file in files)
             {
                 file["folderUrn"] = World["folderUrn"];
             }
+            return files.GroupBy(f => (string)f["lineageUrn"]).Select(g => g.OrderByDescending(f => int.Parse(((string)f["versionUrn"]).Split('=').Last())).First()).ToList();
+        }
+
+        /// <summary>
+        /// Tip files of the model set's folder, "limit" (else the seeded page size) a page from the
+        /// "continuationToken" offset; fileTypeSet=DEFAULT keeps the default file types, none lists all.
+        /// A tip file is the newest version of its lineage.
+        /// </summary>
+        Response TipModels(Request r)
+        {
+            if (!IsWorldProject(r) || !_modelSets.ContainsKey(r["modelSet"]))
+            {
+                return Error(404, "No such model set");
+            }
+            var files = NewestFolderFiles(f => true);
             string fileTypeSet = r.Query["fileTypeSet"];
             if (fileTypeSet == "DEFAULT")
             {
@@ -133,7 +142,7 @@ namespace CloudServices
             });
         }
 
-        /// <summary>The processed (DONE) tip version of each of 1 to 10 lineages; unknown lineages are left out.</summary>
+        /// <summary>The newest processed (DONE) version of each of 1 to 10 lineages; lineages with none are left out.</summary>
         Response LatestProcessedVersions(Request r)
         {
             if (!IsWorldProject(r))
@@ -146,9 +155,9 @@ namespace CloudServices
                 return Error(400, "Between 1 and 10 lineage urns are needed");
             }
             var results = new JObject();
-            foreach (var model in World["models"].Where(m => lineages.Contains((string)m["lineageUrn"])))
+            foreach (var file in NewestFolderFiles(f => (string)f["status"] == "DONE" && lineages.Contains((string)f["lineageUrn"])))
             {
-                results[(string)model["lineageUrn"]] = TipFile(model);
+                results[(string)file["lineageUrn"]] = file;
             }
             return Json(new JObject { ["results"] = results });
         }

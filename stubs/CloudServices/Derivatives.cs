@@ -47,7 +47,7 @@ namespace CloudServices
                 ? Bytes(_derivativeFiles[urn], MimeOf(urn)) : Error(403, "Signature not valid"), anonymous: true);
             Map("GET", ds + "/viewing/" + design, r => FindManifest(r, out _, out var m) ?? ViewingDerivative(r, m));
             Map("GET", ds + "/thumbnails/" + design, r => FindManifest(r, out _, out var m) ?? Thumbnail(r, m));
-            Map("GET", ds + "/endpoints/" + design, r => Json(DerivativeEndpoints()));
+            Map("GET", ds + "/endpoints/" + design, r => FindManifest(r, out _, out _) ?? Json(DerivativeEndpoints()));
         }
 
         void SeedDerivatives()

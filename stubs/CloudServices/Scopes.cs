@@ -18,7 +18,8 @@ namespace CloudServices
         {
             SeedScopes();
             const string modelSet = "/bim360/modelset/v3/containers/(?<container>[^/]+)/modelsets/(?<modelSet>[^/]+)";
-            Map("GET", modelSet, r => FindModelSet(r, out var set) ?? Json(set));
+            Map("GET", modelSet, r => FindModelSet(r, out var set)
+                ?? Json(r.Query["showIncludedFolders"] == "true" ? set : new JObject(set.Properties().Where(p => p.Name != "folders"))));
             Map("GET", modelSet + "/versions/latest", r => FindModelSet(r, out _) ?? LatestModelSetVersion(r));
             Map("GET", modelSet + "/views/(?<view>[^/]+)", r => FindModelSet(r, out _)
                 ?? (_modelSetViews[r["modelSet"]].TryGetValue(r["view"], out var view) ? Json(view) : Error(404, "No such view")));
@@ -52,7 +53,7 @@ namespace CloudServices
                 ["name"] = w["modelSetName"],
                 ["rootFolder"] = w["rootFolderUrn"],
                 ["folders"] = new JArray(new JObject { ["folderUrn"] = w["folderUrn"] }),
-                ["isDisabled"] = false,
+                ["isDisabled"] = w["modelSetDisabled"],
             };
             _modelSetVersions[id] = new List<JObject>
             {
@@ -60,10 +61,10 @@ namespace CloudServices
                 {
                     ["modelSetId"] = id,
                     ["version"] = w["modelSetVersion"],
-                    ["status"] = "Successful",
+                    ["status"] = w["modelSetVersionStatus"],
                     ["documentVersions"] = new JArray(w["models"].Select(m => new JObject
                     {
-                        ["documentStatus"] = "Succeeded",
+                        ["documentStatus"] = m["documentStatus"],
                         ["versionUrn"] = m["versionUrn"],
                         ["bubbleUrn"] = m["bubbleUrn"],
                         ["viewableName"] = m["viewableName"],
