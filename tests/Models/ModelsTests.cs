@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Autodesk.DesktopConnector.API;
 using Autodesk.Pelvotor.Api;
+using Autodesk.Pelvotor.Api.Interop;
 using CloudServices;
 using Microsoft.Web.WebView2.Core;
 using Newtonsoft.Json.Linq;
@@ -121,6 +122,33 @@ namespace Pelvotor.Nwi.Plugins.Tests
 
             Assert.Equal("The open models belong to more than one model set.", (string)collection["error"]["title"]);
             Assert.Empty(collection["models"]);
+        }
+
+        [Fact]
+        public async Task GetModels_DisabledModelSet_ListsTipModels_AProcessingTipAsItsLatestProcessedVersion()
+        {
+            // The seeded disabled set; with all files shown, the photos PDF (processing at its tip) is listed.
+            const string disabled = "7c3d4e50-3333-4a7b-9c00-00000000c023";
+            ModelUrl.TryFromUrl(Url(disabled, 0), out var pdf);
+            (pdf.LineageUrn, pdf.ViewableName) = ("urn:adsk.wipprod:dm.lineage:sitePdf3", "Page 1");
+            LcUOption.Set("tools.bim360issues.show_all_files", true);
+            try
+            {
+                var collection = await GetModels(Url(disabled, 0), pdf.ToString());
+
+                Assert.Equal(JValue.CreateNull(), collection["modelSetVersion"]);
+                Assert.Equal(new[] { 1, 3 }, collection["models"].Select(m => (int)m["versionNumber"]).OrderBy(v => v));
+            }
+            finally { LcUOption.Set("tools.bim360issues.show_all_files", false); }
+        }
+
+        [Fact]
+        public async Task GetModels_ModelSetVersionThatSkippedTheModel_ListsTheModel()
+        {
+            var collection = await GetModels(Url("7c3d4e50-3333-4a7b-9c00-00000000c033", 1));
+
+            Assert.Equal(3, (int)collection["modelSetVersion"]);
+            Assert.Equal((string)_world["models"][1]["versionUrn"], (string)collection["models"].Single()["versionUrn"]);
         }
 
         [Fact]
