@@ -1,5 +1,5 @@
 // Stand-in for the SVF2 (OTG) derivative CDN of a region ("<cdn>/regions/us/", "<cdn>/regions/eu/"
-// or the host root): the OTG manifest of the world's models (its property assets and views from
+// or the host root): the OTG manifest of the world's models and the seeded sets' documents (its property assets and views from
 // data/svf2/manifests.json, its start from the design's manifest), their LMV->OTG id mapping file,
 // little-endian 32-bit OTG ids indexed by LMV id (data/svf2/idmaps.json), the other OTG files and
 // the shared geometry and materials (cdn/<first 4 of hash>/...) from data/svf2/ by path below the
@@ -54,7 +54,9 @@ namespace CloudServices
         {
             var once = Base64UrlDecode(segment);
             var names = new[] { segment, once, once == null ? null : Base64UrlDecode(once) };
-            return World["models"].FirstOrDefault(m => names.Contains((string)m["bubbleUrn"]) || names.Contains((string)m["versionUrn"]));
+            var setDocuments = ReadData("models/modelsets.json").SelectMany(set => set["documentVersions"] ?? new JArray())
+                .Select(d => new JObject((JObject)d) { ["lineageUrn"] = d["documentLineage"]["lineageUrn"], ["fileName"] = d["originalSeedFileVersionName"] });
+            return World["models"].Concat(setDocuments).FirstOrDefault(m => names.Contains((string)m["bubbleUrn"]) || names.Contains((string)m["versionUrn"]));
         }
 
         /// <summary>"otg/&lt;lineage id&gt;/&lt;version&gt;/": where a model version's OTG files are.</summary>
