@@ -20,7 +20,7 @@ namespace CloudServices
             {
                 return manifest;
             }
-            var seeded = ReadData("svf2/augmented.json")[(string)model["lineageUrn"]];
+            var seeded = _svf2Augmented[(string)model["lineageUrn"]];
             var svf2 = JObject.Parse(Encoding.UTF8.GetString(Svf2Manifest(new Request { Match = Regex.Match((string)manifest["urn"], "(?<urn>.+)") }).Body));
             var child = (JObject)svf2["children"].First();
             child["status"] = seeded["status"];

@@ -5,6 +5,7 @@
 // the shared geometry and materials (cdn/<first 4 of hash>/...) from data/svf2/ by path below the
 // root's first segment (the CDN's), viewable info and the project delete.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -16,11 +17,16 @@ namespace CloudServices
     {
         JObject _svf2IdMaps;
         JObject _svf2Manifests;
+        JObject _svf2Augmented;
+        List<JObject> _svf2SetDocuments;
 
         void MapSvf2()
         {
             _svf2IdMaps = (JObject)ReadData("svf2/idmaps.json");
             _svf2Manifests = (JObject)ReadData("svf2/manifests.json");
+            _svf2Augmented = (JObject)ReadData("svf2/augmented.json");
+            _svf2SetDocuments = ReadData("models/modelsets.json").SelectMany(set => set["documentVersions"] ?? new JArray())
+                .Select(d => new JObject((JObject)d) { ["lineageUrn"] = d["documentLineage"]["lineageUrn"], ["fileName"] = d["originalSeedFileVersionName"] }).ToList();
             const string region = "(?:/regions/[a-z]+)?";
             Map("GET", region + "/modeldata/manifest/(?<urn>[^/]+)", Svf2Manifest);
             Map("GET", region + "/modeldata/file/(?<path>.+)", Svf2File);
@@ -54,9 +60,7 @@ namespace CloudServices
         {
             var once = Base64UrlDecode(segment);
             var names = new[] { segment, once, once == null ? null : Base64UrlDecode(once) };
-            var setDocuments = ReadData("models/modelsets.json").SelectMany(set => set["documentVersions"] ?? new JArray())
-                .Select(d => new JObject((JObject)d) { ["lineageUrn"] = d["documentLineage"]["lineageUrn"], ["fileName"] = d["originalSeedFileVersionName"] });
-            return World["models"].Concat(setDocuments).FirstOrDefault(m => names.Contains((string)m["bubbleUrn"]) || names.Contains((string)m["versionUrn"]));
+            return World["models"].Concat(_svf2SetDocuments).FirstOrDefault(m => names.Contains((string)m["bubbleUrn"]) || names.Contains((string)m["versionUrn"]));
         }
 
         /// <summary>"otg/&lt;lineage id&gt;/&lt;version&gt;/": where a model version's OTG files are.</summary>
