@@ -205,26 +205,15 @@ namespace Nwi.Tests.ClashGrouping
         [Fact]
         public void RibbonCommand_TogglesThePaneShowingTheTests()
         {
-            if (Application.Plugins.FindPlugin("NWI.Clash.Grouping.JALRANIX") == null)
-            {
-                Application.Plugins.AddAssembly(typeof(ClashGroupingPlugin).Assembly);
-            }
-            var gui = Application.Gui;
-            try
+            OnPane(view =>
             {
                 Assert.True(Application.Plugins.CanExecuteCommand("ID_NWI_RIBBON_BUTTON_CLASH_GROUP").IsVisible);
-                Application.Plugins.ExecuteCommand("ID_NWI_RIBBON_BUTTON_CLASH_GROUP");
-                var pane = gui.MainWindow.Panes.Single(p => p.Key.Id == "NWI.Clash.Grouping.JALRANIX").Value;
-                Assert.True(gui.GetDockPanePluginVisibility("NWI.Clash.Grouping.JALRANIX"));
-                Assert.Equal(new[] { "Mech vs Struct" }, pane.Controls.OfType<GroupingView>().Single().Controls[0].Controls.OfType<CheckedListBox>().Single().Items.Cast<string>());
+                Assert.True(Application.Gui.GetDockPanePluginVisibility("NWI.Clash.Grouping.JALRANIX"));
+                Assert.Equal(new[] { "Mech vs Struct" }, view.Controls[0].Controls.OfType<CheckedListBox>().Single().Items.Cast<string>());
 
                 Application.Plugins.ExecuteCommand("ID_NWI_RIBBON_BUTTON_CLASH_GROUP");
-                Assert.False(gui.GetDockPanePluginVisibility("NWI.Clash.Grouping.JALRANIX"));
-            }
-            finally
-            {
-                Application.Plugins.FindPlugin("NWI.Clash.Grouping.JALRANIX").UnloadPlugin();
-            }
+                Assert.False(Application.Gui.GetDockPanePluginVisibility("NWI.Clash.Grouping.JALRANIX"));
+            });
         }
     }
 }
