@@ -18,7 +18,7 @@ namespace Pelvotor.Nwi.Plugins
 	{
 		/// <summary>
 		/// Keyed by project only, so the account id passed with a project never forms part of the
-		/// key. Plain Dictionary with no locking.
+		/// key. Every read and write takes its lock, as callers run on thread-pool threads.
 		/// </summary>
 		private static Dictionary<Guid, AcmSessionItem> _cache
 			= new Dictionary<Guid, AcmSessionItem>();
@@ -39,15 +39,18 @@ namespace Pelvotor.Nwi.Plugins
 			{
 				// Expired entries are removed here and then refetched below; the entry stays valid
 				// for one hour from when it was stored.
-				if (_cache.TryGetValue(projectId, out AcmSessionItem acmSessionItem))
+				lock (_cache)
 				{
-					if (acmSessionItem.Expiry > DateTime.UtcNow)
+					if (_cache.TryGetValue(projectId, out AcmSessionItem acmSessionItem))
 					{
-						return acmSessionItem.SessionId;
-					}
-					else
-					{
-						_cache.Remove(projectId);
+						if (acmSessionItem.Expiry > DateTime.UtcNow)
+						{
+							return acmSessionItem.SessionId;
+						}
+						else
+						{
+							_cache.Remove(projectId);
+						}
 					}
 				}
 
@@ -59,11 +62,14 @@ namespace Pelvotor.Nwi.Plugins
 				{
 					// Add throws if another caller stored this project in the meantime; the
 					// session id is still returned, just not cached.
-					_cache.Add(projectId, new AcmSessionItem
+					lock (_cache)
 					{
-						SessionId = sessionId,
-						Expiry = DateTime.UtcNow + TimeSpan.FromHours(1),
-					});
+						_cache.Add(projectId, new AcmSessionItem
+						{
+							SessionId = sessionId,
+							Expiry = DateTime.UtcNow + TimeSpan.FromHours(1),
+						});
+					}
 				}
 				catch (Exception ex)
 				{
@@ -83,7 +89,10 @@ namespace Pelvotor.Nwi.Plugins
 
 		public static void ClearCache()
 		{
-			_cache.Clear();
+			lock (_cache)
+			{
+				_cache.Clear();
+			}
 		}
 
 		private static async Task<string> GetSessionId(string scopes)

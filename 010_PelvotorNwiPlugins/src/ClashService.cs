@@ -27,13 +27,16 @@ namespace Pelvotor.Nwi.Plugins
 
             // Check cache first for details that have already been requested
             var fetch = new List<Guid>();
-            foreach (var id in ids)
+            lock (_clashGroupDetailsCache)
             {
-                // The lookup key includes only the clash test and the id, not the issues flag.
-                if (_clashGroupDetailsCache.TryGetValue((clashTestId, id), out var details))
-                    results.Add(details);
-                else
-                    fetch.Add(id);
+                foreach (var id in ids)
+                {
+                    // The lookup key includes only the clash test and the id, not the issues flag.
+                    if (_clashGroupDetailsCache.TryGetValue((clashTestId, id), out var details))
+                        results.Add(details);
+                    else
+                        fetch.Add(id);
+                }
             }
 
             // Fetch the rest from the server
@@ -64,7 +67,10 @@ namespace Pelvotor.Nwi.Plugins
                         // With issues set, the entry is keyed by IssueId, otherwise by Id. This
                         // key has to match the ids the caller passes in, or later lookups miss and
                         // the same details get fetched again.
-                        _clashGroupDetailsCache[(clashTestId, issues ? clashGroupDetails.IssueId : clashGroupDetails.Id)] = clashGroupDetails;
+                        lock (_clashGroupDetailsCache)
+                        {
+                            _clashGroupDetailsCache[(clashTestId, issues ? clashGroupDetails.IssueId : clashGroupDetails.Id)] = clashGroupDetails;
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -83,8 +89,8 @@ namespace Pelvotor.Nwi.Plugins
         }
 
         /// <summary>
-        /// The cache is shared across all callers and lives for the whole process. Nothing shown
-        /// here removes entries from it.
+        /// The cache is shared across all callers and lives for the whole process, so every read
+        /// and write takes its lock. Nothing shown here removes entries from it.
         /// </summary>
         private static Dictionary<(Guid, Guid), ClashGroupDetails> _clashGroupDetailsCache = new Dictionary<(Guid, Guid), ClashGroupDetails>();
     }

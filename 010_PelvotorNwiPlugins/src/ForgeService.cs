@@ -11,8 +11,8 @@ namespace Pelvotor.Nwi.Plugins
     internal class ForgeService
     {
         /// <summary>
-        /// Static caches with no lock; only successful responses are stored, so a failed lookup is
-        /// retried on the next call.
+        /// Static caches, each locked on every read and write; only successful responses are
+        /// stored, so a failed lookup is retried on the next call.
         /// </summary>
         private static Dictionary<string, ApiResponse<Bubble>> _bubbleCache = new Dictionary<string, ApiResponse<Bubble>>();
         private static Dictionary<string, ApiResponse<IReadOnlyDictionary<uint, uint>>> _svf1ToSvf2ObjectIdsCache = new Dictionary<string, ApiResponse<IReadOnlyDictionary<uint, uint>>>();
@@ -26,9 +26,12 @@ namespace Pelvotor.Nwi.Plugins
 
         public static async Task<ApiResponse<Bubble>> GetBubbleAsync(string bubbleUrn, string region, DerivativeServiceConfig config, Guid accountId, Guid projectId)
         {
-            if (_bubbleCache.ContainsKey(bubbleUrn))
+            lock (_bubbleCache)
             {
-                return _bubbleCache[bubbleUrn];
+                if (_bubbleCache.ContainsKey(bubbleUrn))
+                {
+                    return _bubbleCache[bubbleUrn];
+                }
             }
 
             var token = TokenSource.GetToken();
@@ -38,7 +41,10 @@ namespace Pelvotor.Nwi.Plugins
 
             if (response.Status == ResponseStatus.Success)
             {
-                _bubbleCache[bubbleUrn] = response;
+                lock (_bubbleCache)
+                {
+                    _bubbleCache[bubbleUrn] = response;
+                }
             }
             else
             {
@@ -82,9 +88,12 @@ namespace Pelvotor.Nwi.Plugins
 
         public static async Task<ApiResponse<IReadOnlyDictionary<uint, uint>>> GetSvf1ToSvf2ObjectIdsAsync(string region, Guid accountId, Guid projectId, string bubbleUrn)
         {
-            if (_svf1ToSvf2ObjectIdsCache.ContainsKey(bubbleUrn))
+            lock (_svf1ToSvf2ObjectIdsCache)
             {
-                return _svf1ToSvf2ObjectIdsCache[bubbleUrn];
+                if (_svf1ToSvf2ObjectIdsCache.ContainsKey(bubbleUrn))
+                {
+                    return _svf1ToSvf2ObjectIdsCache[bubbleUrn];
+                }
             }
 
             var token = TokenSource.GetToken();
@@ -93,7 +102,10 @@ namespace Pelvotor.Nwi.Plugins
 
             if (response.Status == ResponseStatus.Success)
             {
-                _svf1ToSvf2ObjectIdsCache[bubbleUrn] = response;
+                lock (_svf1ToSvf2ObjectIdsCache)
+                {
+                    _svf1ToSvf2ObjectIdsCache[bubbleUrn] = response;
+                }
             }
             else
             {
