@@ -373,8 +373,8 @@ namespace Pelvotor.Nwi.Plugins
                     });
                 }
 
-                // An empty GUID is sent as null instead of as a string.
-                var clashTestId = test.Guid == Guid.Empty ? null : test.Guid.ToString();
+                // A missing clash test or an empty GUID is sent as null instead of as a string.
+                var clashTestId = test == null || test.Guid == Guid.Empty ? null : test.Guid.ToString();
                 var clashResultId = item.Guid == Guid.Empty ? null : item.Guid.ToString();
 
                 issues.Add(new CreateIssueData

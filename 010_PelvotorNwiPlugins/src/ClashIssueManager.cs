@@ -280,7 +280,7 @@ namespace Pelvotor.Nwi.Plugins
                             }
                         }
                     }
-                    else if (clashResultItem.Parent is ClashResultGroup)
+                    else if (clashResultItem?.Parent is ClashResultGroup)
                     {
                         ClashIssue parentClashIssue;
                         if (TryGetClashIssue(clashResultItem.Parent.Guid, out parentClashIssue))

@@ -13,7 +13,7 @@ namespace Pelvotor.Nwi.Plugins
         public CreateClashIssuesPlugin()
         {
             // This handler covers the case where EndExecute opened the panel before it existed.
-            // Items gathered in that run stay pending until the panel reports a status change.
+            // Items gathered in that run stay pending until the panel reports Ready.
             BrowserApplication.Instance.IssuesPanelStatusChanged += IssuesPanelStatusChangedEventHandler;
             _instance = this;
             _items = new List<SavedItem>();
@@ -56,7 +56,7 @@ namespace Pelvotor.Nwi.Plugins
                 // No panel yet, so show it
                 BrowserCommandHandlerPlugin.ShowIssues(true);
                 // No issues are created now. The collected items stay in _items and are processed
-                // by IssuesPanelStatusChangedEventHandler once the panel's status changes.
+                // by IssuesPanelStatusChangedEventHandler once the panel reports Ready.
                 return;
             }
             // Show it if hidden
@@ -68,8 +68,8 @@ namespace Pelvotor.Nwi.Plugins
 
         private void IssuesPanelStatusChangedEventHandler(object sender, EventArgs e)
         {
-            // Process pending items when the panel becomes ready
-            if (_items.Count > 0)
+            // Process pending items when the panel becomes ready; other statuses keep them pending
+            if (_items.Count > 0 && BrowserApplication.Instance.IssuesPanelStatus == IssuesPanelStatus.Ready)
                 CreateIssues();
         }
 
@@ -78,7 +78,7 @@ namespace Pelvotor.Nwi.Plugins
             var result = CreateIssuesResult.Failed;
             try
             {
-                // The status event can fire for states other than Ready. A status that isn't Ready
+                // EndExecute can run while the panel is not Ready. A status that isn't Ready
                 // reports Failed.
                 if (BrowserApplication.Instance.IssuesPanelStatus == IssuesPanelStatus.Ready)
                 {

@@ -13,7 +13,7 @@ namespace Pelvotor.Nwi.Plugins
         public SelectClashIssuePlugin()
         {
             // Subscribes so that a clash item stored while the issues panel was still loading gets
-            // selected once the panel reports a status change.
+            // selected once the panel reports Ready.
             BrowserApplication.Instance.IssuesPanelStatusChanged += IssuesPanelStatusChangedEventHandler;
 
             _instance = this;
@@ -50,7 +50,7 @@ namespace Pelvotor.Nwi.Plugins
         public override void EndExecute()
         {
             // When the dock pane does not exist yet, ShowIssues creates it and selection is
-            // deferred until the panel's status changes; otherwise it is selected right away.
+            // deferred until the panel reports Ready; otherwise it is selected right away.
             BrowserDockPanePlugin browserDockPanePlugin = BrowserDockPanePlugin.Instance;
 
             if (browserDockPanePlugin == null)
@@ -68,7 +68,12 @@ namespace Pelvotor.Nwi.Plugins
             }
         }
 
-        private void IssuesPanelStatusChangedEventHandler(object sender, EventArgs e) => SelectIssue();
+        private void IssuesPanelStatusChangedEventHandler(object sender, EventArgs e)
+        {
+            // Other statuses keep the item pending.
+            if (BrowserApplication.Instance.IssuesPanelStatus == IssuesPanelStatus.Ready)
+                SelectIssue();
+        }
 
         private void SelectIssue()
         {

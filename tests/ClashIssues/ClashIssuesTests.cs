@@ -102,9 +102,19 @@ namespace Pelvotor.Nwi.Plugins.Tests
         IClashResult Result(int n) => (IClashResult)_clash.FindResult("Clash" + n);
 
         /// <summary>Runs a clash-result action plug-in on results, answering any message box it shows; the messages posted to the page and the boxes' texts.</summary>
-        (List<JObject> Posted, List<string> Boxes) Run(string plugin, DialogResult answer, params int[] results)
+        (List<JObject> Posted, List<string> Boxes) Run(string plugin, DialogResult answer, params int[] results) =>
+            Run(plugin, answer, results.Select(n => (SavedItem)Result(n)).ToArray());
+
+        (List<JObject> Posted, List<string> Boxes) Run(string plugin, DialogResult answer, params SavedItem[] items)
         {
             var before = _page.PostedMessages.Count;
+            var boxes = Answering(answer, () => ClashResultActions.Run(plugin, items));
+            return (_page.PostedMessages.Skip(before).Select(JObject.Parse).ToList(), boxes);
+        }
+
+        /// <summary>Does something, answering any message box it shows; the boxes' texts.</summary>
+        static List<string> Answering(DialogResult answer, Action action)
+        {
             var boxes = new List<string>();
             using (var timer = new Timer { Interval = 50 })
             {
@@ -116,9 +126,9 @@ namespace Pelvotor.Nwi.Plugins.Tests
                     box.DialogResult = answer;
                 };
                 timer.Start();
-                ClashResultActions.Run(plugin, results.Select(n => (SavedItem)Result(n)));
+                action();
             }
-            return (_page.PostedMessages.Skip(before).Select(JObject.Parse).ToList(), boxes);
+            return boxes;
         }
 
         [Fact]
@@ -137,6 +147,39 @@ namespace Pelvotor.Nwi.Plugins.Tests
             Assert.Equal(new[] { (string)_world["models"][0]["lineageUrn"], (string)_world["models"][1]["lineageUrn"] }, issue["clashDocuments"].Select(d => (string)d["urn"]));
             // LMV ids 1 and 2 map to the SVF2 ids of the world's id maps.
             Assert.Equal("0 101 1 7", string.Join(" ", issue["clashInstances"].Single().Values().Select(v => (string)v)));
+        }
+
+        [Fact]
+        public void CreateFromAResultUnderNoTest_PostsItsIssueWithoutATestId()
+        {
+            // A detached copy of Clash1: its parent chain holds no clash test.
+            var (posted, boxes) = Run(Create, DialogResult.OK, ((SavedItem)Result(1)).CreateCopy());
+
+            Assert.Empty(boxes);
+            var issue = (JObject)posted.Single()["issuesData"].Single();
+            Assert.Equal(((string)null, ResultId(1), "Clash1"), ((string)issue["clashTestId"], (string)issue["clashResultId"], (string)issue["pushPinData"]["title"]));
+        }
+
+        [Theory]
+        [InlineData(Create, "create_issues")]
+        [InlineData(Select, "select_pushpin")]
+        public async Task RunWhileThePaneIsClosed_WaitsForItsNewPageToBeReady(string plugin, string type)
+        {
+            await Call("addClashIssues", ClashIssues((_issueIds[0], 1, "open")), StatusMap);
+            Application.Plugins.FindPlugin("Nwi.BrowserDockPanePlugin.JALRANIX").UnloadPlugin();
+
+            // The plug-in shows the pane; its new page is Waiting before it is Ready.
+            var boxes = Run(plugin, DialogResult.OK, 1).Boxes;
+            var page = CoreWebView2.Latest;
+            Assert.NotSame(_page, page);
+            boxes.AddRange(Answering(DialogResult.OK, () =>
+            {
+                foreach (var status in new[] { "Waiting", "Ready" })
+                    page.CallHostObjectMethodAsync("HostObject", "setStatus", JsonConvert.SerializeObject(status)).Wait();
+            }));
+
+            Assert.Empty(boxes);
+            Assert.Contains(type, page.PostedMessages.Select(m => (string)JObject.Parse(m)["type"]));
         }
 
         [Theory]
@@ -190,6 +233,9 @@ namespace Pelvotor.Nwi.Plugins.Tests
             Assert.Equal((ClashResultStatus.Approved, "CLOSED"), (Result(1).Status, Result(1).ExternalLink.Label));
             await Call("selectClashIssue", _issueIds[1]);
             Assert.Same(Result(2), ClashCurrentIssue.CurrentIssue);
+
+            // An issue whose result the document no longer holds changes nothing.
+            Assert.Equal("[]", (string)await Call("updateClashIssue", ClashIssue(_issueIds[1], 9, "closed").ToString(), StatusMap));
         }
 
         [Fact]
