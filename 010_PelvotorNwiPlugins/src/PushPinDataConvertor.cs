@@ -265,9 +265,10 @@ namespace Pelvotor.Nwi.Plugins
 
             var pushPinData = new PushPinData
             {
-                ExternalId = modifier.ExternalId,
-                ObjectId = modifier.ObjectId,
-                ObjectName = modifier.ObjectName,
+                // An item of a model of unknown type has no id information, so its pin carries none.
+                ExternalId = modifier?.ExternalId,
+                ObjectId = modifier?.ObjectId ?? 0,
+                ObjectName = modifier?.ObjectName,
                 Title = string.Empty,
                 WorldUpVector = LinearUtils.Vector3DToArray(upVector),
                 IsOrthographic = vp.Projection == ViewpointProjection.Orthographic,

@@ -40,8 +40,11 @@ namespace Pelvotor.Nwi.Plugins
             {
                 // If any other tool or another custom tool plugin becomes active while a pick is
                 // in progress, the pending task is cancelled so the caller is not left waiting.
+                // The new tool is kept: it becomes the one Stop restores.
                 if ((Autodesk.Pelvotor.Api.Tool.CustomTool != Autodesk.Pelvotor.Api.Application.MainDocument.Tool) || (Instance.Id != Autodesk.Pelvotor.Api.Application.MainDocument.Tool.CustomToolPluginId))
                 {
+                    _previousTool = Autodesk.Pelvotor.Api.Application.MainDocument.Tool;
+                    _previousCustomToolPluginId = Autodesk.Pelvotor.Api.Application.MainDocument.Tool.CustomToolPluginId;
                     Cancel();
                 }
             }

@@ -21,6 +21,7 @@ namespace Pelvotor.Nwi.Plugins.Tests
         const string Pin1 = "5a5a0000-0000-4000-8000-000000000001";
         const string Pin2 = "5a5a0000-0000-4000-8000-000000000002";
         readonly string _nwd;
+        readonly string _rvt;
 
         public PushpinsTests(HostFixture host)
         {
@@ -31,6 +32,8 @@ namespace Pelvotor.Nwi.Plugins.Tests
                 Account = (Guid)w["accountId"], Project = (Guid)w["projectId"], ModelSet = (Guid)w["modelSetId"],
                 LineageUrn = (string)w["models"][1]["lineageUrn"], ViewableName = (string)w["models"][1]["viewableName"], FileName = "Structure.nwd",
             }.ToAccUrl();
+            // The same model by its ACC URL naming its design file: neither an SVF model nor an NWD or NWC.
+            _rvt = _nwd.Replace("Structure.nwd", (string)w["models"][1]["fileName"]);
         }
 
         static View View => Application.MainDocument.ActiveView;
@@ -39,14 +42,14 @@ namespace Pelvotor.Nwi.Plugins.Tests
             CoreWebView2.Latest.CallHostObjectMethodAsync("HostObject", method, args.Select(a => JsonConvert.SerializeObject(a)).ToArray());
 
         /// <summary>The NWD (Column C1 above Slab S1) and a local file (Shed), the pane shown, the page's models got and its pins cleared.</summary>
-        async Task Open()
+        async Task Open(string fileName = null)
         {
             Application.Gui.SignIn("tester");
             Application.OpenDocument(Document.FromJson(new JObject
             {
                 ["camera"] = JObject.Parse("{ 'position': [22, -22, 14], 'target': [0, 0, 0], 'up': [0, 0, 1] }"),
                 ["models"] = JArray.Parse($@"[
-                    {{ 'fileName': '{_nwd}', 'items': [
+                    {{ 'fileName': '{fileName ?? _nwd}', 'items': [
                         {{ 'name': 'Column C1', 'pick': [385, 242, 30, 60], 'point': [0, 0, 2] }},
                         {{ 'name': 'Slab S1', 'pick': [220, 255, 360, 150], 'point': [3, -3, 0] }} ] }},
                     {{ 'fileName': '/home/user/Site.nwc', 'items': [ {{ 'name': 'Shed', 'pick': [600, 60, 60, 60], 'point': [10, 10, 0] }} ] }} ]"),
@@ -98,19 +101,38 @@ namespace Pelvotor.Nwi.Plugins.Tests
             Assert.Equal(new double[] { 22, -22, 14 }, Rounded(pin["eye"]));
         }
 
+        [Fact]
+        public async Task CreatePushPin_AClickOnAnIssueModelOfUnknownType_ReturnsItsLocationWithoutObjectIds()
+        {
+            await Open(_rvt);
+            var call = Page("createPushPin");
+
+            Click(400, 272);
+
+            var pin = JObject.Parse((string)(await Within(call)).Result);
+            Assert.Equal(("id-for-" + _rvt, (string)null, 0), ((string)pin["modelId"], (string)pin["objectName"], (int)pin["objectId"]));
+            Assert.Equal(Rounded(View.PickItemFromPoint(400, 272).Point), Rounded(pin["location"]));
+        }
+
         [Theory]
-        [InlineData("cancelPushPin")]
-        [InlineData("right button")]
-        public async Task CreatePushPin_EndedByCancelOrAnotherButton_CompletesThePagesCall(string end)
+        [InlineData("cancelPushPin", Tool.Select)]
+        [InlineData("right button", Tool.Select)]
+        [InlineData("another tool", Tool.Orbit)]
+        public async Task CreatePushPin_EndedByCancelAnotherButtonOrTool_CompletesThePagesCall_AndKeepsAChosenTool(string end, Tool tool)
         {
             await Open();
+            // The pin tool follows the tool of the main document it is loaded with: loaded with this one.
+            var record = Application.Plugins.FindPlugin("Nwi.PushpinToolPlugin.ADSK");
+            record.UnloadPlugin();
+            record.LoadPlugin();
             var call = Page("createPushPin");
 
             if (end == "cancelPushPin") await Page("cancelPushPin");
-            else Click(400, 272, 2);
+            else if (end == "right button") Click(400, 272, 2);
+            else Application.MainDocument.Tool.Set(Tool.Orbit);
 
             Assert.True((await Within(call)).IsCanceled);
-            Assert.Equal(Tool.Select, Application.MainDocument.Tool.Value);
+            Assert.Equal(tool, Application.MainDocument.Tool.Value);
         }
 
         [Fact]
