@@ -26,13 +26,13 @@ namespace Pelvotor.Nwi.Plugins
         public AssigneeProviderResult Result { get; }
         /// <summary>
         /// True only while a non-full Populate's background page merge is running; the continuation
-        /// sets the task back to null when it finishes.
+        /// sets the task back to null when it finishes, and a task stored after that has completed.
         /// </summary>
         public bool IsPending
         {
             get
             {
-                return m_pending_task != null;
+                return m_pending_task?.IsCompleted == false;
             }
         }
 
@@ -194,7 +194,8 @@ namespace Pelvotor.Nwi.Plugins
                     if (m_pending_task != null)
                     {
                         m_token_source.Cancel();
-                        m_pending_task.Wait();
+                        // The continuation may clear the field meanwhile, once the merge is done.
+                        m_pending_task?.Wait();
                     }
                     m_token_source.Dispose();
                 }
