@@ -9,6 +9,7 @@
  * refreshes to one per minute across all model sets.
  */
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -105,14 +106,19 @@ namespace Pelvotor.Nwi.Plugins
                 {
                     // Get the latest clash test on or before the specified model set version.
                     var latestClashTestSummary = GetLatestClashTest(clashTestSummaries, modelSetVersion);
+                    // No test ran on or before this version: as with no test at all, the cached data stays.
+                    if (latestClashTestSummary == null)
+                    {
+                        return;
+                    }
                     var clashTestId = latestClashTestSummary.Id;
                     
                     // Resetting both maps for this clash test before filling them drops issues
                     // that are no longer assigned. Entries for a clash test that this model set
                     // used before stay cached under that test's ID.
                     _clashTests[modelSetId] = clashTestId;
-                    _clashInstances[clashTestId] = new Dictionary<Guid, List<ClashInstance>>();
-                    _clashDocuments[clashTestId] = new Dictionary<Guid, List<ClashDocument>>();
+                    _clashInstances[clashTestId] = new ConcurrentDictionary<Guid, List<ClashInstance>>();
+                    _clashDocuments[clashTestId] = new ConcurrentDictionary<Guid, List<ClashDocument>>();
 
                     // A null list triggers the fallback lookup of assigned clash groups. Any
                     // non-null list, even an empty one, is sent as issue IDs.
@@ -382,16 +388,16 @@ namespace Pelvotor.Nwi.Plugins
         private readonly TimeSpan _refreshExpiry = TimeSpan.FromMinutes(1);
 
         // Clash data
-        private Dictionary<Guid, Guid> _clashTests = new Dictionary<Guid, Guid>();
+        private ConcurrentDictionary<Guid, Guid> _clashTests = new ConcurrentDictionary<Guid, Guid>();
         /// <summary>
         /// Maps clash test ID to issue ID to that issue's clash instances. The map above links each
         /// model set ID to its current clash test ID.
         /// </summary>
-        private Dictionary<Guid, Dictionary<Guid, List<ClashInstance>>> _clashInstances = new Dictionary<Guid, Dictionary<Guid, List<ClashInstance>>>();
+        private ConcurrentDictionary<Guid, ConcurrentDictionary<Guid, List<ClashInstance>>> _clashInstances = new ConcurrentDictionary<Guid, ConcurrentDictionary<Guid, List<ClashInstance>>>();
         /// <summary>
         /// Same keys as the instances map, holding the documents whose IDs the instances refer to.
         /// </summary>
-        private Dictionary<Guid, Dictionary<Guid, List<ClashDocument>>> _clashDocuments = new Dictionary<Guid, Dictionary<Guid, List<ClashDocument>>>();
+        private ConcurrentDictionary<Guid, ConcurrentDictionary<Guid, List<ClashDocument>>> _clashDocuments = new ConcurrentDictionary<Guid, ConcurrentDictionary<Guid, List<ClashDocument>>>();
         #endregion
     }
 }
