@@ -1,6 +1,7 @@
 using Pelvotor.Nwi.Common;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -24,14 +25,14 @@ namespace Pelvotor.Nwi.Plugins
 		/// </summary>
 		private const string FALLBACK_REGION = "US";
 
-		private static Dictionary<Guid, string> _regionCache
-			= new Dictionary<Guid, string>();
+		private static ConcurrentDictionary<Guid, string> _regionCache
+			= new ConcurrentDictionary<Guid, string>();
 
-		private static Dictionary<string, DerivativeServiceConfig> _derivativeServiceCache
-			= new Dictionary<string, DerivativeServiceConfig>();
+		private static ConcurrentDictionary<string, DerivativeServiceConfig> _derivativeServiceCache
+			= new ConcurrentDictionary<string, DerivativeServiceConfig>();
 
-		private static Dictionary<Guid, AcmScopesItem> _scopesCache
-			= new Dictionary<Guid, AcmScopesItem>();
+		private static ConcurrentDictionary<Guid, AcmScopesItem> _scopesCache
+			= new ConcurrentDictionary<Guid, AcmScopesItem>();
 
 
 		public static string GetRegion(Guid accountId)
@@ -159,7 +160,7 @@ namespace Pelvotor.Nwi.Plugins
 					}
 					else
 					{
-						_scopesCache.Remove(projectId);
+						_scopesCache.TryRemove(projectId, out _);
 					}
 				}
 			}
@@ -188,9 +189,9 @@ namespace Pelvotor.Nwi.Plugins
 			var acmScopes = string.Join(",", acmScopesArr);
 			try
 			{
-				// Add throws on a duplicate key if a concurrent call cached first; the fetched
-				// scopes are still returned.
-				_scopesCache.Add(projectId, new AcmScopesItem
+				// TryAdd keeps the entry if a concurrent call cached first; the fetched scopes
+				// are still returned.
+				_scopesCache.TryAdd(projectId, new AcmScopesItem
 				{
 					Scopes = acmScopes,
 					Expiry = DateTime.UtcNow + TimeSpan.FromHours(1),
