@@ -273,10 +273,16 @@ namespace Pelvotor.Nwi.Plugins
                 }).ToList();
                 // The file protocol then opens only the models picked, queuing no opening of the rest of the set.
                 BrowserCommandHandlerPlugin.OpeningFromPicker = true;
-                WatcherPlugin.Instance.AccInterface.AppendModels(accountId, projectId, modelSetId, modelIdentifiers);
-                BrowserCommandHandlerPlugin.OpeningFromPicker = false;
-                var isCancelled = progress.IsCanceled;
-                Autodesk.Pelvotor.Api.Application.EndProgress();
+                try
+                {
+                    WatcherPlugin.Instance.AccInterface.AppendModels(accountId, projectId, modelSetId, modelIdentifiers);
+                }
+                finally
+                {
+                    BrowserCommandHandlerPlugin.OpeningFromPicker = false;
+                    var isCancelled = progress.IsCanceled;
+                    Autodesk.Pelvotor.Api.Application.EndProgress();
+                }
 
                 // When issues were chosen, the issues pane is shown. With no dock pane instance
                 // yet, ShowIssues creates it; otherwise the pane is made visible. A single issue
