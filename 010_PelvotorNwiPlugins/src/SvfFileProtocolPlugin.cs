@@ -76,6 +76,8 @@ namespace Pelvotor.Nwi.Plugins {
 
     protected override void OnUnloading() {
       Instance = null;
+      // Detaches the open document's handler, as a change of document would.
+      Application_MainDocumentChanging(this, EventArgs.Empty);
       Autodesk.Pelvotor.Api.Application.ProgressErrorReporting -= Application_ProgressErrorReporting;
       Autodesk.Pelvotor.Api.Application.MainDocumentChanging -= Application_MainDocumentChanging;
       Autodesk.Pelvotor.Api.Application.MainDocumentChanged -= Application_MainDocumentChanged;

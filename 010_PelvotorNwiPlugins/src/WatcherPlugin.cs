@@ -83,6 +83,8 @@ namespace Pelvotor.Nwi.Plugins
 		public override void OnUnloading()
         {
             Autodesk.Pelvotor.Api.Interop.LcAccInterface.Set(null);
+			// Detaches the open document's handlers, as a change of document would.
+			OnMainDocumentChanging(this, EventArgs.Empty);
 			Autodesk.Pelvotor.Api.Application.GuiDestroying -= Application_GuiDestroying;
 			Autodesk.Pelvotor.Api.Application.GuiCreated -= Application_GuiCreated;
 			Autodesk.Pelvotor.Api.Application.MainDocumentChanging -= OnMainDocumentChanging;
