@@ -257,6 +257,7 @@ namespace Pelvotor.Nwi.Plugins
                     modelItem = clash.CompositeItem2;
                     if (!TryGetSupportedModel(modelItem, out model, out record))
                     {
+                        PushpinRenderPlugin.Instance.ClearTemporaryPushPins();
                         return CreateIssuesResult.UnsupportedModel;
                     }
                 }
@@ -314,6 +315,7 @@ namespace Pelvotor.Nwi.Plugins
                 catch (Exception e)
                 {
                     Utils.AssertAndLog($"Failed to capture pushpin data: {e}");
+                    PushpinRenderPlugin.Instance.ClearTemporaryPushPins();
                     return CreateIssuesResult.Failed;
                 }
 
