@@ -181,8 +181,8 @@ namespace Pelvotor.Nwi.Plugins
 
                     var propertyDefinitionIds = DesktopConnectorService.GetPropertyDefinitions(fileDrive.Id).Select(x => x.Id);
 
-                    // The lookup sends the raw filePath, not absolutePath.
-                    var pathResult = DesktopConnectorService.GetItemsByWorkspacePaths(new[] { filePath }).Single();
+                    // The lookup sends the same expanded path that the rooted check saw.
+                    var pathResult = DesktopConnectorService.GetItemsByWorkspacePaths(new[] { absolutePath }).Single();
 
                     switch (pathResult.Result)
                     {
