@@ -75,16 +75,16 @@ namespace Pelvotor.Nwi.Plugins
 
     public static string GetErrorHtml(string host)
     {
-      // The page is built once and cached, so the host passed on later calls is ignored.
+      // The template is read once and cached; the host is filled in on each call.
       if (string.IsNullOrWhiteSpace(_errorHtml))
       {
         _errorHtml = File.ReadAllText(Path.Combine(
           Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "templates", "offline-html.template"))
-          .Replace("{OfflineText}", BrowserApplication.Instance.StringProvider.GetString("CannotLoadUrlText"))
+          .Replace("{OfflineText}", BrowserApplication.Instance.StringProvider.GetString("CannotLoadUrlText"));
+      }
+      return _errorHtml
           .Replace("{OfflineDevText}", string.Format(
             BrowserApplication.Instance.StringProvider.GetString("CannotLoadUrlDevTextFmt"), host));
-      }
-      return _errorHtml;
     }
 
     /// <summary>
