@@ -361,6 +361,7 @@ namespace Pelvotor.Nwi.Plugins
                 image = Screenshot.GenerateScreenshot(view);
             }
 
+            using (image)
             using (var imageBytes = new MemoryStream())
             {
                 // The image is encoded as JPEG and returned as a base64 data URI that the panel
