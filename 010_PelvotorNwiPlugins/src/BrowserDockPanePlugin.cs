@@ -330,9 +330,9 @@ namespace Pelvotor.Nwi.Plugins
                 // (M2,M3) give M1=0, M2=1 and M3=2, with instances 0→1 and 1→2.
                 var documentIdFromModel = new Dictionary<string, ClashDocument>();
                 var clashInstances = new List<ClashInstance>();
-                // The two lookups of a pair run one after the other, as they fill the same caches,
-                // which have no lock. Blocking with Result here relies on GetClashItem's awaits
-                // using ConfigureAwait(false), so they do not need to resume on this thread.
+                // The two lookups of a pair run one after the other, filling the same caches.
+                // Blocking with Result here relies on GetClashItem's awaits using
+                // ConfigureAwait(false), so they do not need to resume on this thread.
                 foreach (var clashItemTasks in GetAllClashResults(item).Select(clashResult =>
                     (GetClashItem(clashResult.CompositeItem1).Result, GetClashItem(clashResult.CompositeItem2).Result)))
                 {
