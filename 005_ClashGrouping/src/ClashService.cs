@@ -36,6 +36,17 @@ namespace ClashGrouping
             // current choice.
             m_grids.Changed += grids_Changed;
             UpdateGridSystem();
+            // Takes each new main document's grids, so intersections follow whichever document is
+            // main, as ClashDoc does.
+            Autodesk.Pelvotor.Api.Application.MainDocumentChanged += MainDocument_Changed;
+        }
+
+        void MainDocument_Changed(object sender, EventArgs e)
+        {
+            m_grids.Changed -= grids_Changed;
+            m_grids = Autodesk.Pelvotor.Api.Application.MainDocument.Grids;
+            m_grids.Changed += grids_Changed;
+            UpdateGridSystem();
         }
 
         void grids_Changed(object sender, EventArgs e)

@@ -239,8 +239,9 @@ namespace ClashGrouping
                             return gr.Key;
                         }));
                     }
-                    // flatten groups
-                    results = subResults.SelectMany(sg => sg);
+                    // flatten groups; subgroups whose keys meet (an empty outer key with inner "X",
+                    // and outer "X" with an empty inner key) are merged into one group
+                    results = subResults.SelectMany(sg => sg).SelectMany(g => g, (g, res) => new { g.Key, res }).GroupBy(p => p.Key, p => p.res);
                 }
             }
             var lresults = results.ToList();
@@ -699,9 +700,8 @@ namespace ClashGrouping
             var grid = ClashService.TheSerivce.GetGridIntersection(res);
             if (grid != null)
             {
-                // Unlike the other level and grid helpers, this one reads Level, Line1 and Line2
-                // without null checks.
-                return grid.Level.DisplayName + " : " + grid.Line1.DisplayName + "-" + grid.Line2.DisplayName;
+                // An intersection without a level gives the grid alone, as GridText does.
+                return (grid.Level != null ? grid.Level.DisplayName + " : " : "") + grid.Line1.DisplayName + "-" + grid.Line2.DisplayName;
             }
             return "";
         }

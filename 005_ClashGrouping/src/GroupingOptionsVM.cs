@@ -5,7 +5,7 @@
  * groups into a group count, an ungrouped count and a sample label. Changes to the clash tests,
  * the document, its models and the current clash test are routed to handlers that rebuild the test
  * list and the categories. ApplyGrouping then regroups every selected test under one transaction.
- * Dispose detaches the application-level handlers.
+ * Dispose detaches the clash tests' and the application-level handlers.
  */
 using Autodesk.Pelvotor.Api;
 using Autodesk.Pelvotor.Api.Clash;
@@ -218,7 +218,7 @@ namespace ClashGrouping
       this._categoryList = new ObservableCollection<string>();
       this.ResetCategories();
       // Changes to clash tests, to the main document or its models, and to the current clash test
-      // all feed the handlers below. Dispose removes all but the first of these subscriptions.
+      // all feed the handlers below. Dispose removes them all.
       clashDoc.TestsData.Changed += new EventHandler<SavedItemChangedEventArgs>(this.TestsData_Changed);
       Autodesk.Pelvotor.Api.Application.MainDocumentChanged += new EventHandler<EventArgs>(this.Application_DocumentChanged);
       Autodesk.Pelvotor.Api.Application.MainDocument.Models.CollectionChanged += new EventHandler<EventArgs>(this.Application_DocumentChanged);
@@ -295,12 +295,17 @@ namespace ClashGrouping
     public void BuildPreview()
     {
       // The outputs are cleared first, so an invalid setup returns with zero counts and an empty
-      // preview text.
+      // preview text, announced as the built ones are.
       this._previewText = "";
       this._previewGroupCount = 0;
       this._previewUngroupedCount = 0;
       if (!this.IsValid)
+      {
+        this.PropertyChanged?.Invoke((object) this, new PropertyChangedEventArgs("PreviewText"));
+        this.PropertyChanged?.Invoke((object) this, new PropertyChangedEventArgs("PreviewGroupCount"));
+        this.PropertyChanged?.Invoke((object) this, new PropertyChangedEventArgs("PreviewUngroupedCount"));
         return;
+      }
       foreach (ClashTestHolder clashTestHolder in this._tests.Where<ClashTestHolder>((Func<ClashTestHolder, bool>) (t => t.Selected)).ToList<ClashTestHolder>())
       {
         // Each selected test groups its own results; a null result adds nothing for that test.
@@ -498,11 +503,13 @@ namespace ClashGrouping
       }
     }
     /// <summary>
-    /// Detaches the application-level handlers so this instance is no longer called by the
-    /// application after the view closes.
+    /// Detaches the clash tests' and the application-level handlers so this instance is no longer
+    /// called after the view closes.
     /// </summary>
     public void Dispose()
     {
+      if (ClashService.TheSerivce.TestsData != null)
+        ClashService.TheSerivce.TestsData.Changed -= new EventHandler<SavedItemChangedEventArgs>(this.TestsData_Changed);
       Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentTestChanged -= new EventHandler<EventArgs>(this.ClashCurrentIssue_CurrentTestChanged);
       Autodesk.Pelvotor.Api.Application.MainDocumentChanged -= new EventHandler<EventArgs>(this.Application_DocumentChanged);
       Autodesk.Pelvotor.Api.Application.MainDocument.Models.CollectionChanged -= new EventHandler<EventArgs>(this.Application_DocumentChanged);

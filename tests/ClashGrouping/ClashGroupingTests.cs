@@ -54,6 +54,14 @@ namespace Nwi.Tests.ClashGrouping
   clashTests: [ { name: 'Walls vs Roof', results: [ { name: 'w1', status: 'New', center: [0.2, 0.1, 6], item1: 'wall1', item2: 'roof1' } ] } ]
 }";
 
+        /// <summary>A document whose grid system has lines X (x = 0) and Y (y = 0) and no levels.</summary>
+        private const string NoLevelsDocumentJson = @"{
+  models: [ { fileName: '/models/arch.nwc', items: [ { name: 'wall1' }, { name: 'roof1' } ] } ],
+  grids: { systems: [ { name: 'Plan',
+    lines: [ { name: 'X', start: [0, -20], end: [0, 20] }, { name: 'Y', start: [-20, 0], end: [20, 0] } ] } ] },
+  clashTests: [ { name: 'Walls vs Roof', results: [ { name: 'w1', status: 'New', center: [0.2, 0.1, 6], item1: 'wall1', item2: 'roof1' } ] } ]
+}";
+
         private readonly ClashTest _test;
         private readonly GroupingOptionsVM _vm;
 
@@ -127,6 +135,38 @@ namespace Nwi.Tests.ClashGrouping
             Assert.True(_vm.HasGrids);
             _vm.ApplyGrouping();
             Assert.Equal(expected, Describe());
+        }
+
+        [Fact]
+        public void TwoRules_KeysThatMeetMakeOneGroup()
+        {
+            // r6 has no System on its first item and Supply on its second: the key "Supply", as r1's and r3's.
+            var rule = _vm.OptionsList.Single();
+            rule.Selection = WhichSelection.SelectionA;
+            rule.GroupMode = GroupByMode.PropertyMode;
+            rule.SelectedProperty = "System";
+            _vm.AddOption();
+            _vm.OptionsList[1].Selection = WhichSelection.SelectionB;
+            _vm.OptionsList[1].GroupMode = GroupByMode.PropertyMode;
+            _vm.OptionsList[1].SelectedProperty = "System";
+
+            Assert.Equal((3, 0), (_vm.PreviewGroupCount, _vm.PreviewUngroupedCount));
+            _vm.ApplyGrouping();
+            Assert.Equal("r5 | Return[r2] | Supply[r1,r3,r6] | Water[r4]", Describe());
+        }
+
+        [Fact]
+        public void LevelThenGrid_OnGridsWithoutLevels_NamesTheGrid()
+        {
+            Application.OpenDocument(Document.FromJson(NoLevelsDocumentJson));
+            _vm.Tests.Single().Selected = true;
+            var rule = _vm.OptionsList.Single();
+            rule.GroupMode = GroupByMode.LevelGridMode;
+            rule.GroupLevelGridMode = LevelGridMode.LevelGrid;
+
+            Assert.Equal("X-Y", _vm.PreviewText);
+            _vm.ApplyGrouping();
+            Assert.Equal("X-Y", Application.MainDocument.GetClash().TestsData.Tests.OfType<ClashTest>().Single().Children.Single().DisplayName);
         }
 
         [Theory]
