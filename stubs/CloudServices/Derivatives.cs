@@ -106,7 +106,7 @@ namespace CloudServices
             bool force = r.Headers["x-ads-force"] == "true" || r.Headers["x-ads-force-all"] == "true";
             if (_manifests.ContainsKey(key) && !force)
             {
-                return Json(new JObject { ["result"] = "created", ["registerKeys"] = new JArray(_derivativeScopes[key].Keys) }, 201);
+                return Json(new JObject { ["result"] = "created", ["registerKeys"] = new JArray { new JArray(_derivativeScopes[key].Keys) } }, 201);
             }
             string scope = Guid.NewGuid().ToString();
             _manifests[key] = new JObject
@@ -133,7 +133,8 @@ namespace CloudServices
             {
                 ["result"] = "success",
                 ["scope"] = scope,
-                ["registerKeys"] = new JArray(scope),
+                // An array of register key arrays; this job's one holds its scope.
+                ["registerKeys"] = new JArray { new JArray(scope) },
                 ["registerType"] = new JArray(registerType ?? Enumerable.Empty<string>()),
             });
         }

@@ -105,7 +105,9 @@ namespace Nwi.Tests.Derivatives
             var manifest = (DesignTree)(await client.GetManifest(new GetManifestRequest { Urn = urn })).Body;
 
             Assert.Equal(RegisterDesignResponse.NewlyRegistered, first.Response);
+            Assert.Equal(first.Body.Scope, first.Body.RegisterKeys.Single().Single());
             Assert.Equal(RegisterDesignResponse.AlreadyRegistered, again.Response);
+            Assert.Equal(first.Body.Scope, again.Body.RegisterKeys.Single().Single());
             Assert.Equal(urn, manifest.Urn);
             Assert.Equal("pending", manifest.Status);
             Assert.Empty(manifest.Children);
@@ -150,6 +152,15 @@ namespace Nwi.Tests.Derivatives
             Assert.EndsWith(".svf", Nodes(geometry).OfType<DesignTreeResourceNode>().Single(n => n.Role == "graphics").Urn);
             Assert.Equal((string)_model["fileName"], manifest.Children.OfType<DesignTreeTopFolderNode>().Single().Name);
             Assert.Single(Nodes(manifest).Where(n => n.Role == "Autodesk.AEC.ModelData"));
+        }
+
+        [Fact]
+        public void DesignTreeParser_ResourceNodeTakesItsId()
+        {
+            var resource = (DesignTreeResourceNode)new DesignTreeParser().ReadDesignNode(
+                JObject.Parse("{ type: 'resource', role: 'graphics', id: 'svf-1', urn: 'urn:adsk.viewing:fs.file:a/0.svf' }"));
+
+            Assert.Equal(("graphics", "svf-1"), (resource.Role, resource.Id));
         }
 
         [Fact]

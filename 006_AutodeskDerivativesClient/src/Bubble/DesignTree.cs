@@ -278,7 +278,7 @@ namespace Autodesk.Derivatives.Client.Bubble
         Size = ReadValue<long>(jObject, "size"),
         Resolution = ReadArray<long>(jObject, "resolution"),
         Mime = ReadString(jObject, "mime"),
-        Id = ReadString(jObject, "role")
+        Id = ReadString(jObject, "id")
       };
 
       return designTreeNode;

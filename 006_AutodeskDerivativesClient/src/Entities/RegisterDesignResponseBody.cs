@@ -23,7 +23,7 @@ namespace Autodesk.Derivatives.Client.Entities
         /// an array that contains a list of register key arrays processed as part of this job. 
         /// each register key array element can contain keys for multiple derivatives.
         /// </summary>
-        public IList<string> RegisterKeys { get; set; }
+        public IList<IList<string>> RegisterKeys { get; set; }
 
         public string Result { get; set; }
     }

@@ -48,9 +48,9 @@ namespace Autodesk.Derivatives.Client.JsonConverters
                 var fromBodyList = fromBody.ToList();
 
                 // Examples: [{Urn:"a"}] writes "a"; [{Urn:"a"},{Urn:"b"}] writes ["a","b"];
-                // [{Urn:"a",FileName:"f"}] writes [{"urn":"a","filename":"f"}]; an empty list
-                // writes [].
-                if (fromBodyList.Count == 1 && string.IsNullOrEmpty(fromBodyList.First().FileName))
+                // [{Urn:"a",FileName:"f"}] writes [{"urn":"a","filename":"f"}]; an empty list, or
+                // [null], writes [].
+                if (fromBodyList.Count == 1 && fromBodyList.First() != null && string.IsNullOrEmpty(fromBodyList.First().FileName))
                 {
                     WriteFromBody(fromBodyList.First(), writer);
                 }
