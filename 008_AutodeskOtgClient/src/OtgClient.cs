@@ -39,7 +39,7 @@ namespace Autodesk.Otg.Client
         public async Task<JsonDocument> GetRawManifest(string urn, CancellationToken token)
         {
             // The urn is encoded with the RFC 6920 variant, not the UrlEncode used for file paths.
-            var stream = await _httpClient.GetJsonStream($"modeldata/manifest/{urn.SafeUrlEncode_RFC6920()}", token).ConfigureAwait(false);
+            using var stream = await _httpClient.GetJsonStream($"modeldata/manifest/{urn.SafeUrlEncode_RFC6920()}", token).ConfigureAwait(false);
             return JsonDocument.Parse(stream);
         }
 
@@ -55,7 +55,7 @@ namespace Autodesk.Otg.Client
         {
             var fileDataPath = $"{ModelDataFilePath}{viewableStorageUrn.UrlEncode()}";
             // The decoded manifest urn is passed where the other methods pass an ACM session.
-            var stream = await _httpClient.GetJsonStream(fileDataPath.WithAcmSession(manifestUrn.SafeUrlDecode_RFC6920()), token).ConfigureAwait(false);
+            using var stream = await _httpClient.GetJsonStream(fileDataPath.WithAcmSession(manifestUrn.SafeUrlDecode_RFC6920()), token).ConfigureAwait(false);
             return JsonDocument.Parse(stream);
         }
 
@@ -153,7 +153,7 @@ namespace Autodesk.Otg.Client
 
         public async Task<OtgManifest> GetManifest(string urn, CancellationToken token)
         {
-            var manifestDoc = await GetRawManifest(urn, token).ConfigureAwait(false);
+            using var manifestDoc = await GetRawManifest(urn, token).ConfigureAwait(false);
             return manifestDoc.GetOtgManifest();
         }
 
@@ -259,7 +259,7 @@ namespace Autodesk.Otg.Client
             // As in GetRawModel, the decoded manifest urn stands in the ACM session slot. The
             // viewable urn is appended without encoding.
             var path = $"{DerivativesPath}{viewableInfoUrn}".WithAcmSession(manifestUrn.SafeUrlDecode_RFC6920());
-            var stream = await _httpClient.GetJsonStream(path, token).ConfigureAwait(false);
+            using var stream = await _httpClient.GetJsonStream(path, token).ConfigureAwait(false);
             return JsonDocument.Parse(stream);
         }
 

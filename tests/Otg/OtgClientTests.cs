@@ -15,6 +15,7 @@ using Autodesk.Otg.Client.Entities.Manifest;
 using Autodesk.Otg.Client.Entities.Model;
 using Autodesk.Otg.Client.Entities.Model.Geometry;
 using Autodesk.Otg.Client.Entities.Properties;
+using Autodesk.Otg.Client.Entities.Stream;
 using Autodesk.Otg.Client.Exceptions;
 using Autodesk.Otg.Client.Internal.Geometry;
 using CloudServices;
@@ -32,7 +33,7 @@ namespace Nwi.Tests.Otg
         const string GeometryHash = "75c9e2107b6de3129d15a7425a86bfae213e3100";
         const string MaterialHash = "00c5d78104bbbe5e0c8d4b247cb2864338573815";
 
-        static OtgClient Client() => new OtgClient(new HttpClient
+        static OtgClient Client(HttpMessageHandler handler = null) => new OtgClient(new HttpClient(handler ?? new HttpClientHandler())
         {
             BaseAddress = new Uri(CloudServer.Shared.BaseUrl + "/regions/us/"),
             DefaultRequestHeaders = { Authorization = new AuthenticationHeaderValue("Bearer", "test-token") },
@@ -61,6 +62,23 @@ namespace Nwi.Tests.Otg
             var list = new List<T>();
             await foreach (var item in items) list.Add(item);
             return list;
+        }
+
+        /// <summary>Hands each response body out as a kept stream, so a test can see whether the client closed it.</summary>
+        sealed class KeptBodies : DelegatingHandler
+        {
+            public readonly List<Stream> Bodies = new List<Stream>();
+
+            public KeptBodies() : base(new HttpClientHandler()) { }
+
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken token)
+            {
+                var response = await base.SendAsync(request, token);
+                var body = new MemoryStream(await response.Content.ReadAsByteArrayAsync());
+                Bodies.Add(body);
+                response.Content = new StreamContent(body);
+                return response;
+            }
         }
 
         [Theory]
@@ -131,6 +149,37 @@ namespace Nwi.Tests.Otg
         }
 
         [Fact]
+        public async Task Property_values_that_are_arrays_read_as_the_placeholder()
+        {
+            var client = Client();
+            var manifest = await client.GetManifest(Urn, None);
+            // The attributes file: a string, then one array per attribute.
+            manifest.PropertyDataManifest.Assets.Single(a => a.KnownType == OtgAssetType.PropertyValues).Uri = "attrs.json";
+
+            var values = await ToList(client.GetPropertyValues(manifest, null, None));
+
+            Assert.Equal(new[] { "", "Unsupported Property Value", "Unsupported Property Value", "Unsupported Property Value", "Unsupported Property Value" }, values.Select(v => v.String));
+        }
+
+        [Fact]
+        public async Task Raw_manifest_model_viewable_info_and_property_values_close_their_responses()
+        {
+            var bodies = new KeptBodies();
+            var client = Client(bodies);
+
+            var manifest = await client.GetRawManifest(Urn, None);
+            var model = await client.GetRawModel(EncodedUrn, $"otg/struB002/5/{ViewId}/otg_model.json", None);
+            var info = await client.GetRawViewableInfo(EncodedUrn, EncodedUrn, None);
+            await ToList(client.GetPropertyValues(await client.GetManifest(Urn, None), null, None));
+
+            Assert.Equal("success", manifest.RootElement.GetProperty("status").GetString());
+            Assert.Equal("1.6.2", model.RootElement.GetProperty("version").GetString());
+            Assert.Equal((string)CloudServer.Shared.World["models"][1]["viewableGuid"], info.RootElement.GetProperty("guid").GetString());
+            Assert.Equal(5, bodies.Bodies.Count);
+            Assert.All(bodies.Bodies, b => Assert.False(b.CanRead));
+        }
+
+        [Fact]
         public async Task Model_json_leads_to_its_fragment_and_geometry_hash_streams()
         {
             var (client, manifest, view, model) = await MasterView();
@@ -164,6 +213,64 @@ namespace Nwi.Tests.Otg
             Assert.Equal(new[] { 0, 1, 2 }, triangles.Indexes);
             Assert.Equal(triangles.Vertices, again.Vertices);
             Assert.Equal(triangles.Indexes, again.Indexes);
+        }
+
+        [Fact]
+        public void An_interleaved_buffer_in_4_byte_units_gives_normals_and_uvs_and_an_unused_slot_is_skipped()
+        {
+            var bytes = new MemoryStream();
+            using (var writer = new BinaryWriter(bytes))
+            {
+                writer.Write("OTG0".ToCharArray());
+                writer.Write((ushort)OtgGeometryType.Triangles);
+                writer.Write((byte)2); // buffers
+                writer.Write((byte)5); // attributes
+                writer.Write(3 * 24); // start of buffer 1
+                // Name, type << 4 | size, offset and stride (4-byte units), buffer: position at 0,
+                // normal at 3 and UV at 4 of a 6-unit vertex in buffer 0; an unused slot; indices in buffer 1.
+                writer.Write(new byte[] { 0x02, 0x83, 0, 6, 0, 0x03, 0x72, 3, 6, 0, 0x04, 0x82, 4, 6, 0, 0xFF, 0, 0, 0, 0, 0x00, 0x31, 0, 0, 1 });
+                writer.Write(new byte[3]); // to 4-byte alignment
+                for (var i = 0; i < 3; i++)
+                {
+                    writer.Write((float)i); writer.Write(0f); writer.Write(0f);
+                    writer.Write((ushort)0); writer.Write(ushort.MaxValue); // +Z
+                    writer.Write(i / 2f); writer.Write(1f);
+                }
+                foreach (var index in new ushort[] { 0, 1, 2 }) writer.Write(index);
+                writer.Flush();
+                bytes.Position = 0;
+
+                var geometry = Assert.IsType<OtgTriangleGeometry>(GeometryResourceReader.Instance.Read(bytes));
+
+                Assert.Equal(new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(2, 0, 0) }, geometry.Vertices);
+                Assert.All(geometry.Normals, n => Assert.True((n - Vector3.UnitZ).Length() < 1e-3));
+                Assert.Equal(3, geometry.Normals.Count);
+                Assert.Equal(new[] { new Vector2(0, 1), new Vector2(0.5f, 1), new Vector2(1, 1) }, geometry.UVs);
+                Assert.Equal(new[] { 0, 1, 2 }, geometry.Indexes);
+            }
+        }
+
+        [Fact]
+        public void The_writer_keeps_vertex_colours_and_indices_past_65535_vertices()
+        {
+            var triangles = new OtgTriangleGeometry();
+            for (var i = 0; i < 70000; i++)
+            {
+                triangles.Vertices.Add(new Vector3(i, 0, 0));
+                triangles.Colors.Add(new Vector3(1, i % 2, 0));
+            }
+            foreach (var index in new[] { 0, 1, 69999 }) triangles.Indexes.Add(index);
+            foreach (var index in new[] { 0, 69999 }) triangles.EdgeIndexes.Add(index);
+            var bytes = new MemoryStream();
+
+            GeometryResourceWriter.Instance.WriteGeometry(bytes, triangles);
+            bytes.Position = 0;
+            var again = Assert.IsType<OtgTriangleGeometry>(GeometryResourceReader.Instance.Read(bytes));
+
+            Assert.Equal(triangles.Vertices, again.Vertices);
+            Assert.Equal(triangles.Colors, again.Colors);
+            Assert.Equal(new[] { 0, 1, 69999 }, again.Indexes);
+            Assert.Equal(new[] { 0, 69999 }, again.EdgeIndexes);
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 /*
- * Turns whatever single JSON token the reader is on into an OtgPropertyValue and never throws for
- * an unexpected token type; writing throws NotSupportedException.
+ * Turns whatever JSON value the reader is on into an OtgPropertyValue (an array or object into a
+ * placeholder) and never throws for an unexpected token type; writing throws NotSupportedException.
  */
 using System;
 using System.Buffers;
@@ -52,6 +52,9 @@ namespace Autodesk.Otg.Client.Converters
             }
             catch (InvalidOperationException)
             {
+                // An array or object is skipped whole (the serializer has read it ahead), so
+                // the reader ends on its closing token.
+                reader.TrySkip();
                 return new OtgPropertyValue(UnsupportedPropertyValue);
             }
         }

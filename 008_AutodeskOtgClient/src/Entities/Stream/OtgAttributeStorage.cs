@@ -66,14 +66,14 @@ namespace Autodesk.Otg.Client.Entities.Stream
 
         public int ItemOffsetMarshaled
         {
-            get => ItemOffset / 4;
-            set => ItemOffset = (byte) (value * 4);
+            get => ItemOffset * 4;
+            set => ItemOffset = (byte) (value / 4);
         }
 
         public int ItemStrideMarshaled
         {
-            get => ItemStride / 4;
-            set => ItemStride = (byte) (value * 4);
+            get => ItemStride * 4;
+            set => ItemStride = (byte) (value / 4);
         }
     }
 }

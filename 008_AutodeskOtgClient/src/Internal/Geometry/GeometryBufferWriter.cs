@@ -49,8 +49,8 @@ namespace Autodesk.Otg.Client.Internal.Geometry
 
             for (byte i = 0; i < geometryDescriptor.Attributes.Count; i++)
             {
+                // Each attribute names its own buffer; interleaved attributes share one.
                 var attribute = geometryDescriptor.Attributes[i];
-                attribute.BufferIndex = i;
 
                 stream.WriteStruct(attribute);
             }

@@ -76,6 +76,11 @@ namespace Autodesk.Otg.Client.Internal.Geometry
                 WriteUVs(geometry, geometryDescriptor);
             }
 
+            if (geometry.Colors.Any())
+            {
+                WriteColors(geometry, geometryDescriptor);
+            }
+
             if (geometry.Indexes.Any())
             {
                 WriteIndices(geometry, geometryDescriptor);
@@ -91,20 +96,26 @@ namespace Autodesk.Otg.Client.Internal.Geometry
 
         private static void WriteEdgeIndices(OtgTriangleGeometry geometry, OtgGeometryDescriptor descriptor)
         {
+            // 32-bit indices once a vertex index no longer fits in 16 bits.
+            var wide = geometry.Vertices.Count > ushort.MaxValue + 1;
             descriptor.Attributes.Add(new OtgAttributeStorage
             {
+                BufferIndex = (byte)descriptor.Buffers.Count,
                 Name = OtgAttributeName.IndexEdges,
-                TypeMarshaled = OtgAttributeType.UShort,
+                TypeMarshaled = wide ? OtgAttributeType.UInt : OtgAttributeType.UShort,
                 SizeMarshaled = 1,
-                ItemOffsetMarshaled = 0,
-                ItemStrideMarshaled = 0
+                ItemOffset = 0,
+                ItemStride = 0
             });
             var stream = new MemoryStream();
             using (var writer = new BinaryWriter(stream, Encoding.UTF8, leaveOpen: true))
             {
                 foreach (var i in geometry.EdgeIndexes)
                 {
-                    writer.Write((ushort)i);
+                    if (wide)
+                        writer.Write((uint)i);
+                    else
+                        writer.Write((ushort)i);
                 }
             }
 
@@ -113,13 +124,16 @@ namespace Autodesk.Otg.Client.Internal.Geometry
 
         private static void WriteIndices(OtgTriangleGeometry geometry, OtgGeometryDescriptor descriptor)
         {
+            // 32-bit indices once a vertex index no longer fits in 16 bits.
+            var wide = geometry.Vertices.Count > ushort.MaxValue + 1;
             descriptor.Attributes.Add(new OtgAttributeStorage
             {
+                BufferIndex = (byte)descriptor.Buffers.Count,
                 Name = OtgAttributeName.Index,
-                TypeMarshaled = OtgAttributeType.UShort,
+                TypeMarshaled = wide ? OtgAttributeType.UInt : OtgAttributeType.UShort,
                 SizeMarshaled = 1,
-                ItemOffsetMarshaled = 0,
-                ItemStrideMarshaled = 0
+                ItemOffset = 0,
+                ItemStride = 0
             });
 
             var stream = new MemoryStream();
@@ -131,7 +145,10 @@ namespace Autodesk.Otg.Client.Internal.Geometry
 
                 foreach (var index in buffer)
                 {
-                    writer.Write((ushort)index);
+                    if (wide)
+                        writer.Write((uint)index);
+                    else
+                        writer.Write((ushort)index);
                 }
             }
 
@@ -142,11 +159,12 @@ namespace Autodesk.Otg.Client.Internal.Geometry
         {
             descriptor.Attributes.Add(new OtgAttributeStorage
             {
+                BufferIndex = (byte)descriptor.Buffers.Count,
                 Name = OtgAttributeName.TextureUv,
                 TypeMarshaled = OtgAttributeType.Float,
                 SizeMarshaled = 2,
-                ItemOffsetMarshaled = 4,
-                ItemStrideMarshaled = 6
+                ItemOffset = 4,
+                ItemStride = 6
             });
 
             var stream = new MemoryStream();
@@ -162,15 +180,40 @@ namespace Autodesk.Otg.Client.Internal.Geometry
             descriptor.Buffers.Add(stream);
         }
 
+        private static void WriteColors(OtgTriangleGeometry geometry, OtgGeometryDescriptor descriptor)
+        {
+            descriptor.Attributes.Add(new OtgAttributeStorage
+            {
+                BufferIndex = (byte)descriptor.Buffers.Count,
+                Name = OtgAttributeName.Color,
+                TypeMarshaled = OtgAttributeType.Float,
+                SizeMarshaled = 3,
+                ItemOffset = 0,
+                ItemStride = 3
+            });
+
+            var stream = new MemoryStream();
+            using (var writer = new BinaryWriter(stream, Encoding.UTF8, leaveOpen: true))
+            {
+                foreach (var color in geometry.Colors.SelectMany(x => x.ToArray()))
+                {
+                    writer.Write(color);
+                }
+            }
+
+            descriptor.Buffers.Add(stream);
+        }
+
         private static void WriteNormals(OtgTriangleGeometry geometry, OtgGeometryDescriptor descriptor)
         {
             descriptor.Attributes.Add(new OtgAttributeStorage
             {
+                BufferIndex = (byte)descriptor.Buffers.Count,
                 Name = OtgAttributeName.Normal,
                 TypeMarshaled = OtgAttributeType.UShortNorm,
                 SizeMarshaled = 2,
-                ItemStrideMarshaled = 6,
-                ItemOffsetMarshaled = 3
+                ItemStride = 6,
+                ItemOffset = 3
             });
 
             var stream = new MemoryStream();
@@ -189,11 +232,12 @@ namespace Autodesk.Otg.Client.Internal.Geometry
         {
             descriptor.Attributes.Add(new OtgAttributeStorage
             {
+                BufferIndex = (byte)descriptor.Buffers.Count,
                 Name = OtgAttributeName.Position,
                 TypeMarshaled = OtgAttributeType.Float,
                 SizeMarshaled = 3,
-                ItemStrideMarshaled = 6,
-                ItemOffsetMarshaled = 0
+                ItemStride = 6,
+                ItemOffset = 0
             });
 
             var stream = new MemoryStream();

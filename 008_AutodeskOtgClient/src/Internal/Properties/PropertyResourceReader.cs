@@ -45,9 +45,9 @@ namespace Autodesk.Otg.Client.Internal.Properties
             Task<Stream> jsonStream,
             [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken token)
         {
-            // The stream task is awaited only when enumeration begins, and the stream is never
-            // disposed here.
-            var stream = await jsonStream;
+            // The stream task is awaited only when enumeration begins, and the stream is disposed
+            // when the enumeration ends.
+            using var stream = await jsonStream;
             await foreach (var attribute in JsonSerializer.DeserializeAsyncEnumerable<OtgPropertyAttribute>(
                 stream,
                 new JsonSerializerOptions
@@ -65,7 +65,7 @@ namespace Autodesk.Otg.Client.Internal.Properties
             Task<Stream> jsonStream,
             [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken token)
         {
-            var stream = await jsonStream;
+            using var stream = await jsonStream;
             await foreach (var value in JsonSerializer.DeserializeAsyncEnumerable<OtgPropertyValue>(
                 stream,
                 new JsonSerializerOptions
@@ -83,7 +83,7 @@ namespace Autodesk.Otg.Client.Internal.Properties
             Task<Stream> jsonStream,
             [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken token)
         {
-            var stream = await jsonStream;
+            using var stream = await jsonStream;
             await foreach (var id in JsonSerializer.DeserializeAsyncEnumerable<string>(
                 stream,
                 new JsonSerializerOptions
