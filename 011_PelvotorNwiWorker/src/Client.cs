@@ -1,11 +1,11 @@
-using System.Runtime.CompilerServices;
+using System.Threading;
 using Pelvotor.Nwi.Common;
 
 namespace Pelvotor.Nwi.Worker;
 
 /// <summary>
-/// Base for service clients holding one typed client per sign-in host and a token shared by the
-/// token handlers of every rebuilt pipeline.
+/// Base for service clients holding one typed client per sign-in host and a token, one per call
+/// flow, read by the token handlers of every rebuilt pipeline.
 /// </summary>
 public abstract class Client<T>
 {
@@ -13,7 +13,7 @@ public abstract class Client<T>
     protected Host _ssoHost;
     // A handler can sit in only one pipeline, so each read gives a fresh handler over the one token.
     protected TokenSource _token => new(_tokenValue);
-    private readonly StrongBox<string> _tokenValue = new();
+    private readonly AsyncLocal<string> _tokenValue = new();
     private readonly object _lock = new();
 
     protected abstract void BuildClient(Host ssoHost);
@@ -21,7 +21,7 @@ public abstract class Client<T>
     protected void SetToken(string token, Host ssoHost)
     {
         // Lock prevents concurrent callers from building the client twice; the token itself is set
-        // outside the lock, so the last caller's token is used by all requests in flight.
+        // outside the lock, in the caller's own flow, so concurrent callers each send their own.
         lock (_lock)
         {
             if (_client == null || _ssoHost != ssoHost)
@@ -30,7 +30,7 @@ public abstract class Client<T>
                 _ssoHost = ssoHost;
             }
         }
-        // Every handler reads the shared token, so updating it applies to the current client
+        // Every handler reads the calling flow's token, so setting it applies to the current client
         // without another rebuild.
         _token.Token = token;
     }

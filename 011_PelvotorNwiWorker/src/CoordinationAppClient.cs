@@ -358,23 +358,30 @@ namespace Pelvotor.Nwi.Worker
 
         internal async Task<ApiResponse<string>> DownloadPrivateNwfImpl(string download_url)
         {
+            string tempNwfFile = null;
             try
             {
                 // GetTempFileName creates an empty file on disk; its path is returned to the
-                // caller, who owns the file from here on.
-                string tempNwfFile = Path.GetTempFileName();
+                // caller, who owns the file from here on. A failed download deletes it.
+                tempNwfFile = Path.GetTempFileName();
                 using (FileStream file = new FileStream(tempNwfFile, FileMode.Create, FileAccess.Write))
                 {
                     // The download URL is fetched with the shared HttpClient and no authorization
                     // header, so it must be usable on its own.
-                    Stream s3TransferStream = await Utils.HttpClient.GetStreamAsync(download_url);
+                    using Stream s3TransferStream = await Utils.HttpClient.GetStreamAsync(download_url);
                     await s3TransferStream.CopyToAsync(file);
                 }
                 return new ApiResponse<string>(tempNwfFile);
             }
             catch (Exception ex)
             {
-                return new ApiResponse<string>(ex);
+                if (tempNwfFile != null)
+                {
+                    File.Delete(tempNwfFile);
+                }
+                // The error goes back as text, as in the other calls: the raw exception (e.g. an
+                // HttpRequestException) may not deserialize in the caller's domain.
+                return new ApiResponse<string>(new InvalidOperationException($"Exception in {nameof(DownloadPrivateNwfImpl)} >>\n{ex}"));
             }
         }
 

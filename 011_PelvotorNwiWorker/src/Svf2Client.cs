@@ -4,6 +4,7 @@ using Autodesk.Otg.Client.Entities.Manifest;
 using Microsoft.Extensions.DependencyInjection;
 using Pelvotor.Nwi.Common;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Text.Json;
 using System.Threading;
@@ -45,7 +46,7 @@ namespace Pelvotor.Nwi.Worker
         {
             try
             {
-                var svf2Manifest = JsonDocument.Parse(dsManifest);
+                using var svf2Manifest = JsonDocument.Parse(dsManifest);
                 manifest = svf2Manifest.GetOtgManifest();
                 return true;
             }
@@ -86,8 +87,8 @@ namespace Pelvotor.Nwi.Worker
         }
 
         /// <summary>
-        /// The token handler is registered as a message handler factory returning the shared
-        /// _token, so a later SetToken change is seen by this client's requests.
+        /// The token handler is registered as a message handler factory returning a handler over
+        /// _token, so the calling flow's SetToken is seen by this client's requests.
         /// </summary>
         protected override void BuildClient(Host ssoHost)
         {
@@ -107,8 +108,8 @@ namespace Pelvotor.Nwi.Worker
 
         private string _httpEndpoint;
         /// <summary>
-        /// Not synchronized. Concurrent calls on one instance share this dictionary.
+        /// Concurrent calls on one instance share this dictionary, so it is a concurrent one.
         /// </summary>
-        private Dictionary<string, OtgManifest> _manifestCache = new ();
+        private ConcurrentDictionary<string, OtgManifest> _manifestCache = new ();
     }
 }

@@ -1,6 +1,5 @@
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -12,9 +11,9 @@ namespace Pelvotor.Nwi.Worker
     /// </summary>
     public class TokenSource : DelegatingHandler
     {
-        private readonly StrongBox<string> _token;
+        private readonly AsyncLocal<string> _token;
 
-        public TokenSource(StrongBox<string> token) { _token = token; }
+        public TokenSource(AsyncLocal<string> token) { _token = token; }
 
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {

@@ -258,16 +258,19 @@ namespace Pelvotor.Nwi.Worker
         private DerivativesClient GetDerivativesClient(string region, DerivativeServiceConfig config)
         {
             DerivativesClient derivativesClient;
-            // The dictionary is not synchronized, so two first calls for one region at the same
-            // time could both reach Add, and Add throws on a duplicate key.
-            if (_derivativesClients.TryGetValue(region, out derivativesClient))
+            // The dictionary is not synchronized, so the lock keeps two first calls for one region
+            // at the same time from both reaching Add, which throws on a duplicate key.
+            lock (_derivativesClients)
             {
+                if (_derivativesClients.TryGetValue(region, out derivativesClient))
+                {
+                    return derivativesClient;
+                }
+
+                derivativesClient = new DerivativesClient(config);
+                _derivativesClients.Add(region, derivativesClient);
                 return derivativesClient;
             }
-
-            derivativesClient = new DerivativesClient(config);
-            _derivativesClients.Add(region, derivativesClient);
-            return derivativesClient;
         }
 
         /// <summary>
@@ -300,16 +303,19 @@ namespace Pelvotor.Nwi.Worker
         private Svf2Client GetSvf2Client(Host host, string region)
         {
             Svf2Client svf2Client;
-            // Same unsynchronized check-then-Add pattern as the derivatives cache, so concurrent
-            // first use of a region can throw on a duplicate key.
-            if (_svf2Clients.TryGetValue(region, out svf2Client))
+            // Same check-then-Add under a lock as the derivatives cache, so concurrent first use of
+            // a region gets one client.
+            lock (_svf2Clients)
             {
+                if (_svf2Clients.TryGetValue(region, out svf2Client))
+                {
+                    return svf2Client;
+                }
+
+                svf2Client = new Svf2Client(GetSvf2HttpEndpoint(host, region));
+                _svf2Clients.Add(region, svf2Client);
                 return svf2Client;
             }
-
-            svf2Client = new Svf2Client(GetSvf2HttpEndpoint(host, region));
-            _svf2Clients.Add(region, svf2Client);
-            return svf2Client;
         }
 
         private AggregateClient _aggregateClient = new AggregateClient();

@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using CloudServices;
 using Pelvotor.Nwi.Common;
 using Pelvotor.Nwi.Common.AppDomainIsolation;
 using Xunit;
+using IsolatedWorker = Pelvotor.Nwi.Common.AppDomainIsolation.Worker;
 
 namespace Nwi.Tests.Worker
 {
@@ -49,10 +51,12 @@ namespace Nwi.Tests.Worker
         readonly Newtonsoft.Json.Linq.JObject _w;
         readonly Guid _project, _modelSet;
         readonly string _folder;
+        readonly string _baseUrl;
 
         public WorkerTests(WorkerFixture fixture)
         {
             _worker = fixture.Worker;
+            _baseUrl = fixture.Server.BaseUrl;
             _w = fixture.Server.World;
             _project = (Guid)_w["projectId"];
             _modelSet = (Guid)_w["modelSetId"];
@@ -232,6 +236,22 @@ namespace Nwi.Tests.Worker
         }
 
         [Fact]
+        public async Task GetSvf1ToSvf2ObjectIdsAsync_SignedInAndSignedOutFirstCallsAtOnce_EachGetTheirOwnAnswer()
+        {
+            // A region no other test uses: its SVF2 client is made by these calls, each sending its
+            // own token.
+            var calls = Enumerable.Range(0, 8).Select(_ => new[]
+            {
+                Task.Run(() => _worker.GetSvf1ToSvf2ObjectIdsAsync(Token, Prod, "EMEA", Model(0, "bubbleUrn")).Task),
+                Task.Run(() => _worker.GetSvf1ToSvf2ObjectIdsAsync("", Prod, "EMEA", Model(0, "bubbleUrn")).Task),
+            }).ToList();
+            await Task.WhenAll(calls.SelectMany(c => c));
+
+            Assert.All(calls, c => Assert.Equal(ResponseStatus.Success, c[0].Result.Status));
+            Assert.All(calls, c => Assert.Equal(ResponseStatus.Failed, c[1].Result.Status));
+        }
+
+        [Fact]
         public async Task GetAggregateVersion_AndGetLatestAggregateVersion_GiveModelSetAndModels()
         {
             var aggregate = Guid.Parse(LiveAggregate);
@@ -317,6 +337,59 @@ namespace Nwi.Tests.Worker
             Assert.Equal(4, latest.Data.FileFormatVersion);
             Assert.Equal(bytes, File.ReadAllBytes(downloaded.Data));
             Assert.Equal(ResponseStatus.Conflict, stale.Status);
+        }
+
+        [Fact]
+        public async Task DownloadPrivateNwf_OfAMissingFile_FailsAndLeavesNoTempFile()
+        {
+            // The download's temp file is made in the temp folder, empty until the copy.
+            Func<string[]> emptyTempFiles = () => Directory.GetFiles(Path.GetTempPath(), "*.tmp").Where(f => new FileInfo(f).Length == 0).ToArray();
+            var before = emptyTempFiles();
+
+            var call = _worker.DownloadPrivateNwf(_baseUrl + "/nwf-storage/no-such-object").Task;
+
+            Assert.Same(call, await Task.WhenAny(call, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.Equal(ResponseStatus.Failed, call.Result.Status);
+            Assert.Empty(emptyTempFiles().Except(before));
+        }
+
+        [Fact]
+        public async Task RunAsync_ResultOfATypeOutsideTheCoreLibrary_IsMarshaled()
+        {
+            var worker = new IsolatedWorker(new ClientUtils());
+
+            var uri = await worker.RunAsync(() => Task.FromResult(new Uri("https://example.com/a")));
+
+            Assert.Equal("https://example.com/a", uri.ToString());
+        }
+
+        [Fact]
+        public async Task RunAsync_FunctionThrowingBeforeItReturnsATask_FailsTheCall()
+        {
+            var worker = new IsolatedWorker(new ClientUtils());
+            Func<Task<string>> function = () => throw new InvalidOperationException("no task");
+
+            var call = worker.RunAsync(function).Task;
+
+            Assert.Same(call, await Task.WhenAny(call, Task.Delay(TimeSpan.FromSeconds(10))));
+            Assert.Equal("no task", (await Assert.ThrowsAsync<InvalidOperationException>(() => call)).Message);
+        }
+
+        [Fact]
+        public async Task RunAsync_CancelledAtOnce_EndsCancelled()
+        {
+            var worker = new IsolatedWorker(new ClientUtils());
+
+            // Cancelled by the caller as soon as the calls are made, mostly before their tasks start.
+            var calls = Enumerable.Range(0, 3).Select(_ => worker.RunAsync<int>(async ct =>
+            {
+                await Task.Delay(Timeout.Infinite, ct);
+                return 1;
+            }).Cancellable(new CancellationToken(true)).Task).ToList();
+            var all = Task.WhenAll(calls);
+
+            Assert.Same(all, await Task.WhenAny(all, Task.Delay(TimeSpan.FromSeconds(10))));
+            Assert.All(calls, call => Assert.True(call.IsCanceled));
         }
 
         [Fact]
