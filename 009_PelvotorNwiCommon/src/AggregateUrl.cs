@@ -120,12 +120,17 @@ namespace Pelvotor.Nwi.Common
         }
 
         /// <summary>
-        /// Equality uses AggregateId only. GetHashCode is not overridden to match, so hash-based
-        /// collections will not treat equal links as the same key.
+        /// Equality uses AggregateId only, and so does GetHashCode, so hash-based collections
+        /// treat equal links as the same key.
         /// </summary>
         public override bool Equals(object obj)
         {
             return obj is AggregateUrl url && url.AggregateId == AggregateId;
+        }
+
+        public override int GetHashCode()
+        {
+            return AggregateId.GetHashCode();
         }
     }
 }

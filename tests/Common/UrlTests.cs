@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Pelvotor.Nwi.Common;
 using Xunit;
 
@@ -86,6 +87,16 @@ namespace Nwi.Tests.Common
             Assert.Equal("Coordination view", parsed.DisplayName);
             Assert.Equal(url, parsed);
             Assert.False(AggregateUrl.TryParse("nwacc://adsk/v1/region/any/account/x", out _));
+        }
+
+        [Fact]
+        public void AggregateUrlsOfOneAggregateAreOneKey()
+        {
+            var id = Guid.NewGuid();
+            var saved = new AggregateUrl { ProjectId = Project, AggregateId = id, FileName = "Level 2.nwfacc" };
+            var renamed = new AggregateUrl { ProjectId = Project, AggregateId = id, FileName = "Level 2 review.nwfacc" };
+
+            Assert.Single(new HashSet<AggregateUrl> { saved, renamed });
         }
 
         [Theory]

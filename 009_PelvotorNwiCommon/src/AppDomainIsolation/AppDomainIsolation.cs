@@ -17,6 +17,7 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
         private readonly TaskCompletionSource<T> _tcs = new TaskCompletionSource<T>();
 
         private CancellationToken _ct = new CancellationToken();
+        private CancellationTokenRegistration _ctRegistration;
         private Cancelled _cancelledHandler = null;
 
         /// <summary>
@@ -48,7 +49,7 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
             }
             else
             {
-                _ct.Register(() =>
+                _ctRegistration = _ct.Register(() =>
                 {
                     _cancelledHandler?.Cancel();
                 });
@@ -77,8 +78,9 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
             }
         }
 
-        // Disconnected once the result is in and the caller has taken the task, whichever comes
-        // last: a fast worker could otherwise disconnect it before the caller had received it.
+        // Disconnected, and its token registration disposed, once the result is in and the caller
+        // has taken the task, whichever comes last: a fast worker could otherwise disconnect it
+        // before the caller had received it.
         private int _pending = 2;
         private int _taken;
 
@@ -86,6 +88,7 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
         {
             if (Interlocked.Decrement(ref _pending) == 0)
             {
+                _ctRegistration.Dispose();
                 System.Runtime.Remoting.RemotingServices.Disconnect(this);
             }
         }
@@ -131,8 +134,8 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
     public class ClientUtils : MarshalByRefObject
     {
         /// <summary>
-        /// Runs in the client domain, so the marshaler lives there; the type name must resolve from
-        /// the client's loaded assemblies.
+        /// Runs in the client domain, so the marshaler lives there; the assembly-qualified type name
+        /// must resolve there, its assembly loaded from the client's domain if need be.
         /// </summary>
         public object CreateTaskMarshaler(string wrappedTypeInfo)
         {
@@ -162,36 +165,38 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
         /// </summary>
         public TaskMarshaler<T> RunAsync<T>(Func<CancellationToken, Task<T>> function)
         {
-            var tm = (TaskMarshaler<T>)_clientUtils.CreateTaskMarshaler(typeof(T).FullName);
+            var tm = (TaskMarshaler<T>)_clientUtils.CreateTaskMarshaler(typeof(T).AssemblyQualifiedName);
 
             var cs = new Cancelled();
             tm.SetCancelledHandler(cs);
 
+            // The continuation follows the run's task, so a token cancelled before the run starts
+            // or a function throwing before it returns its task still completes the marshaler.
             Task.Run(() =>
             {
-                function(cs.CancellationTokenSource.Token).ContinueWith(t =>
-                {
-                    // Detaches the handler before disconnecting cs so a late client cancel does
-                    // not call a disconnected object.
-                    tm.SetCancelledHandler(null);
-                    System.Runtime.Remoting.RemotingServices.Disconnect(cs);
-                    SetTaskMarshalerResult(tm, t);
-                });
-            }, cs.CancellationTokenSource.Token);
+                return function(cs.CancellationTokenSource.Token);
+            }, cs.CancellationTokenSource.Token).ContinueWith(t =>
+            {
+                // Detaches the handler before disconnecting cs so a late client cancel does
+                // not call a disconnected object.
+                tm.SetCancelledHandler(null);
+                System.Runtime.Remoting.RemotingServices.Disconnect(cs);
+                SetTaskMarshalerResult(tm, t);
+            });
 
             return tm;
         }
 
         public TaskMarshaler<T> RunAsync<T>(Func<Task<T>> function)
         {
-            var tm = (TaskMarshaler<T>)_clientUtils.CreateTaskMarshaler(typeof(T).FullName);
+            var tm = (TaskMarshaler<T>)_clientUtils.CreateTaskMarshaler(typeof(T).AssemblyQualifiedName);
 
             Task.Run(() =>
             {
-                function().ContinueWith(t =>
-                {
-                    SetTaskMarshalerResult(tm, t);
-                });
+                return function();
+            }).ContinueWith(t =>
+            {
+                SetTaskMarshalerResult(tm, t);
             });
 
             return tm;
