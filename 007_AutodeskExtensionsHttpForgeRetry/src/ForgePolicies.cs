@@ -147,8 +147,7 @@ namespace Autodesk.Extensions.Http.ForgeRetry
         {
             // Waits are randomized around a nominal first wait that grows roughly exponentially.
             // This keeps clients that failed together from retrying in lockstep.
-            var backoff = Backoff.DecorrelatedJitterBackoffV2(medianFirstWait, retries);
-            return backoff;
+            return Backoff.DecorrelatedJitterBackoffV2(medianFirstWait, retries);
         }
 
 
@@ -164,10 +163,10 @@ namespace Autodesk.Extensions.Http.ForgeRetry
             // Asking for a single duration gives one randomized value based on
             // medianRetryAfterWait; Single() relies on the backoff returning exactly one item. For
             // example, Retry-After of 10 s with a 2 s median waits about 10 s plus a random extra.
-            var median = GetSleepDurations(medianRetryAfterWait, 1).Single();
+            var jitteredExtra = GetSleepDurations(medianRetryAfterWait, 1).Single();
             // TimeSpan addition throws OverflowException if the sum exceeds TimeSpan.MaxValue;
             // MaximumRetryAfterWait keeps retryAfterDelay bounded.
-            return retryAfterDelay + median;
+            return retryAfterDelay + jitteredExtra;
         }
 
 
