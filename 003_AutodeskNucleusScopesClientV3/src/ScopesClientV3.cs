@@ -429,9 +429,9 @@ namespace Autodesk.Nucleus.Scopes.Client.V3
                 var member = field == null ? null : (System.Runtime.Serialization.EnumMemberAttribute)System.Attribute.GetCustomAttribute(field, typeof(System.Runtime.Serialization.EnumMemberAttribute));
                 return member?.Value ?? value.ToString();
             }
-            if (value is bool flag)
+            if (value is bool boolValue)
             {
-                return flag ? "true" : "false";
+                return boolValue ? "true" : "false";
             }
             return System.Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
         }
