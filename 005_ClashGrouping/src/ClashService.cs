@@ -71,6 +71,6 @@ namespace ClashGrouping
         /// <summary>
         /// Created on first use of the class, so a main document must already be open then.
         /// </summary>
-        public static ClashService TheSerivce = new ClashService();
+        public static ClashService TheService = new ClashService();
     }
 }

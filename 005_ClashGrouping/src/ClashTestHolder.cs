@@ -156,7 +156,7 @@ namespace ClashGrouping
 
                     if (deleteRes)
                     {
-                        ClashService.TheSerivce.TestsData.TestsRemove(res.Parent, res);
+                        ClashService.TheService.TestsData.TestsRemove(res.Parent, res);
                     }
                 }
             }
@@ -167,7 +167,7 @@ namespace ClashGrouping
             {
                 if (child.Value.Children.Count == 0 || newGroups.ContainsKey(child.Key))
                 {
-                    ClashService.TheSerivce.TestsData.TestsRemove(child.Value.Parent, child.Value);
+                    ClashService.TheService.TestsData.TestsRemove(child.Value.Parent, child.Value);
                 }
             }
 
@@ -175,7 +175,7 @@ namespace ClashGrouping
             // the same name never coexist.
             foreach (var g in newGroups.Values)
             {
-                ClashService.TheSerivce.TestsData.TestsAddCopy(_test, g);
+                ClashService.TheService.TestsData.TestsAddCopy(_test, g);
             }
         }
 
@@ -648,7 +648,7 @@ namespace ClashGrouping
 
         static string LevelText(ClashResult res)
         {
-            var grid = ClashService.TheSerivce.GetGridIntersection(res);
+            var grid = ClashService.TheService.GetGridIntersection(res);
             if (grid != null)
             {
                 var level = grid.Level;
@@ -662,7 +662,7 @@ namespace ClashGrouping
 
         static string GridText(ClashResult res)
         {
-            var grid = ClashService.TheSerivce.GetGridIntersection(res);
+            var grid = ClashService.TheService.GetGridIntersection(res);
             if (grid != null)
             {
                 string text = grid.DisplayName;
@@ -687,7 +687,7 @@ namespace ClashGrouping
 
         static string GridLevelText(ClashResult res)
         {
-            var grid = ClashService.TheSerivce.GetGridIntersection(res);
+            var grid = ClashService.TheService.GetGridIntersection(res);
             if (grid != null)
             {
                 return grid.DisplayName;
@@ -697,7 +697,7 @@ namespace ClashGrouping
 
         static string LevelGridText(ClashResult res)
         {
-            var grid = ClashService.TheSerivce.GetGridIntersection(res);
+            var grid = ClashService.TheService.GetGridIntersection(res);
             if (grid != null)
             {
                 // An intersection without a level gives the grid alone, as GridText does.

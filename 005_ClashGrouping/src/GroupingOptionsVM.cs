@@ -191,7 +191,7 @@ namespace ClashGrouping
         return this._selectedTestsCount > 0 && !this._options.Any<GroupingOptionVM>((Func<GroupingOptionVM, bool>) (o => !o.IsValid));
       }
     }
-    public bool HasGrids => ClashService.TheSerivce.ModelHasGridsAndLevels;
+    public bool HasGrids => ClashService.TheService.ModelHasGridsAndLevels;
     public string TodaysDateText
     {
       // The "d" format gives today's date in the current culture's short date pattern.
@@ -206,7 +206,7 @@ namespace ClashGrouping
       this.KeepExistingGroups = true;
       this.PopulateExistingGroups = true;
       this._previewText = "";
-      DocumentClash clashDoc = ClashService.TheSerivce.ClashDoc;
+      DocumentClash clashDoc = ClashService.TheService.ClashDoc;
       this._options = new ObservableCollection<GroupingOptionVM>();
       // One rule is added even without a clash document, so the options list is never empty after
       // construction. Its category stays null because _categoryList does not exist yet;
@@ -410,7 +410,7 @@ namespace ClashGrouping
     /// </summary>
     private void Update()
     {
-      SavedItemCollection tests = ClashService.TheSerivce.TestsData.Tests;
+      SavedItemCollection tests = ClashService.TheService.TestsData.Tests;
       List<ClashTestHolder> list = this._tests.ToList<ClashTestHolder>();
       this._tests.Clear();
       this._selectedTestsCount = 0;
@@ -508,8 +508,8 @@ namespace ClashGrouping
     /// </summary>
     public void Dispose()
     {
-      if (ClashService.TheSerivce.TestsData != null)
-        ClashService.TheSerivce.TestsData.Changed -= new EventHandler<SavedItemChangedEventArgs>(this.TestsData_Changed);
+      if (ClashService.TheService.TestsData != null)
+        ClashService.TheService.TestsData.Changed -= new EventHandler<SavedItemChangedEventArgs>(this.TestsData_Changed);
       Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentTestChanged -= new EventHandler<EventArgs>(this.ClashCurrentIssue_CurrentTestChanged);
       Autodesk.Pelvotor.Api.Application.MainDocumentChanged -= new EventHandler<EventArgs>(this.Application_DocumentChanged);
       Autodesk.Pelvotor.Api.Application.MainDocument.Models.CollectionChanged -= new EventHandler<EventArgs>(this.Application_DocumentChanged);

@@ -12,7 +12,7 @@ namespace ClashGrouping
 
         IEnumerable<PropertyCategory> Categories()
         {
-            return (ClashService.TheSerivce.TestsData?.AllItems ?? Enumerable.Empty<SavedItem>()).OfType<ClashResult>()
+            return (ClashService.TheService.TestsData?.AllItems ?? Enumerable.Empty<SavedItem>()).OfType<ClashResult>()
                 .SelectMany(r => new[] { r.CompositeItem1, r.CompositeItem2 }).Where(i => i != null)
                 .SelectMany(i => i.PropertyCategories);
         }
