@@ -50,10 +50,10 @@ namespace ClashGrouping
         // although neither has its own setter.
         PropertyChangedEventHandler propertyChanged1 = this.PropertyChanged;
         if (propertyChanged1 != null)
-          propertyChanged1((object) this, new PropertyChangedEventArgs("NeedsSelection"));
+          propertyChanged1(this, new PropertyChangedEventArgs("NeedsSelection"));
         PropertyChangedEventHandler propertyChanged2 = this.PropertyChanged;
         if (propertyChanged2 != null)
-          propertyChanged2((object) this, new PropertyChangedEventArgs("IsValid"));
+          propertyChanged2(this, new PropertyChangedEventArgs("IsValid"));
         // Categories are refreshed before the preview is rebuilt, so a switch into property mode
         // works against the current category names.
         if (this._groupMode == GroupByMode.PropertyMode)
@@ -91,10 +91,10 @@ namespace ClashGrouping
         this._selection = value;
         PropertyChangedEventHandler propertyChanged1 = this.PropertyChanged;
         if (propertyChanged1 != null)
-          propertyChanged1((object) this, new PropertyChangedEventArgs("Selection"));
+          propertyChanged1(this, new PropertyChangedEventArgs("Selection"));
         PropertyChangedEventHandler propertyChanged2 = this.PropertyChanged;
         if (propertyChanged2 != null)
-          propertyChanged2((object) this, new PropertyChangedEventArgs("IsValid"));
+          propertyChanged2(this, new PropertyChangedEventArgs("IsValid"));
         this._holder.BuildPreview();
       }
     }
@@ -106,10 +106,10 @@ namespace ClashGrouping
         this._category = value;
         // SelectCategory refills the property list and sets SelectedProperty through its setter,
         // which rebuilds the preview too, so one category change can rebuild the preview twice.
-        this.SelectCategory((object) this._category);
+        this.SelectCategory(this._category);
         PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
         if (propertyChanged != null)
-          propertyChanged((object) this, new PropertyChangedEventArgs("SelectedCategory"));
+          propertyChanged(this, new PropertyChangedEventArgs("SelectedCategory"));
         this._holder.BuildPreview();
       }
     }
@@ -121,7 +121,7 @@ namespace ClashGrouping
         this._property = value;
         PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
         if (propertyChanged != null)
-          propertyChanged((object) this, new PropertyChangedEventArgs("SelectedProperty"));
+          propertyChanged(this, new PropertyChangedEventArgs("SelectedProperty"));
         this._holder.BuildPreview();
       }
     }
@@ -129,7 +129,7 @@ namespace ClashGrouping
     /// The same collection instance is kept for the object's lifetime and refilled in place, so a
     /// bound list follows its Clear and Add notifications.
     /// </summary>
-    public IEnumerable<string> PropertiesForCategory => (IEnumerable<string>) this._propertiesList;
+    public IEnumerable<string> PropertiesForCategory => this._propertiesList;
     /// <summary>
     /// TreeSelection and GroupLevelGridMode go through their setters, so holder.BuildPreview
     /// already runs during construction. The property list must exist before ResetProperties. The
@@ -182,11 +182,11 @@ namespace ClashGrouping
       this._property = this._propertiesList[0];
       PropertyChangedEventHandler propertyChanged1 = this.PropertyChanged;
       if (propertyChanged1 != null)
-        propertyChanged1((object) this, new PropertyChangedEventArgs("PropertiesForCategory"));
+        propertyChanged1(this, new PropertyChangedEventArgs("PropertiesForCategory"));
       PropertyChangedEventHandler propertyChanged2 = this.PropertyChanged;
       if (propertyChanged2 == null)
         return;
-      propertyChanged2((object) this, new PropertyChangedEventArgs("SelectedProperty"));
+      propertyChanged2(this, new PropertyChangedEventArgs("SelectedProperty"));
     }
   }
 }

@@ -45,8 +45,8 @@ namespace ClashGrouping
     public event PropertyChangedEventHandler PropertyChanged;
     public event EventHandler<ClashTestHolder> ClashTestSelected;
     public ObservableCollection<ClashTestHolder> Tests => this._tests;
-    public IList<GroupingOptionVM> OptionsList => (IList<GroupingOptionVM>) this._options;
-    public IEnumerable<string> CategoryList => (IEnumerable<string>) this._categoryList;
+    public IList<GroupingOptionVM> OptionsList => this._options;
+    public IEnumerable<string> CategoryList => this._categoryList;
     public bool AddDateLabel
     {
       get => this._addDateLabel;
@@ -154,27 +154,27 @@ namespace ClashGrouping
     {
       get
       {
-        return (IEnumerable<string>) (this._treeSelectionStrings ?? (this._treeSelectionStrings = new string[5]
+        return this._treeSelectionStrings ?? (this._treeSelectionStrings = new string[5]
         {
           strings.File,
           strings.Layer,
           strings.First_Object,
           strings.Last_Object,
           strings.Last_Unique
-        }));
+        });
       }
     }
     public IEnumerable<string> LevelGridItems
     {
       get
       {
-        return (IEnumerable<string>) (this._levelGridStrings ?? (this._levelGridStrings = new string[4]
+        return this._levelGridStrings ?? (this._levelGridStrings = new string[4]
         {
           strings.Level,
           strings.Grid_Intersection,
           strings.Grid_Level,
           strings.Level_Grid
-        }));
+        });
       }
     }
     public string PreviewText => this._previewText;
@@ -188,14 +188,14 @@ namespace ClashGrouping
     {
       get
       {
-        return this._selectedTestsCount > 0 && !this._options.Any<GroupingOptionVM>((Func<GroupingOptionVM, bool>) (o => !o.IsValid));
+        return this._selectedTestsCount > 0 && !this._options.Any<GroupingOptionVM>(o => !o.IsValid);
       }
     }
     public bool HasGrids => ClashService.TheService.ModelHasGridsAndLevels;
     public string TodaysDateText
     {
       // The "d" format gives today's date in the current culture's short date pattern.
-      get => string.Format(strings.TodaysDateText, (object) DateTime.Now.ToString("d"));
+      get => string.Format(strings.TodaysDateText, DateTime.Now.ToString("d"));
     }
     public GroupingOptionsVM()
     {
@@ -237,7 +237,7 @@ namespace ClashGrouping
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, new PropertyChangedEventArgs("IsValid"));
+      propertyChanged(this, new PropertyChangedEventArgs("IsValid"));
     }
     public void RemoveOption(GroupingOptionVM opt)
     {
@@ -248,7 +248,7 @@ namespace ClashGrouping
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, new PropertyChangedEventArgs("IsValid"));
+      propertyChanged(this, new PropertyChangedEventArgs("IsValid"));
     }
     private void option_PropertyChanged(object sender, PropertyChangedEventArgs e)
     {
@@ -257,19 +257,19 @@ namespace ClashGrouping
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, new PropertyChangedEventArgs("IsValid"));
+      propertyChanged(this, new PropertyChangedEventArgs("IsValid"));
     }
     public void ApplyGrouping()
     {
       // The selection is snapshotted into a list before the current issue and test are cleared, so
       // later selection changes do not alter the set being grouped.
       Progress progress = Autodesk.Pelvotor.Api.Application.BeginProgress();
-      List<ClashTestHolder> list = this._tests.Where<ClashTestHolder>((Func<ClashTestHolder, bool>) (t => t.Selected)).ToList<ClashTestHolder>();
+      List<ClashTestHolder> list = this._tests.Where<ClashTestHolder>(t => t.Selected).ToList<ClashTestHolder>();
       ClashTest currentTest = Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentTest;
       // The current issue and test are cleared, and the current-issue machinery is disabled,
       // before any result is regrouped. The previous test is restored only after PopDisable.
-      Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentIssue = (IClashResult) null;
-      Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentTest = (ClashTest) null;
+      Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentIssue = null;
+      Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentTest = null;
       Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.PushDisable();
       int count = list.Count<ClashTestHolder>();
       int num = 0;
@@ -281,7 +281,7 @@ namespace ClashGrouping
         {
           // Each test gets its own progress sub-operation sized from the number of tests. With 4
           // selected tests the size is 1/4.
-          double subOperationSize = 1.0 / (double) (count - num);
+          double subOperationSize = 1.0 / (count - num);
           progress.BeginSubOperation(subOperationSize);
           clashTestHolder.ApplyGrouping(progress);
           progress.EndSubOperation();
@@ -301,15 +301,15 @@ namespace ClashGrouping
       this._previewUngroupedCount = 0;
       if (!this.IsValid)
       {
-        this.PropertyChanged?.Invoke((object) this, new PropertyChangedEventArgs("PreviewText"));
-        this.PropertyChanged?.Invoke((object) this, new PropertyChangedEventArgs("PreviewGroupCount"));
-        this.PropertyChanged?.Invoke((object) this, new PropertyChangedEventArgs("PreviewUngroupedCount"));
+        this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("PreviewText"));
+        this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("PreviewGroupCount"));
+        this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("PreviewUngroupedCount"));
         return;
       }
-      foreach (ClashTestHolder clashTestHolder in this._tests.Where<ClashTestHolder>((Func<ClashTestHolder, bool>) (t => t.Selected)).ToList<ClashTestHolder>())
+      foreach (ClashTestHolder clashTestHolder in this._tests.Where<ClashTestHolder>(t => t.Selected).ToList<ClashTestHolder>())
       {
         // Each selected test groups its own results; a null result adds nothing for that test.
-        IEnumerable<IGrouping<string, ClashResult>> source = clashTestHolder.BuildGroups(true, (Progress) null);
+        IEnumerable<IGrouping<string, ClashResult>> source = clashTestHolder.BuildGroups(true, null);
         if (source != null)
         {
           this._previewGroupCount += source.Count<IGrouping<string, ClashResult>>();
@@ -333,14 +333,14 @@ namespace ClashGrouping
       }
       PropertyChangedEventHandler propertyChanged1 = this.PropertyChanged;
       if (propertyChanged1 != null)
-        propertyChanged1((object) this, new PropertyChangedEventArgs("PreviewText"));
+        propertyChanged1(this, new PropertyChangedEventArgs("PreviewText"));
       PropertyChangedEventHandler propertyChanged2 = this.PropertyChanged;
       if (propertyChanged2 != null)
-        propertyChanged2((object) this, new PropertyChangedEventArgs("PreviewGroupCount"));
+        propertyChanged2(this, new PropertyChangedEventArgs("PreviewGroupCount"));
       PropertyChangedEventHandler propertyChanged3 = this.PropertyChanged;
       if (propertyChanged3 == null)
         return;
-      propertyChanged3((object) this, new PropertyChangedEventArgs("PreviewUngroupedCount"));
+      propertyChanged3(this, new PropertyChangedEventArgs("PreviewUngroupedCount"));
     }
     /// <summary>
     /// A new document or model set can change the tests, the available categories and the presence
@@ -354,7 +354,7 @@ namespace ClashGrouping
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, new PropertyChangedEventArgs("HasGrids"));
+      propertyChanged(this, new PropertyChangedEventArgs("HasGrids"));
     }
     private void TestsData_Changed(object sender, SavedItemChangedEventArgs e)
     {
@@ -372,7 +372,7 @@ namespace ClashGrouping
     private void ClashCurrentIssue_CurrentTestChanged(object sender, EventArgs e)
     {
       ClashTest currentTest = Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentTest;
-      ClashTestHolder that = (ClashTestHolder) null;
+      ClashTestHolder that = null;
       if (this._selectedTestsCount == 1)
       {
         foreach (ClashTestHolder test in this._tests)
@@ -384,8 +384,8 @@ namespace ClashGrouping
           }
         }
       }
-      // The native handle comparison checks for a current test before its Guid is read.
-      if (this._selectedTestsCount < 2 && (NativeHandle) currentTest != (NativeHandle) null)
+      // The null comparison checks for a current test before its Guid is read.
+      if (this._selectedTestsCount < 2 && currentTest != null)
       {
         foreach (ClashTestHolder test in this._tests)
         {
@@ -402,7 +402,7 @@ namespace ClashGrouping
       EventHandler<ClashTestHolder> clashTestSelected = this.ClashTestSelected;
       if (clashTestSelected == null)
         return;
-      clashTestSelected((object) this, that);
+      clashTestSelected(this, that);
     }
     /// <summary>
     /// The list is rebuilt from the service's tests, and the old holders are kept only to carry
@@ -437,7 +437,7 @@ namespace ClashGrouping
       }
       // The current-test handler is called with null arguments, which it never reads, to reapply
       // the current test after the rebuild.
-      this.ClashCurrentIssue_CurrentTestChanged((object) null, (EventArgs) null);
+      this.ClashCurrentIssue_CurrentTestChanged(null, null);
     }
     private void Holder_SelectedChanged(object sender, EventArgs e)
     {
@@ -453,7 +453,7 @@ namespace ClashGrouping
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, new PropertyChangedEventArgs("IsValid"));
+      propertyChanged(this, new PropertyChangedEventArgs("IsValid"));
     }
     public void UpdateCategories()
     {
@@ -470,7 +470,7 @@ namespace ClashGrouping
         // The list is rebuilt only when some new name is missing from it. Intersect yields
         // distinct names, so a new list {A,B} against the current {A,B,C} gives 2 == 2 and leaves
         // the current list as it is.
-        if (categoryNames.Intersect<string>((IEnumerable<string>) this._categoryList).Count<string>() == categoryNames.Count<string>())
+        if (categoryNames.Intersect<string>(this._categoryList).Count<string>() == categoryNames.Count<string>())
           return;
         this._categoryList.Clear();
         foreach (string category in categoryNames)
@@ -492,7 +492,7 @@ namespace ClashGrouping
       PropertyChangedEventHandler propertyChanged = this.PropertyChanged;
       if (propertyChanged == null)
         return;
-      propertyChanged((object) this, new PropertyChangedEventArgs("CategoryList"));
+      propertyChanged(this, new PropertyChangedEventArgs("CategoryList"));
     }
     private void ResetProperties()
     {
