@@ -64,8 +64,7 @@ namespace ClashGrouping
             if (result == null || (m_grid_system == null))
                 return null;
 
-            var bbox = result.Center;
-            return m_grid_system.ClosestIntersection(bbox);
+            return m_grid_system.ClosestIntersection(result.Center);
         }
 
         /// <summary>
