@@ -157,15 +157,15 @@ namespace ClashGrouping
       }
       else
       {
-        IEnumerable<string> stringList = PropertiesList.Instance.GetPropertyNames(selectedItem.ToString());
-        if (stringList == null || !stringList.Any<string>())
+        IEnumerable<string> propertyNames = PropertiesList.Instance.GetPropertyNames(selectedItem.ToString());
+        if (propertyNames == null || !propertyNames.Any<string>())
         {
           this.ResetProperties();
         }
         else
         {
           this._propertiesList.Clear();
-          foreach (string str in stringList)
+          foreach (string str in propertyNames)
             this._propertiesList.Add(str);
           this.SelectedProperty = this._propertiesList.First<string>();
         }

@@ -264,20 +264,20 @@ namespace ClashGrouping
       // The selection is snapshotted into a list before the current issue and test are cleared, so
       // later selection changes do not alter the set being grouped.
       Progress progress = Autodesk.Pelvotor.Api.Application.BeginProgress();
-      List<ClashTestHolder> list = this._tests.Where<ClashTestHolder>(t => t.Selected).ToList<ClashTestHolder>();
+      List<ClashTestHolder> selectedTests = this._tests.Where<ClashTestHolder>(t => t.Selected).ToList<ClashTestHolder>();
       ClashTest currentTest = Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentTest;
       // The current issue and test are cleared, and the current-issue machinery is disabled,
       // before any result is regrouped. The previous test is restored only after PopDisable.
       Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentIssue = null;
       Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentTest = null;
       Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.PushDisable();
-      int count = list.Count<ClashTestHolder>();
+      int count = selectedTests.Count<ClashTestHolder>();
       int num = 0;
       // All selected tests are regrouped inside this single transaction and committed together
       // once the loop ends.
       using (Transaction transaction = Autodesk.Pelvotor.Api.Application.MainDocument.BeginTransaction(strings.Group_Button))
       {
-        foreach (ClashTestHolder clashTestHolder in list)
+        foreach (ClashTestHolder clashTestHolder in selectedTests)
         {
           // Each test gets its own progress sub-operation sized from the number of tests. With 4
           // selected tests the size is 1/4.
@@ -309,11 +309,11 @@ namespace ClashGrouping
       foreach (ClashTestHolder clashTestHolder in this._tests.Where<ClashTestHolder>(t => t.Selected).ToList<ClashTestHolder>())
       {
         // Each selected test groups its own results; a null result adds nothing for that test.
-        IEnumerable<IGrouping<string, ClashResult>> source = clashTestHolder.BuildGroups(true, null);
-        if (source != null)
+        IEnumerable<IGrouping<string, ClashResult>> groups = clashTestHolder.BuildGroups(true, null);
+        if (groups != null)
         {
-          this._previewGroupCount += source.Count<IGrouping<string, ClashResult>>();
-          foreach (IGrouping<string, ClashResult> grouping in source)
+          this._previewGroupCount += groups.Count<IGrouping<string, ClashResult>>();
+          foreach (IGrouping<string, ClashResult> grouping in groups)
           {
             // A group with an empty key holds results that match no rule. Unless a default group
             // is wanted, it is taken off the group count and its results are counted as ungrouped.
@@ -372,7 +372,7 @@ namespace ClashGrouping
     private void ClashCurrentIssue_CurrentTestChanged(object sender, EventArgs e)
     {
       ClashTest currentTest = Autodesk.Pelvotor.Api.Interop.ClashCurrentIssue.CurrentTest;
-      ClashTestHolder that = null;
+      ClashTestHolder selectedTest = null;
       if (this._selectedTestsCount == 1)
       {
         foreach (ClashTestHolder test in this._tests)
@@ -392,17 +392,17 @@ namespace ClashGrouping
           if (test.Guid == currentTest.Guid)
           {
             test.Selected = true;
-            that = test;
+            selectedTest = test;
             break;
           }
         }
       }
-      if (that == null)
+      if (selectedTest == null)
         return;
       EventHandler<ClashTestHolder> clashTestSelected = this.ClashTestSelected;
       if (clashTestSelected == null)
         return;
-      clashTestSelected(this, that);
+      clashTestSelected(this, selectedTest);
     }
     /// <summary>
     /// The list is rebuilt from the service's tests, and the old holders are kept only to carry
@@ -411,7 +411,7 @@ namespace ClashGrouping
     private void Update()
     {
       SavedItemCollection tests = ClashService.TheService.TestsData.Tests;
-      List<ClashTestHolder> list = this._tests.ToList<ClashTestHolder>();
+      List<ClashTestHolder> oldTests = this._tests.ToList<ClashTestHolder>();
       this._tests.Clear();
       this._selectedTestsCount = 0;
       if (tests == null)
@@ -424,11 +424,11 @@ namespace ClashGrouping
           // The handler is attached before Selected is copied, so a restored selection can be
           // counted again after the count was reset to zero above.
           clashTestHolder.SelectedChanged += new EventHandler(this.Holder_SelectedChanged);
-          foreach (ClashTestHolder clashTestHolder1 in list)
+          foreach (ClashTestHolder oldTest in oldTests)
           {
-            if (clashTestHolder1.Guid == clashTestHolder.Guid)
+            if (oldTest.Guid == clashTestHolder.Guid)
             {
-              clashTestHolder.Selected = clashTestHolder1.Selected;
+              clashTestHolder.Selected = oldTest.Selected;
               break;
             }
           }
