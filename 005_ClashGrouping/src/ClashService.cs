@@ -64,13 +64,12 @@ namespace ClashGrouping
             if (result == null || (m_grid_system == null))
                 return null;
 
-            var bbox = result.Center;
-            return m_grid_system.ClosestIntersection(bbox);
+            return m_grid_system.ClosestIntersection(result.Center);
         }
 
         /// <summary>
         /// Created on first use of the class, so a main document must already be open then.
         /// </summary>
-        public static ClashService TheSerivce = new ClashService();
+        public static ClashService TheService = new ClashService();
     }
 }
