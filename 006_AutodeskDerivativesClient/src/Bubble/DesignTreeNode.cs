@@ -1,3 +1,0 @@
-namespace Autodesk.Derivatives.Client.Bubble
-{
-}
