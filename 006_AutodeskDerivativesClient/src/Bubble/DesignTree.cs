@@ -230,14 +230,12 @@ namespace Autodesk.Derivatives.Client.Bubble
     /// </summary>
     public DesignTree DesignTree(Newtonsoft.Json.Linq.JObject jObject)
     {
-      var designTreeNode = new DesignTree
+      return new DesignTree
       {
         StartedAt = ReadString(jObject, "startedAt"),
         Owner = ReadString(jObject, "owner").SafeUrlDecode_RFC6920(),
         Urn = ReadString(jObject, "urn").SafeUrlDecode_RFC6920()
       };
-
-      return designTreeNode;
     }
 
     /// <summary>
@@ -271,7 +269,7 @@ namespace Autodesk.Derivatives.Client.Bubble
 
     public DesignTreeNode DesignTreeResourceNode(Newtonsoft.Json.Linq.JObject jObject)
     {
-      var designTreeNode = new DesignTreeResourceNode
+      return new DesignTreeResourceNode
       {
         Role = ReadString(jObject, "role"),
         Urn = ReadString(jObject, "urn"),
@@ -280,8 +278,6 @@ namespace Autodesk.Derivatives.Client.Bubble
         Mime = ReadString(jObject, "mime"),
         Id = ReadString(jObject, "id")
       };
-
-      return designTreeNode;
     }
 
     public DesignTreeNode DesignTreeGeometry2dNode(Newtonsoft.Json.Linq.JObject jObject)
@@ -306,14 +302,12 @@ namespace Autodesk.Derivatives.Client.Bubble
 
     public DesignTreeNode DesignTreeView2dNode()
     {
-      var designTreeNode = new DesignTreeView2dNode();
-      return designTreeNode;
+      return new DesignTreeView2dNode();
     }
 
     public DesignTreeNode DesignTreeView3dNode()
     {
-      var designTreeNode = new DesignTreeView3dNode();
-      return designTreeNode;
+      return new DesignTreeView3dNode();
     }
 
     public void DesignTreeGeometryNode(DesignTreeGeometryNode node, Newtonsoft.Json.Linq.JObject jObject)
