@@ -20,18 +20,14 @@ namespace Autodesk.Derivatives.Client.JsonConverters
         {
             // ToString produces header syntax, so a value with a MaxAge of 60 seconds is written
             // as "max-age=60".
-            var cacheControlHeaderString = value.ToString();
-
-            writer.WriteValue(cacheControlHeaderString);
+            writer.WriteValue(value.ToString());
         }
 
         /// <inheritdoc/>
         public override object
         ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var jObj = JToken.Load(reader);
-
-            var cacheString = jObj.Value<string>();
+            var cacheString = JToken.Load(reader).Value<string>();
 
             // Reading "max-age=60" gives a value whose MaxAge is 60 seconds. Text that is not a
             // valid Cache-Control header stops the read with the exception.

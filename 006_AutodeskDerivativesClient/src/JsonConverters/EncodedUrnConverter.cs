@@ -19,21 +19,14 @@ namespace Autodesk.Derivatives.Client.JsonConverters
         public override void
         WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            var asString = value.ToString();
-            var encoded = SafeBase64.SafeUrlEncode_RFC6920(asString);
-            writer.WriteValue(encoded);
+            writer.WriteValue(SafeBase64.SafeUrlEncode_RFC6920(value.ToString()));
         }
 
         /// <inheritdoc/>
         public override object
         ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
-            var jObj = JToken.Load(reader);
-            var asString = jObj.Value<String>();
-
-            var decoded = SafeBase64.SafeUrlDecode_RFC6920(asString);
-
-            return decoded;
+            return SafeBase64.SafeUrlDecode_RFC6920(JToken.Load(reader).Value<String>());
         }
 
         /// <inheritdoc/>
