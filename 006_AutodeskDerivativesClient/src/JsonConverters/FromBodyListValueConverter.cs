@@ -42,10 +42,10 @@ namespace Autodesk.Derivatives.Client.JsonConverters
             object value,
             JsonSerializer serializer)
         {
-            if (value is IEnumerable<FromBody> fromBody)
+            if (value is IEnumerable<FromBody> fromBodies)
             {
                 // The list is built once, so the count test and the loop see the same items.
-                var fromBodyList = fromBody.ToList();
+                var fromBodyList = fromBodies.ToList();
 
                 // Examples: [{Urn:"a"}] writes "a"; [{Urn:"a"},{Urn:"b"}] writes ["a","b"];
                 // [{Urn:"a",FileName:"f"}] writes [{"urn":"a","filename":"f"}]; an empty list, or
