@@ -94,7 +94,7 @@ namespace Autodesk.Derivatives.Client
             var logParameters = new List<object>();
             if (!string.IsNullOrEmpty(request.Body.Design))
             {
-                logMessage = $"Registering design at {{DerivativesDesignId}}";
+                logMessage = "Registering design at {DerivativesDesignId}";
                 logParameters.Add(request.Body.Design);
                 // The unencoded design id is captured for the log before this line, so logs show
                 // the raw id while the request body carries the RFC 6920-encoded form. This
@@ -103,7 +103,7 @@ namespace Autodesk.Derivatives.Client
                 request.Body.Design = request.Body.Design.SafeUrlEncode_RFC6920();
             }
             else
-                logMessage = $"Registering design description";
+                logMessage = "Registering design description";
 
             // The From sequence is replaced with a lazily evaluated projection; each enumeration
             // during serialization builds new FromBody objects with encoded urns. Any other
@@ -213,7 +213,7 @@ namespace Autodesk.Derivatives.Client
 
             // The urn is logged raw and sent encoded. Unlike GetManifestStatus, this request also
             // sets the augmented-manifest header and takes the region from properties.
-            return _client.BuildRequest(_logger, loggingId, $"Fetching manifest for {{DerivativesDesignId}}", request.Urn)
+            return _client.BuildRequest(_logger, loggingId, "Fetching manifest for {DerivativesDesignId}", request.Urn)
                 .GET
                 .AddPathFragment("manifest")
                 .AddPathFragment(request.Urn.SafeUrlEncode_RFC6920())
@@ -462,7 +462,7 @@ namespace Autodesk.Derivatives.Client
             Check.IsNotNull(request.Urn, nameof(request.Urn));
 
             // Unlike the other calls, this log template uses a positional {0} placeholder.
-            return await _client.BuildRequest(_logger, LogId.GetEndpoints, $"Fetching endpoints for {{0}}", request.Urn)
+            return await _client.BuildRequest(_logger, LogId.GetEndpoints, "Fetching endpoints for {0}", request.Urn)
                 .GET
                 .AddPathFragment("endpoints")
                 .AddPathFragment(request.Urn.SafeUrlEncode_RFC6920())
