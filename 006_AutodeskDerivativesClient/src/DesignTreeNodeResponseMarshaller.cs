@@ -26,14 +26,13 @@ namespace Autodesk.Derivatives.Client
             CancellationToken ct
         )
         {
-            using (var ms = await input.Content.ReadAsStreamAsync().ConfigureAwait(false))
-            using(var jsonReader = new JsonTextReader(new StreamReader(ms)))
+            using (var stream = await input.Content.ReadAsStreamAsync().ConfigureAwait(false))
+            using(var jsonReader = new JsonTextReader(new StreamReader(stream)))
             {
                 // The root must be a JSON object; an array or scalar root makes JObject.Load
                 // throw.
                 var root = JObject.Load(jsonReader);
-                var parser = new DesignTreeParser();
-                output.Body = parser.ReadDesignNode(root);
+                output.Body = new DesignTreeParser().ReadDesignNode(root);
             }
         }
     }
