@@ -64,10 +64,9 @@ namespace Autodesk.Otg.Client
             return otgManifest;
         }
 
-        public static OtgManifest ToOtgManifest(this JsonElement jToken)
+        public static OtgManifest ToOtgManifest(this JsonElement element)
         {
-            var otgManifest = JsonSerializer.Deserialize<OtgManifest>(jToken);
-            return otgManifest;
+            return JsonSerializer.Deserialize<OtgManifest>(element);
         }
 
         public static bool IsMasterView(this OtgView view)
