@@ -117,8 +117,7 @@ namespace Autodesk.Otg.Client
         public async Task<Stream> GetPropertyAttributeValueBuffer(OtgManifest manifest, string? acmSession, CancellationToken token)
         {
             var asset = manifest.PropertyDataManifest.Assets.Single(x => x.KnownType == OtgAssetType.PropertyAttributeValueBuffer);
-            var stream = await GetPropertyAsset(manifest, asset, acmSession, token).ConfigureAwait(false);
-            return stream;
+            return await GetPropertyAsset(manifest, asset, acmSession, token).ConfigureAwait(false);
         }
 
         public async Task<IOtgPropertyLookup> GetObjectPropertiesLookup(OtgManifest manifest, string? acmSession, CancellationToken token)
@@ -229,8 +228,7 @@ namespace Autodesk.Otg.Client
             // The file name is stripped from the view urn so the asset name can be appended in its
             // directory. The whole combined path is then encoded as a single segment.
             var fileDataPath = $"{ModelDataFilePath}{(paths.VersionRoot + view.Urn.RemoveFileNameFromPath() + asset).UrlEncode()}";
-            var stream = await _httpClient.GetOtgStream<TStream>(fileDataPath.WithAcmSession(acmSession), token).ConfigureAwait(false);
-            return stream;
+            return await _httpClient.GetOtgStream<TStream>(fileDataPath.WithAcmSession(acmSession), token).ConfigureAwait(false);
         }
 
         /// <summary>

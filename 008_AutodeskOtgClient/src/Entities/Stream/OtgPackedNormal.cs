@@ -27,14 +27,12 @@ namespace Autodesk.Otg.Client.Entities.Stream
         var sinTheta = (float) Math.Sqrt (1.0f - y * y);
         var cosTheta = y;
 
-        var result = new Vector3 ()
+        return new Vector3 ()
         {
           X = cosPhi * sinTheta,
           Y = sinPhi * sinTheta,
           Z = cosTheta
         };
-
-        return result;
       }
 
       set

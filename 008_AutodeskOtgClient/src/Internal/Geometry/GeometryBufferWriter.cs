@@ -50,9 +50,7 @@ namespace Autodesk.Otg.Client.Internal.Geometry
             for (byte i = 0; i < geometryDescriptor.Attributes.Count; i++)
             {
                 // Each attribute names its own buffer; interleaved attributes share one.
-                var attribute = geometryDescriptor.Attributes[i];
-
-                stream.WriteStruct(attribute);
+                stream.WriteStruct(geometryDescriptor.Attributes[i]);
             }
 
             while (stream.Position % 4 != 0)

@@ -164,8 +164,7 @@ namespace Autodesk.Otg.Client.Internal.Geometry
         {
             if (_geometryBufferReaderFactories.TryGetValue(geometryHeader.GeometryType, out var geometryBufferReaderFactory))
             {
-                var geometryReader = geometryBufferReaderFactory();
-                return geometryReader.ReadGeometry(attributes, buffers);
+                return geometryBufferReaderFactory().ReadGeometry(attributes, buffers);
             }
 
             return new NotImplementedGeometry(geometryHeader.GeometryType);
