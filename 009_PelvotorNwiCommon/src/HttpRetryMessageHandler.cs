@@ -20,13 +20,11 @@ namespace Pelvotor.Nwi.Common
             // errors, cancellations including timeouts, and any non-success status all trigger a
             // retry. The same request object is sent again on each attempt; a failed response is
             // disposed before the next, so its connection is freed.
-            var response = Policy.Handle<HttpRequestException>()
+            return Policy.Handle<HttpRequestException>()
                 .Or<TaskCanceledException>()
                 .OrResult<HttpResponseMessage>(x => !x.IsSuccessStatusCode)
                 .WaitAndRetryAsync(3, retryAttempt => TimeSpan.FromSeconds(retryAttempt * 2), (outcome, delay) => outcome.Result?.Dispose())
                 .ExecuteAsync(() => base.SendAsync(request, cancellationToken));
-
-            return response;
         }
     }
 }
