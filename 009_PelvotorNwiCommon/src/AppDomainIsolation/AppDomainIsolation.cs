@@ -140,8 +140,7 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
         public object CreateTaskMarshaler(string wrappedTypeInfo)
         {
             var t = Type.GetType(wrappedTypeInfo);
-            var v = Activator.CreateInstance(typeof(TaskMarshaler<>).MakeGenericType(t));
-            return v;
+            return Activator.CreateInstance(typeof(TaskMarshaler<>).MakeGenericType(t));
         }
 
         public override object InitializeLifetimeService()
@@ -255,7 +254,7 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
         public T CreateWorker<T>(string assemblyName, string typeName)
         {
             var args = new[] { _clientUtils };
-            var sandboxed = (T)_appDomain.CreateInstanceAndUnwrap(
+            return (T)_appDomain.CreateInstanceAndUnwrap(
                 assemblyName,
                 typeName,
                 false,
@@ -264,7 +263,6 @@ namespace Pelvotor.Nwi.Common.AppDomainIsolation
                 args,
                 null,
                 null);
-            return sandboxed;
         }
     }
 }
