@@ -211,7 +211,7 @@ namespace Pelvotor.Nwi.Worker
         private ModelVersionData GetModelVersion(TipSeedFile file, TipFileViewable viewable, int versionNumber)
         {
             // Transform, UpDirection and DistanceUnit are all null when the file has no alignment.
-            var transform = (List<double>)file.Alignment?.Transform?.ToList();
+            var transform = file.Alignment?.Transform?.ToList();
             // Up-axis components are converted to integers, so fractional values are rounded by
             // Convert.ToInt32 (banker's rounding, e.g. 0.5 becomes 0).
             var upDirection = file.Alignment?.UpAxis?.Select(v => Convert.ToInt32(v)).ToList();
@@ -246,8 +246,7 @@ namespace Pelvotor.Nwi.Worker
             // 0, so they still show up in listings.
             if (file.Status != TipFileStatus.DONE)
             {
-                ModelVersionData versionData = GetModelVersion(file, null, 0);
-                return new List<ModelVersionData> { versionData };
+                return new List<ModelVersionData> { GetModelVersion(file, null, 0) };
             }
             else
             {
@@ -329,8 +328,8 @@ namespace Pelvotor.Nwi.Worker
 
                     // The file is PUT straight to the provisioned URL with the shared HttpClient,
                     // not through the typed client, so no bearer token is sent with it.
-                    HttpResponseMessage supResponse = await Utils.HttpClient.PutAsync(provision.UploadUrl.ToString(), content);
-                    supResponse.EnsureSuccessStatusCode();
+                    HttpResponseMessage uploadResponse = await Utils.HttpClient.PutAsync(provision.UploadUrl.ToString(), content);
+                    uploadResponse.EnsureSuccessStatusCode();
                 }
 
                 CreateNwfVersion version = new CreateNwfVersion();
