@@ -86,14 +86,14 @@ internal class AggregateClient : Client<IAggregateClientV1>
             {
                 return new ApiResponse<AggregateVersion>(ResponseStatus.DoesNotExist);
             }
-            var abgg = await _client.GetAggregateVersionAsync(projectId, folderUrn, aggregateId, version);
+            var versionResponse = await _client.GetAggregateVersionAsync(projectId, folderUrn, aggregateId, version);
 
             var aggVer = new AggregateVersion
                              {
                                  AggregateId = aggregateId, 
-                                 Version = abgg.Version, 
+                                 Version = versionResponse.Version, 
                                  ModelSetId = modelSetId,
-                                 ModelIds = GetAggregateModelIds(abgg)
+                                 ModelIds = GetAggregateModelIds(versionResponse)
                              };
            return new ApiResponse<AggregateVersion>(aggVer);
         }
@@ -121,14 +121,14 @@ internal class AggregateClient : Client<IAggregateClientV1>
             {
                 return new ApiResponse<AggregateVersion>(ResponseStatus.DoesNotExist);
             }
-            var abgg = await _client.GetLatestAggregateVersionAsync(projectId, folderUrn, aggregateId);
+            var versionResponse = await _client.GetLatestAggregateVersionAsync(projectId, folderUrn, aggregateId);
             
             var aggVer = new AggregateVersion
                              {
                                  AggregateId = aggregateId, 
-                                 Version = abgg.Version, 
+                                 Version = versionResponse.Version, 
                                  ModelSetId = modelSetId,
-                                 ModelIds = GetAggregateModelIds(abgg)
+                                 ModelIds = GetAggregateModelIds(versionResponse)
                              };
            return new ApiResponse<AggregateVersion>(aggVer);
         }
@@ -197,19 +197,19 @@ internal class AggregateClient : Client<IAggregateClientV1>
             var chunks = data.ModelIds.Chunk(1000);
             foreach (var chunk in chunks)
             {
-                var lsf = new LineageSetFilter { ViewParts = new LineageViewPartSet() };
+                var filter = new LineageSetFilter { ViewParts = new LineageViewPartSet() };
                 foreach (var item in chunk)
                 {
                     // One view part per identifier, each with a single viewable, mirroring how
                     // GetAggregateModelIds flattens them on read.
-                    var mdl = new LineageViewPart
+                    var viewPart = new LineageViewPart
                                   {
                                       Urn = item.LineageUrn,
                                       ViewParts = new List<string> { item.ViewableName }
                                   };
-                    lsf.ViewParts.Add(mdl);
+                    filter.ViewParts.Add(viewPart);
                 }
-                newAggVersion.Include.Add(lsf);
+                newAggVersion.Include.Add(filter);
             }
             var result = await _client.CreateAggregateVersionAsync(projectId, folderUrn, aggregateId, newAggVersion);
             data.Version = result.Version;
