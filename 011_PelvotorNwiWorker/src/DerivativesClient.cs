@@ -61,11 +61,10 @@ namespace Pelvotor.Nwi.Worker
 
         static DesignTreeNode ParseManifest (string rawManifest)
         {
-            var obj = JObject.Parse(rawManifest);
+            var json = JObject.Parse(rawManifest);
             var treeParser = new DesignTreeParser();
 
-            var manifest = treeParser.ReadDesignNode(obj);
-            return manifest;
+            return treeParser.ReadDesignNode(json);
         }
 
         /// <summary>
@@ -87,23 +86,23 @@ namespace Pelvotor.Nwi.Worker
                 ManifestUtils.GetGeometryNodes(manifest, svfNodes);
 
                 var viewableData = new List<ViewableData>();
-                foreach (var n in svfNodes)
+                foreach (var node in svfNodes)
                 {
-                    var v = new ViewableData
+                    var viewable = new ViewableData
                     {
-                        Guid = n.Guid,
-                        Id = n.ViewableId,
-                        Name = n.Name
+                        Guid = node.Guid,
+                        Id = node.ViewableId,
+                        Name = node.Name
                     };
 
                     // A viewable with no graphics resource is still listed, just with no
                     // ResourceUrn.
-                    if (ManifestUtils.TryFindResourceUrn(n, out var resourceUrn))
+                    if (ManifestUtils.TryFindResourceUrn(node, out var resourceUrn))
                     {
-                        v.ResourceUrn = resourceUrn;
+                        viewable.ResourceUrn = resourceUrn;
                     }
 
-                    viewableData.Add(v);
+                    viewableData.Add(viewable);
                 }
 
                 var bubble = new Bubble
