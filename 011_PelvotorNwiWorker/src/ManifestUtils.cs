@@ -86,13 +86,13 @@ namespace Pelvotor.Nwi.Worker
             }
 
             // The first top-level folder with a non-blank name gives the design display name.
-            var folder1 = folders.FirstOrDefault(x => !string.IsNullOrWhiteSpace(x.Name));
-            if (folder1 == null)
+            var namedFolder = folders.FirstOrDefault(x => !string.IsNullOrWhiteSpace(x.Name));
+            if (namedFolder == null)
             {
                 return false;
             }
 
-            designFileName = folder1.Name;
+            designFileName = namedFolder.Name;
             return true;
         }
 
