@@ -98,7 +98,7 @@ namespace Pelvotor.Nwi.Worker
             var upDirectionArray = doc.Alignment?.UpAxis?.ToList();
             var distanceUnit = GetCommonDistanceUnit(doc.Alignment?.DistanceUnit);
 
-            var modelVersion = new ModelVersionData
+            return new ModelVersionData
             {
                 BubbleUrn = doc.BubbleUrn,
                 FolderUrn = doc.DocumentLineage.ParentFolderUrn,
@@ -117,8 +117,6 @@ namespace Pelvotor.Nwi.Worker
                 UpDirection = upDirectionArray,
                 DistanceUnit = distanceUnit
             };
-
-            return modelVersion;
         }
 
         private bool IsValidModelSetDocumentVersion(ModelSetDocumentStatus status, bool includeSkippedModels)
