@@ -198,7 +198,7 @@ namespace Pelvotor.Nwi.Plugins
 
                 // Don't bother trying to query for a latest NWF version if a specific aggregate
                 // version was requested since the NWF version won't match.
-                if ((version == null))
+                if (version == null)
                 {
                     var nwfResponse = AggregateService.GetLatestPrivateNwfVersion(url.ProjectId, url.FolderUrn, url.AggregateId);
                     switch (nwfResponse.Status)
@@ -642,8 +642,8 @@ namespace Pelvotor.Nwi.Plugins
                     return LcAccInterfaceOpenResult.kFailed;
                 }
 
-                var accId = AcmSession.GetAcmSessionId(modelUrl.Account, modelUrl.Project);
-                physicalUrl = Utils.MakeDerivativeServiceUrl(derivSvcConfig, viewableData.ResourceUrn, accId);
+                var acmSessionId = AcmSession.GetAcmSessionId(modelUrl.Account, modelUrl.Project);
+                physicalUrl = Utils.MakeDerivativeServiceUrl(derivSvcConfig, viewableData.ResourceUrn, acmSessionId);
                 return LcAccInterfaceOpenResult.kOk;
             }
 
