@@ -209,7 +209,7 @@ namespace Pelvotor.Nwi.Plugins
 
         string ILocalisedStringProvider.GetString(string name)
         {
-            return ((Plugin)WatcherPlugin.Instance).GetString(name);
+            return WatcherPlugin.Instance.GetString(name);
         }
 
         void ILogger.LogLine(string line)
@@ -332,8 +332,7 @@ namespace Pelvotor.Nwi.Plugins
             var pushPinTool = PushpinToolPlugin.Instance;
             // The result is whatever the push-pin tool's task completes with.
             // ConfigureAwait(false) lets the continuation run off the UI thread.
-            var result = await pushPinTool.Start().Task.ConfigureAwait(false);
-            return result;
+            return await pushPinTool.Start().Task.ConfigureAwait(false);
         }
 
         public string AddScreenShotData(IClashResult clash)
