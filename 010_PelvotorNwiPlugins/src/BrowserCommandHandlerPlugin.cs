@@ -57,8 +57,8 @@ namespace Pelvotor.Nwi.Plugins
 
         private static void ToggleIssues()
         {
-            var plugin = Autodesk.Pelvotor.Api.Application.Gui.GetDockPanePluginVisibility("Nwi.BrowserDockPanePlugin.JALRANIX");
-            ShowIssues(!plugin);
+            var visible = Autodesk.Pelvotor.Api.Application.Gui.GetDockPanePluginVisibility("Nwi.BrowserDockPanePlugin.JALRANIX");
+            ShowIssues(!visible);
         }
 
         public static void ShowIssues(bool isVisible)
@@ -174,8 +174,8 @@ namespace Pelvotor.Nwi.Plugins
 
         public void LaunchClashGrouping()
         {
-            var pluginGuid = "NWI.Clash.Grouping.JALRANIX";
-            var pluginRecord = Autodesk.Pelvotor.Api.Application.Plugins.FindPlugin(pluginGuid);
+            var pluginId = "NWI.Clash.Grouping.JALRANIX";
+            var pluginRecord = Autodesk.Pelvotor.Api.Application.Plugins.FindPlugin(pluginId);
             // The clash grouping pane is loaded on first use, and each call then toggles its
             // visibility.
             if (pluginRecord != null && pluginRecord is DockPanePluginRecord && pluginRecord.IsEnabled)
@@ -193,8 +193,8 @@ namespace Pelvotor.Nwi.Plugins
 
         private bool HaveClashGrouping()
         {
-            var pluginGuid = "NWI.Clash.Grouping.JALRANIX";
-            var pluginRecord = Autodesk.Pelvotor.Api.Application.Plugins.FindPlugin(pluginGuid);
+            var pluginId = "NWI.Clash.Grouping.JALRANIX";
+            var pluginRecord = Autodesk.Pelvotor.Api.Application.Plugins.FindPlugin(pluginId);
             if (pluginRecord != null && pluginRecord is DockPanePluginRecord && pluginRecord.IsEnabled)
             {
                 return true;
