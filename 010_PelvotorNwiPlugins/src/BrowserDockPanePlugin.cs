@@ -235,10 +235,10 @@ namespace Pelvotor.Nwi.Plugins
 
             var issues = new List<CreateIssueData>();
 
-            var api = Application.Version;
+            var version = Application.Version;
             // The clash viewpoint and screenshot lookup needs runtime 20.2 or newer: 21.0 and 20.2
             // qualify, while 20.1 and 19.x do not.
-            var supportsViewpointForResult = api.RuntimeMajor > 20 || (api.RuntimeMajor == 20 && api.RuntimeMinor >= 2);
+            var supportsViewpointForResult = version.RuntimeMajor > 20 || (version.RuntimeMajor == 20 && version.RuntimeMinor >= 2);
 
             foreach (var item in items)
             {
@@ -333,11 +333,11 @@ namespace Pelvotor.Nwi.Plugins
                 // The two lookups of a pair run one after the other, filling the same caches.
                 // Blocking with Result here relies on GetClashItem's awaits using
                 // ConfigureAwait(false), so they do not need to resume on this thread.
-                foreach (var clashItemTasks in GetAllClashResults(item).Select(clashResult =>
+                foreach (var clashItemPair in GetAllClashResults(item).Select(clashResult =>
                     (GetClashItem(clashResult.CompositeItem1).Result, GetClashItem(clashResult.CompositeItem2).Result)))
                 {
-                    var clashItem1 = clashItemTasks.Item1;
-                    var clashItem2 = clashItemTasks.Item2;
+                    var clashItem1 = clashItemPair.Item1;
+                    var clashItem2 = clashItemPair.Item2;
 
                     // A pair is dropped when either side cannot be mapped, so an issue may carry
                     // fewer instances than results, or none at all.
@@ -634,10 +634,10 @@ namespace Pelvotor.Nwi.Plugins
         /// </summary>
         void CreateBrowserControl()
         {
-            var uiUriRelativePath = BrowserApplication.Instance.Application.BuildUILocation(null, false);
+            var uiLocation = BrowserApplication.Instance.Application.BuildUILocation(null, false);
 
-            var errorHtml = Utils.GetErrorHtml(uiUriRelativePath.Host);
-            _browserControl = new IssuesBrowserControl(BrowserApplication.Instance.Application, BrowserApplication.Instance.StringProvider, uiUriRelativePath, errorHtml);
+            var errorHtml = Utils.GetErrorHtml(uiLocation.Host);
+            _browserControl = new IssuesBrowserControl(BrowserApplication.Instance.Application, BrowserApplication.Instance.StringProvider, uiLocation, errorHtml);
             _browserControl.Dock = DockStyle.Fill;
             _control.Controls.Add(_browserControl);
         }
