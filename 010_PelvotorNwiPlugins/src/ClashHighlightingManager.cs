@@ -169,16 +169,16 @@ namespace Pelvotor.Nwi.Plugins
                     return;
                 }
 
-                var model = BrowserApplication.Instance.GetModelRecord(pushPin.ModelId);
+                var modelRecord = BrowserApplication.Instance.GetModelRecord(pushPin.ModelId);
                 // Only models loaded from model coordination carry the model set data needed to
                 // find a clash test.
-                if (model.ModelSource != ModelSource.ModelCoordination)
+                if (modelRecord.ModelSource != ModelSource.ModelCoordination)
                 {
                     // Ignore push pins that don't reference models in hubs.
                     return;
                 }
 
-                var modelSetVersion = model.ModelSetVersion;
+                var modelSetVersion = modelRecord.ModelSetVersion;
                 if (modelSetVersion == null)
                 {
                     // Ignore if model isn't part of a model set
@@ -186,7 +186,7 @@ namespace Pelvotor.Nwi.Plugins
                 }
 
                 // A model that has a model set version is taken to also have a model set ID.
-                var modelSetId = model.ModelSetId.Value;
+                var modelSetId = modelRecord.ModelSetId.Value;
                 // A model set has no entry here until RefreshClashData has cached a clash test for
                 // it.
                 if (!_clashTests.TryGetValue(modelSetId, out var clashTestId))
@@ -235,7 +235,7 @@ namespace Pelvotor.Nwi.Plugins
                 // The clash document for the push pin's own model receives the primary colour and
                 // all other documents the secondary colour. When none matches, the ID is null and
                 // every item goes to the secondary group.
-                var leftClashDocumentId = clashDocuments.FirstOrDefault(x => x.Urn == model.Model.VersionUrn && x.ViewableName == model.Model.ViewableName)?.Id;
+                var leftClashDocumentId = clashDocuments.FirstOrDefault(x => x.Urn == modelRecord.Model.VersionUrn && x.ViewableName == modelRecord.Model.ViewableName)?.Id;
 
                 // Isolate two separate groups so that we can use a custom highlighting colour
                 var mainItems = new ModelItemCollection();
@@ -356,16 +356,16 @@ namespace Pelvotor.Nwi.Plugins
         {
             foreach (Model model in models)
             {
-                var pelvotorModel = BrowserApplication.Instance.GetModelRecord(model);
+                var modelRecord = BrowserApplication.Instance.GetModelRecord(model);
 
                 // Check if we can reuse the document!
-                if (pelvotorModel != null && pelvotorModel.Valid)
+                if (modelRecord != null && modelRecord.Valid)
                 {
-                    if (pelvotorModel.Model.VersionUrn == document.Urn 
-                        || (allowDifferentVersions && stripVersion(pelvotorModel.Model.VersionUrn) == stripVersion(document.Urn)))
+                    if (modelRecord.Model.VersionUrn == document.Urn 
+                        || (allowDifferentVersions && stripVersion(modelRecord.Model.VersionUrn) == stripVersion(document.Urn)))
                     {
                         // The model may already have been opened
-                        if (pelvotorModel.Model.ViewableName == document.ViewableName)
+                        if (modelRecord.Model.ViewableName == document.ViewableName)
                         {
                             // Found it!
                             var pathId = models.CreatePathId(model.RootItem);
