@@ -142,7 +142,7 @@ namespace Pelvotor.Nwi.Plugins
                         // Only tests named by some issue are walked. The flattened list includes
                         // groups as well as nested results, so either can match, and it is built
                         // in full before any status is edited.
-                        foreach (var clashTest in ((GroupItem)_clashDoc.TestsData.Value.TestsRoot).Children.Where(clashTest => clashIssues.Any(clashIssue => clashTest.Guid == clashIssue.AssignedClash.ClashTestId)))
+                        foreach (var clashTest in _clashDoc.TestsData.Value.TestsRoot.Children.Where(clashTest => clashIssues.Any(clashIssue => clashTest.Guid == clashIssue.AssignedClash.ClashTestId)))
                         {
                             foreach (var clashResult in GetAllChildren(clashTest as GroupItem).Where(clashResult => clashIssues.Any(clashIssue => clashResult.Guid == clashIssue.AssignedClash.ClashResultId)).ToList())
                             {
@@ -355,8 +355,7 @@ namespace Pelvotor.Nwi.Plugins
                 }
                 else
                 {
-                    var label = BrowserApplication.Instance.StringProvider.GetString("UnavailableIssue");
-                    externalLink.Label = label;
+                    externalLink.Label = BrowserApplication.Instance.StringProvider.GetString("UnavailableIssue");
                     externalLink.Color = Autodesk.Pelvotor.Api.Color.Black;
                 }
                 _clashDoc.TestsData.TestsEditResultExternalLink(clashResult, externalLink);
