@@ -166,23 +166,23 @@ namespace Pelvotor.Nwi.Plugins
                 return new List<FileProperty>();
             }
 
-            using (var DesktopConnectorService = new DesktopConnectorService())
+            using (var desktopConnectorService = new DesktopConnectorService())
             {
                 try
                 {
                     // SingleOrDefault throws if more than one drive of this type exists; the catch
                     // below turns that into null.
-                    var fileDrive = DesktopConnectorService.GetDrives().SingleOrDefault(x => BimDocsDriveType == x.DriveType);
+                    var fileDrive = desktopConnectorService.GetDrives().SingleOrDefault(x => BimDocsDriveType == x.DriveType);
 
                     if (fileDrive == null)
                     {
                         return null;
                     }
 
-                    var propertyDefinitionIds = DesktopConnectorService.GetPropertyDefinitions(fileDrive.Id).Select(x => x.Id);
+                    var propertyDefinitionIds = desktopConnectorService.GetPropertyDefinitions(fileDrive.Id).Select(x => x.Id);
 
                     // The lookup sends the same expanded path that the rooted check saw.
-                    var pathResult = DesktopConnectorService.GetItemsByWorkspacePaths(new[] { absolutePath }).Single();
+                    var pathResult = desktopConnectorService.GetItemsByWorkspacePaths(new[] { absolutePath }).Single();
 
                     switch (pathResult.Result)
                     {
@@ -192,7 +192,7 @@ namespace Pelvotor.Nwi.Plugins
                                 if (pathResult.Item.DriveId == fileDrive.Id && pathResult.Item.IsOnServer)
                                 {
                                     var itemIds = new[] { pathResult.Item.Id };
-                                    var itemPropertyValues = DesktopConnectorService.GetProperties(itemIds, propertyDefinitionIds);
+                                    var itemPropertyValues = desktopConnectorService.GetProperties(itemIds, propertyDefinitionIds);
 
                                     // Lazy query: it runs when the caller enumerates it, after the
                                     // service has been disposed by the using block.
@@ -246,10 +246,8 @@ namespace Pelvotor.Nwi.Plugins
             {
                 var token = TokenSource.GetToken();
                 var ssoHost = TokenSource.GetCommonServicesHost();
-                var acmScopesTask = AdminService.GetAcmScopesAsync(accountId, projectId).ConfigureAwait(false);
-                var acmScopes = await acmScopesTask;
-                var bubbleTask = Worker.Instance.GetBubbleAsync(token, ssoHost, region, config, bubbleUrn, acmScopes).ConfigureAwait(false);
-                var bubble = await bubbleTask;
+                var acmScopes = await AdminService.GetAcmScopesAsync(accountId, projectId).ConfigureAwait(false);
+                var bubble = await Worker.Instance.GetBubbleAsync(token, ssoHost, region, config, bubbleUrn, acmScopes).ConfigureAwait(false);
 
                 viewablesData = bubble.Data?.Viewables;
 
