@@ -62,8 +62,8 @@ namespace Pelvotor.Nwi.Plugins
                 // Invalid file-name characters are replaced with "_" and the extension set to
                 // .json, e.g. "A:B.nwd" becomes "A_B.json"; names that differ only in those
                 // characters share one cache file.
-                string path2 = Path.ChangeExtension(string.Join("_", displayName.Split(Path.GetInvalidFileNameChars())), ".json");
-                string filePath = Path.Combine(parent, path2);
+                string fileName = Path.ChangeExtension(string.Join("_", displayName.Split(Path.GetInvalidFileNameChars())), ".json");
+                string filePath = Path.Combine(parent, fileName);
                 if (!Directory.Exists(parent))
                 {
                     Directory.CreateDirectory(parent);
