@@ -367,8 +367,7 @@ namespace Pelvotor.Nwi.Plugins
                 // can use directly.
                 image.Save(imageBytes, ImageFormat.Jpeg);
                 imageBytes.Position = 0;
-                var imgData = Convert.ToBase64String(imageBytes.ToArray());
-                return "data:image/jpeg;base64," + imgData;
+                return "data:image/jpeg;base64," + Convert.ToBase64String(imageBytes.ToArray());
             }
         }
 
@@ -387,9 +386,8 @@ namespace Pelvotor.Nwi.Plugins
 
         void IApplication.Notify(string level, string message)
         {
-            var instance = BrowserDockPanePlugin.Instance;
             // If the dock pane has not been created, the notification is silently skipped.
-            instance?.Notify(level, message);
+            BrowserDockPanePlugin.Instance?.Notify(level, message);
         }
 
         bool IApplication.GetPushPinsEnabled()
