@@ -196,9 +196,7 @@ namespace Pelvotor.Nwi.Plugins
 
                                     // Lazy query: it runs when the caller enumerates it, after the
                                     // service has been disposed by the using block.
-                                    var fileProps = itemPropertyValues.Values.Where(prop => prop.PropertyDefinitionId.StartsWith(DesktopConnectorPropertyPrefix)).Select(prop => new FileProperty { Name = prop.PropertyDefinitionId, Value = prop.Value.ToString() });
-
-                                    return fileProps;
+                                    return itemPropertyValues.Values.Where(prop => prop.PropertyDefinitionId.StartsWith(DesktopConnectorPropertyPrefix)).Select(prop => new FileProperty { Name = prop.PropertyDefinitionId, Value = prop.Value.ToString() });
                                 }
                             }
 
