@@ -209,7 +209,7 @@ namespace Pelvotor.Nwi.Plugins
 
         string ILocalisedStringProvider.GetString(string name)
         {
-            return ((Plugin)WatcherPlugin.Instance).GetString(name);
+            return WatcherPlugin.Instance.GetString(name);
         }
 
         void ILogger.LogLine(string line)
@@ -332,8 +332,7 @@ namespace Pelvotor.Nwi.Plugins
             var pushPinTool = PushpinToolPlugin.Instance;
             // The result is whatever the push-pin tool's task completes with.
             // ConfigureAwait(false) lets the continuation run off the UI thread.
-            var result = await pushPinTool.Start().Task.ConfigureAwait(false);
-            return result;
+            return await pushPinTool.Start().Task.ConfigureAwait(false);
         }
 
         public string AddScreenShotData(IClashResult clash)
@@ -368,8 +367,7 @@ namespace Pelvotor.Nwi.Plugins
                 // can use directly.
                 image.Save(imageBytes, ImageFormat.Jpeg);
                 imageBytes.Position = 0;
-                var imgData = Convert.ToBase64String(imageBytes.ToArray());
-                return "data:image/jpeg;base64," + imgData;
+                return "data:image/jpeg;base64," + Convert.ToBase64String(imageBytes.ToArray());
             }
         }
 
@@ -388,9 +386,8 @@ namespace Pelvotor.Nwi.Plugins
 
         void IApplication.Notify(string level, string message)
         {
-            var instance = BrowserDockPanePlugin.Instance;
             // If the dock pane has not been created, the notification is silently skipped.
-            instance?.Notify(level, message);
+            BrowserDockPanePlugin.Instance?.Notify(level, message);
         }
 
         bool IApplication.GetPushPinsEnabled()
