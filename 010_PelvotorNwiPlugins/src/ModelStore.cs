@@ -181,16 +181,16 @@ namespace Pelvotor.Nwi.Plugins
             // Empty Guids are filtered out, so records with no account or project do not count as
             // another project. For example, two models in one project plus one local file still
             // give a count of 1.
-            var accountId = ValidAccountIds().Distinct().Count();
-            var projectId = ValidProjectIds().Distinct().Count();
-            var modelSetId = ValidMcModels().Select(x => x.ModelSetId).Distinct().Count();
+            var accountCount = ValidAccountIds().Distinct().Count();
+            var projectCount = ValidProjectIds().Distinct().Count();
+            var modelSetCount = ValidMcModels().Select(x => x.ModelSetId).Distinct().Count();
 
-            if (accountId > 1 || projectId > 1)
+            if (accountCount > 1 || projectCount > 1)
             {
                 return CreateModelError(ModelError.MultipleProjects);
             }
 
-            if (modelSetId > 1)
+            if (modelSetCount > 1)
             {
                 return CreateModelError(ModelError.MultipleModelSets);
             }
@@ -208,15 +208,15 @@ namespace Pelvotor.Nwi.Plugins
             // When both types are loaded, only errors from the preferred source are reported, so a
             // failing model from the ignored source does not block the view.
             var allErrors = _records.Values.Where(record => record.Error.HasValue);
-            var filteredErrors = areBothTypesLoaded
+            var firstErrorRecord = areBothTypesLoaded
                 ? allErrors.FirstOrDefault(record =>
                     _options.PreferredModelSource == ModelPreference.ModelCoordination && record.ModelSource == ModelSource.ModelCoordination ||
                     _options.PreferredModelSource == ModelPreference.DesktopConnector && record.ModelSource == ModelSource.DesktopConnector)
                 : allErrors.FirstOrDefault();
 
-            if (filteredErrors != null)
+            if (firstErrorRecord != null)
             {
-                return CreateModelError(filteredErrors.Error.Value);
+                return CreateModelError(firstErrorRecord.Error.Value);
             }
 
             // Local files block the view when they are not allowed, and also block it when every
