@@ -161,15 +161,15 @@ namespace Pelvotor.Nwi.Plugins
                 // it persists even if loading stops early.
                 if (DialogResult.OK == result)
                 {
-                    var d = Json.Deserialise<PickerData>(dialog.Data);
-                    if (d.Layout == null)
+                    var chosenData = Json.Deserialise<PickerData>(dialog.Data);
+                    if (chosenData.Layout == null)
                     {
-                        d.Layout = new PickerLayout();
+                        chosenData.Layout = new PickerLayout();
                     }
-                    d.Layout.Width = dialog.ClientSize.Width;
-                    d.Layout.Height = dialog.ClientSize.Height;
-                    SaveCachedData(d);
-                    LoadPickerData(d);
+                    chosenData.Layout.Width = dialog.ClientSize.Width;
+                    chosenData.Layout.Height = dialog.ClientSize.Height;
+                    SaveCachedData(chosenData);
+                    LoadPickerData(chosenData);
                 }
 
                 return result;

@@ -237,7 +237,7 @@ namespace Pelvotor.Nwi.Plugins
 
         public static PushPinData CapturePushPinData(Autodesk.Pelvotor.Api.Viewpoint viewpoint, Autodesk.Pelvotor.Api.Point3D point, Autodesk.Pelvotor.Api.ModelItem modelItem, Autodesk.Pelvotor.Api.Model model)
         {
-            var modifier = ComputeModelItemInfo(modelItem, model);
+            var itemInfo = ComputeModelItemInfo(modelItem, model);
 
             var vp = viewpoint.CreateCopy();
 
@@ -266,9 +266,9 @@ namespace Pelvotor.Nwi.Plugins
             var pushPinData = new PushPinData
             {
                 // An item of a model of unknown type has no id information, so its pin carries none.
-                ExternalId = modifier?.ExternalId,
-                ObjectId = modifier?.ObjectId ?? 0,
-                ObjectName = modifier?.ObjectName,
+                ExternalId = itemInfo?.ExternalId,
+                ObjectId = itemInfo?.ObjectId ?? 0,
+                ObjectName = itemInfo?.ObjectName,
                 Title = string.Empty,
                 WorldUpVector = LinearUtils.Vector3DToArray(upVector),
                 IsOrthographic = vp.Projection == ViewpointProjection.Orthographic,

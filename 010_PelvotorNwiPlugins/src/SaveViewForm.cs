@@ -17,10 +17,10 @@ namespace Pelvotor.Nwi.Plugins
         {
             InitializeComponent();
 
-            var obj = new SaveViewHostObject(this);
+            var hostObject = new SaveViewHostObject(this);
             // The host object is exposed to page script as "HostObject" and forwards the page's
             // calls to this form.
-            _browserControl = new WebViewBrowserControl(target, errorHtml, "HostObject", obj);
+            _browserControl = new WebViewBrowserControl(target, errorHtml, "HostObject", hostObject);
             _browserControl.Dock = DockStyle.Fill;
             Controls.Add(_browserControl);
         }
