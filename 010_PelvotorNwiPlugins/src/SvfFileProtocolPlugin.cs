@@ -22,7 +22,7 @@ namespace Pelvotor.Nwi.Plugins {
     private Dictionary<Guid, ModelsData> _modelsDataCache = new Dictionary<Guid, ModelsData>();
 
     // Cache of url to cache data for Pelvotor file protocols.
-    private Dictionary<string, UrlCacheData> _dict = new Dictionary<string, UrlCacheData>();
+    private Dictionary<string, UrlCacheData> _urlCache = new Dictionary<string, UrlCacheData>();
 
     // List of ModelData for models being opened.
     // Each is removed once its model appears in the document and its transform and grids are applied.
@@ -223,18 +223,18 @@ namespace Pelvotor.Nwi.Plugins {
           modelsData.Models.Add(modelData);
         }
 
-        UrlCacheData urlCacheData2 = new UrlCacheData();
-        urlCacheData2.DisplayName = modelData.Model.DisplayName;
-        urlCacheData2.SvfUrn = svfUrn;
+        UrlCacheData newUrlCacheData = new UrlCacheData();
+        newUrlCacheData.DisplayName = modelData.Model.DisplayName;
+        newUrlCacheData.SvfUrn = svfUrn;
         // Use the model package revision number as the revision id.
-        urlCacheData2.RevisionId = $"{bubble.RevisionNumber}";
-        urlCacheData2.ModificationTime = modelData.Model.CreateTime.UtcDateTime;
-        urlCacheData2.Size = fileSize;
+        newUrlCacheData.RevisionId = $"{bubble.RevisionNumber}";
+        newUrlCacheData.ModificationTime = modelData.Model.CreateTime.UtcDateTime;
+        newUrlCacheData.Size = fileSize;
 
-        _dict.Add(uri.ToString(), urlCacheData2);
-        info.ModificationTime = urlCacheData2.ModificationTime;
-        info.RevisionId = urlCacheData2.RevisionId;
-        info.Size = urlCacheData2.Size;
+        _urlCache.Add(uri.ToString(), newUrlCacheData);
+        info.ModificationTime = newUrlCacheData.ModificationTime;
+        info.RevisionId = newUrlCacheData.RevisionId;
+        info.Size = newUrlCacheData.Size;
       } else {
         // This is the nwbim360 url path. We need a url for the api to get the file size
         // so we simply replace the nwbim360 scheme with https.
@@ -291,16 +291,16 @@ namespace Pelvotor.Nwi.Plugins {
           string name = "refPointTransformation";
           if (hasTransform) {
             double[] transform = modelData.Model.Transform.ToArray();
-            double[] transform1 = new double[] {
+            double[] refPointValues = new double[] {
               transform[0], transform[1], transform[2], 
               transform[4], transform[5], transform[6], 
               transform[8], transform[9], transform[10], 
               transform[12], transform[13], transform[14]};
             var refPointTransformation = json.Property(name);
             if (refPointTransformation == null) {
-              json.Add(name, new JArray(transform1));
+              json.Add(name, new JArray(refPointValues));
             } else {
-              refPointTransformation.Value = new JArray(transform1);
+              refPointTransformation.Value = new JArray(refPointValues);
             }
           }
           if (hasUnits) {
@@ -546,7 +546,7 @@ namespace Pelvotor.Nwi.Plugins {
     }
 
     public void ClearUrlDataCache() {
-      _dict.Clear();
+      _urlCache.Clear();
       _modelsDataCache.Clear();
       _incoming.Clear();
       _loadedGrids.Clear();
@@ -563,7 +563,7 @@ namespace Pelvotor.Nwi.Plugins {
     // Returns the cached data after we've done the metadata lookup, or null if there is none.
     private UrlCacheData GetUrlCacheData(Uri uri) {
       UrlCacheData urlCacheData;
-      _dict.TryGetValue(uri.ToString(), out urlCacheData);
+      _urlCache.TryGetValue(uri.ToString(), out urlCacheData);
       return urlCacheData;
     }
 

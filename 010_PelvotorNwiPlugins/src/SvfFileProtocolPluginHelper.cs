@@ -52,19 +52,19 @@ namespace Pelvotor.Nwi.Plugins
         /// Finds the matching model identifier.
         /// </summary>
         /// <param name="modelIds">The list of model identifiers.</param>
-        /// <param name="m">The model version data in question.</param>
+        /// <param name="modelVersion">The model version data in question.</param>
         /// <returns>The matching model identifier.</returns>
-        private static ModelIdentifier FindModelId(List<ModelIdentifier> modelIds, ModelVersionData m)
+        private static ModelIdentifier FindModelId(List<ModelIdentifier> modelIds, ModelVersionData modelVersion)
         {
             // Match on both properties.
             var match = modelIds.FirstOrDefault(
-                id => id.LineageUrn == m.ModelIdentifier.LineageUrn
-                && (id.ViewableName == null || id.ViewableName == m.ModelIdentifier.ViewableName));
+                id => id.LineageUrn == modelVersion.ModelIdentifier.LineageUrn
+                && (id.ViewableName == null || id.ViewableName == modelVersion.ModelIdentifier.ViewableName));
 
             if (match == null)
             {
                 // Fall back to matching on the lineage urn only.
-                match = modelIds.FirstOrDefault(id => id.LineageUrn == m.ModelIdentifier.LineageUrn && HasAppropriateFileName(m.FileName));
+                match = modelIds.FirstOrDefault(id => id.LineageUrn == modelVersion.ModelIdentifier.LineageUrn && HasAppropriateFileName(modelVersion.FileName));
             }
 
             return match;

@@ -64,8 +64,8 @@ namespace Pelvotor.Nwi.Plugins
                 return;
             }
 
-            var instance = BrowserDockPanePlugin.Instance;
-            if (instance == null || !instance.Visible)
+            var dockPanePlugin = BrowserDockPanePlugin.Instance;
+            if (dockPanePlugin == null || !dockPanePlugin.Visible)
             {
                 return;
             }
@@ -143,14 +143,14 @@ namespace Pelvotor.Nwi.Plugins
             UpdateIssuesResult result = UpdateIssuesResult.Failed;
             try
             {
-                var instance = BrowserDockPanePlugin.Instance;
-                if (instance == null || !instance.Visible)
+                var dockPanePlugin = BrowserDockPanePlugin.Instance;
+                if (dockPanePlugin == null || !dockPanePlugin.Visible)
                 {
                     result = UpdateIssuesResult.Unavailable;
                 }
                 else
                 {
-                    result = instance.UpdateClashIssues(clashResults);
+                    result = dockPanePlugin.UpdateClashIssues(clashResults);
                 }
             }
             catch (Exception exn)

@@ -245,7 +245,7 @@ namespace Pelvotor.Nwi.Plugins
             var updateDlg = new UpdateDlg();
             // Parenting the WPF dialog to the main window keeps it modal and in front of
             // the host.
-            WindowInteropHelper wih = new WindowInteropHelper(updateDlg)
+            WindowInteropHelper interopHelper = new WindowInteropHelper(updateDlg)
             {
                 Owner = Autodesk.Pelvotor.Api.Application.Gui.MainWindow.Handle
             };
