@@ -254,7 +254,7 @@ namespace Pelvotor.Nwi.Plugins
             _tempPushPins = locations.Select(x => new PushPinRenderInfo()
             {
                 Location = x,
-                Color = "#ffba0c",
+                Color = HtmlColours.DefaultPushPin,
             }).ToList();
 
             Autodesk.Pelvotor.Api.Application.MainDocument.ActiveView?.RequestDelayedRedraw(ViewRedrawRequests.RenderOverlay);
