@@ -146,9 +146,7 @@ namespace Pelvotor.Nwi.Plugins
 		{
 			// The out value is New whenever false is returned, so callers must check the result.
 			clashStatus = ClashResultStatus.New;
-			// The cast to object makes this a reference null test, whatever == overload the type
-			// may have.
-			if ((object)statusMap == null || string.IsNullOrWhiteSpace(issueStatus)) { return false; }
+			if (statusMap == null || string.IsNullOrWhiteSpace(issueStatus)) { return false; }
 			// Checks run in order, so if two clash states share an issue status, the earlier one
 			// wins. For example, if Active and Reviewed both map to "open", then "open" yields
 			// Active. Matching is case-sensitive.
