@@ -109,7 +109,7 @@ namespace Pelvotor.Nwi.Plugins
             // call time.
             var includeSkippedModels = BrowserApplication.Instance.SkippedModelsEnabled;
 
-            var modelSetVersionData = System.Threading.Tasks.Task.Run(async () =>
+            return System.Threading.Tasks.Task.Run(async () =>
             {
                 return await Worker.Instance.GetLatestModelSetVersion(
                     TokenSource.GetToken(),
@@ -118,8 +118,6 @@ namespace Pelvotor.Nwi.Plugins
                     modelSetId,
                     includeSkippedModels).ConfigureAwait(continueOnCapturedContext: false);
             }).Result;
-
-            return modelSetVersionData;
         }
 
         private static ModelSetVersionData GetLatestTipModelSetVersion(Guid projectId, Guid modelSetId)

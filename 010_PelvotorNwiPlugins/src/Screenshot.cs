@@ -29,10 +29,7 @@ namespace Pelvotor.Nwi.Plugins
 
         private static (int width, int height) GetWidthHeight(View view)
         {
-            int width = view.Width;
-            int height = view.Height;
-
-            return (width, height);
+            return (view.Width, view.Height);
         }
    }
 }

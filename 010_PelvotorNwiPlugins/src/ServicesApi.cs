@@ -213,28 +213,22 @@ namespace Pelvotor.Nwi.Plugins
 
 		private static string GetRegion(JObject account)
 		{
-			var region = account?.SelectToken("data.attributes.region")?.ToString();
-			return region;
+			return account?.SelectToken("data.attributes.region")?.ToString();
 		}
 
 		private static DerivativeServiceConfig GetDerivativeServiceConfig(JObject endpoints)
 		{
 			var derivativeServiceConfig = new DerivativeServiceConfig();
 
-			var cdnHost = endpoints?.SelectToken("cdn.endpoint")?.ToString();
-			derivativeServiceConfig.CdnHost = cdnHost;
+			derivativeServiceConfig.CdnHost = endpoints?.SelectToken("cdn.endpoint")?.ToString();
 
-			var cdnDerivativesPath = endpoints?.SelectToken("cdn.dsAPIs.derivative")?.ToString();
-			derivativeServiceConfig.CdnDerivativesPath = cdnDerivativesPath;
+			derivativeServiceConfig.CdnDerivativesPath = endpoints?.SelectToken("cdn.dsAPIs.derivative")?.ToString();
 
-			var apigeeHost = endpoints?.SelectToken("apigee.endpoint")?.ToString();
-			derivativeServiceConfig.ApigeeHost = apigeeHost;
+			derivativeServiceConfig.ApigeeHost = endpoints?.SelectToken("apigee.endpoint")?.ToString();
 
-			var apigeeBasePath = endpoints?.SelectToken("apigee.dsAPIs.base")?.ToString();
-			derivativeServiceConfig.ApigeeBasePath = apigeeBasePath;
+			derivativeServiceConfig.ApigeeBasePath = endpoints?.SelectToken("apigee.dsAPIs.base")?.ToString();
 
-			var apigeeHeaders = endpoints?.SelectToken("apigee.headers")?.ToObject<Dictionary<string, string>>();
-			derivativeServiceConfig.ApigeeHeaders = apigeeHeaders;
+			derivativeServiceConfig.ApigeeHeaders = endpoints?.SelectToken("apigee.headers")?.ToObject<Dictionary<string, string>>();
 
 			return derivativeServiceConfig;
 		}

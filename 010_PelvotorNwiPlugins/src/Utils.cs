@@ -21,8 +21,7 @@ namespace Pelvotor.Nwi.Plugins
     public static Autodesk.Pelvotor.Api.Model GetModelForItem(Autodesk.Pelvotor.Api.ModelItem modelItem)
     {
       var pathId = Autodesk.Pelvotor.Api.Application.MainDocument.Models.CreatePathId(modelItem);
-      var model = Autodesk.Pelvotor.Api.Application.MainDocument.Models[pathId.ModelIndex];
-      return model;
+      return Autodesk.Pelvotor.Api.Application.MainDocument.Models[pathId.ModelIndex];
     }
 
     public static Common.ViewableData FindViewableInBubble(Common.Bubble bubble, string viewableName)

@@ -243,8 +243,7 @@ namespace Pelvotor.Nwi.Plugins
             {
                 // Serialising and posting share one try, so a failure in either is logged and
                 // reported as false instead of thrown.
-                var toJson = Json.Serialise(message);
-                _webView.CoreWebView2.PostWebMessageAsJson(toJson);
+                _webView.CoreWebView2.PostWebMessageAsJson(Json.Serialise(message));
                 return true;
             }
             catch (Exception e)
