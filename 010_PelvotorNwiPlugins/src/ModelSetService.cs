@@ -217,7 +217,7 @@ namespace Pelvotor.Nwi.Plugins
 
             foreach (var lineageUrnsPage in lineageUrns.Chunk(BatchSize))
             {
-                var latestSheetVersions = System.Threading.Tasks.Task.Run(async () =>
+                var latestProcessedVersions = System.Threading.Tasks.Task.Run(async () =>
                 {
                     return await Worker.Instance.GetLatestProcessedVersions(
                         TokenSource.GetToken(),
@@ -226,7 +226,7 @@ namespace Pelvotor.Nwi.Plugins
                         lineageUrnsPage.ToList()).ConfigureAwait(continueOnCapturedContext: false);
                 }).Result;
 
-                modelVersionList.AddRange(latestSheetVersions);
+                modelVersionList.AddRange(latestProcessedVersions);
             }
 
             return modelVersionList;

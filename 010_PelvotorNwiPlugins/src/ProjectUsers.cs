@@ -144,9 +144,9 @@ namespace Pelvotor.Nwi.Plugins
                         var task = Task.WhenAll(pending_tasks).ContinueWith(completed_tasks => {
                             try
                             {
-                                foreach (var r in completed_tasks.Result)
+                                foreach (var page in completed_tasks.Result)
                                 {
-                                    Result.Assignees.AddRange(r.Results.Select(a => a.ToApiAssignee()));
+                                    Result.Assignees.AddRange(page.Results.Select(a => a.ToApiAssignee()));
                                 }
                             }
                             catch
