@@ -132,7 +132,7 @@ namespace Pelvotor.Nwi.Plugins
                         assignedClashGroupIds = assignedClashGroupSummaries.Select(cg => cg.Id).ToList();
                     }
 
-                    // specifiedIssueIds tells the service whether the ID list holds issue IDs or
+                    // The issues flag tells the service whether the ID list holds issue IDs or
                     // clash group IDs.
                     var assignedClashGroupDetails = await ClashService.GetAssignedClashGroupDetailsAsync(TokenSource.GetToken(), host, projectId, clashTestId,
                         issues: haveIssueIds, ids: haveIssueIds ? issueIds : assignedClashGroupIds).ConfigureAwait(false);

@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 namespace Autodesk.Derivatives.Client.Entities
 {
     /// <summary>
-    /// Represents a MimeType object. Used internally to deserialize the Json response from a <see cref="IDerivativesClient.GetDerivativeMimeType"/>.
+    /// Represents a MimeType object. Used internally to deserialize the Json response from a <see cref="IDerivativesClient.GetMimeType"/>.
     /// </summary>
     public class MimeType
     {

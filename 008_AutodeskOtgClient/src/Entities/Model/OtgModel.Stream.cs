@@ -1,7 +1,7 @@
 /*
  * Adds to OtgModel (read from the model JSON) the inflated stream parts: its fragments and the
- * shared geometry and bounding-box arrays. These properties have private setters, so only code
- * inside OtgModel can replace them, and the JSON reader leaves them null.
+ * shared geometry and bounding-box arrays. OtgModel's properties have private setters, so only
+ * code inside OtgModel can replace them, and the JSON reader leaves them null.
  */
 using System;
 using System.Reflection;
